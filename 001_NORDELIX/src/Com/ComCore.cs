@@ -1,0 +1,12 @@
+namespace NORDELIX.Com
+{
+    /// <summary>
+    /// Holds no state or members.
+    /// </summary>
+    public class ComCore
+    {
+        public ComCore()
+        {
+        }
+    }
+}

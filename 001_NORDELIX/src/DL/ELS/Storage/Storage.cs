@@ -1,0 +1,3 @@
+namespace NORDELIX.DL.ELS.Storage
+{
+}

@@ -1,0 +1,8 @@
+namespace NORDELIX.DORREVAN.Base
+{
+public enum TestTimeStep
+{
+	Start,	// Prüfbeginn
+	End		// Prüfende
+}
+}

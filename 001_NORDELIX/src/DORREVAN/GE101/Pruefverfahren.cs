@@ -1,0 +1,9 @@
+namespace NORDELIX.DORREVAN.GE101
+{
+internal enum Pruefverfahren
+{
+	Niedrigdruck,
+	Mitteldruck,
+	Hochdruck
+}
+}

@@ -1,0 +1,9 @@
+namespace NORDELIX.DORREVAN.W400
+{
+public enum Pruefart
+{
+	KV,		// Kanalverantwortlichkeit
+	BNV,	// erweiterte Dichtheit
+	NV		// Dichtheit
+}
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace NORDELIX.Soft.App
+{
+public enum BluetoothEditPageMode
+{
+	Default = 0,
+	Connect,
+	Apply
+}
+}
