@@ -182,6 +182,7 @@ namespace NORDELIX
         Alarmzeitfenster = 10231,
         aufXmAhSetzen,
         AccesPointMode = 10235,
+        Anfangswert = 10236,
 
         Batterie = 20001,
         BatterieUeberpruefen,
@@ -383,6 +384,7 @@ namespace NORDELIX
         ExternerDrucker,
         Eingangssignal,
         ErklaerungLinearspeicher = 50153,
+        Endwert = 50154,
 
         Falsche_Antwort = 60001,
         Farbe,
@@ -422,6 +424,8 @@ namespace NORDELIX
         Fehler_KeinEreignisAusgewaehlt,
         Fehler_KeineMeldungAnModem,
         Fehler_PermanenterAlarmmodus,
+        FILEBROWSER_INTERNALCARD = 60155,
+        FILEBROWSER_EXTERNALMEDIA = 60156,
 
         Geraet = 70001,
         Geraete,
@@ -468,6 +472,8 @@ namespace NORDELIX
         GanzeSeite,
         Geraetezeit,
         Geraeteliste = 70101,
+        Geraet_AdrSuch = 70102,
+        Geraete_AdrSuch = 70103,
 
         Hardware = 80001,
         Hinzufuegen = 80003,
@@ -754,6 +760,7 @@ namespace NORDELIX
         nebeneinander,
         N7_Ereignis3b = 140099,
         NachAuslesenSpeichern = 140100,
+        NV370MessungDaten = 140101,
 
         Oben = 150001,
         OeffneSchnittstelle,
@@ -890,6 +897,7 @@ namespace NORDELIX
         Energiesparmodus = 190239,
         Stationsmodus = 190240,
         Sendeleistung = 190241,
+        SValEvalHeader = 190242,
 
         Tabelle = 200001,
         Tag,
@@ -911,6 +919,8 @@ namespace NORDELIX
         Tastgrad,
         Temperatursensor = 200070,
         TatsaechlicheGroesse = 200073,
+        Temperatur_OT_P_T_mE = 200074,
+        Temperatur_OT_P_T_oE = 200075,
 
         unbekannt = 210004,
         Unten,
@@ -1281,6 +1291,8 @@ namespace NORDELIX
         Ergebnis_G469_B3E_VP_undicht,
         Ergebnis_G469_B3E_HP_undicht,
         Ergebnis_GuW_VP_HP_unbekannt,
+        Ergebnis_G469_B3E_E = 300616,
+        Ergebnis_G469_B3E_N = 300617,
         WarnungImpulswertigkeit = 300446,
         DORREVAN_GW321_Titel,
         Foerdermenge = 300456,

@@ -171,7 +171,7 @@ namespace NORDELIX
         /// <summary>
         /// Gibt eine Zeitanzeige als Text zurück.
         /// </summary>
-        public static string TimeAsString(int Value, TimeUnit Unit, bool Long)
+        public static string TimeAsString(int Value, TimeUnit Unit, bool Long = true)
         {
             var Ext = "";
 

@@ -1,5 +1,3 @@
-using NORDELIX.Resources;
-using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms;
 
 namespace NORDELIX

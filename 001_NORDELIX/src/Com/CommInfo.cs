@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NORDELIX.Sys;
-using NORDELIX.Serial;
-using NORDELIX.USB;
 using NORDELIX.DL;
 
 namespace NORDELIX.Com
@@ -689,7 +687,7 @@ public class BluetoothDevice : CommDevice
   /// </summary>
   protected override void DoPurge(bool inbuf, bool outbuf)
   {
-    Core.Delay(100);
+    Sys.Core.Delay(100);
     inputbuffer.Purge();
   }
 

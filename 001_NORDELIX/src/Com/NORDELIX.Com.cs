@@ -81,12 +81,28 @@ namespace NORDELIX.Com
 		AddressInUse = -19,
 		PairingFailed = -20,
 		ScanDenied = -21,
+		// Names used by the Android Bluetooth classes; where one has the meaning of a code above it
+		// is that code, so ErrorText gives its text.
+		Success = OK,
+		ConnectFailed = FailedToConnect,
+		MTU = MtuRequestFailed,
+		InvalidLocation = LocationDenied,
+		InvalidPermission = AccessNotGranted,
+		Services = ServiceNotFound,
+		CharTX = NoWriteCharacteristic,
+		CharRX = NoReadCharacteristic,
+		RX_Notify = RegisteringError,
+		Init = -22,
+		Unknown = -23,
+		NoDevice = -24,
 	}
 
 	public enum BluetoothReadMode
 	{
 		Internal,
-		BTA
+		BTA,
+		// Devices listed by the Android scan: read as Internal.
+		Whole = Internal
 	}
 
 	public enum BluetoothState
@@ -97,7 +113,10 @@ namespace NORDELIX.Com
 		SearchAborted,
 		DeviceFound,
 		PairingStarted,
-		PairingFinished
+		PairingFinished,
+		// Sent by the Android scan when it starts and when a scan step ends.
+		Start,
+		Step
 	}
 
 	public enum BluetoothType

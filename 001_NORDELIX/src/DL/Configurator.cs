@@ -18,7 +18,7 @@ namespace NORDELIX.DL
         public DeviceClass DevClass;
         public CommonVariables Common;
         public List<Channel> Channels;
-        public BatteryInfo BatInfo;
+        public Parameterisation.BatteryInfo BatInfo;
 
         public Configurator(Datalogger device)
         {
@@ -206,7 +206,7 @@ namespace NORDELIX.DL
             return GetObjectAddresses(special.IEC);
         }
 
-        public List<ObjectAddress> GetObjectAddresses(IEC iec)
+        public List<ObjectAddress> GetObjectAddresses(Specialization.IEC iec)
         {
             List<ObjectAddress> addresses = new List<ObjectAddress>();
             // The configured table is used only when it is available, enabled and initialised.

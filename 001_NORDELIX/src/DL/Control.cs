@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using NORDELIX.Sys;
 using NORDELIX.Com;
-using static NORDELIX.Sys.Localization;
+using static NORDELIX.Localization;
 using static System.Math;
 using static NORDELIX.Sys.Core;
 
@@ -367,7 +367,7 @@ namespace NORDELIX.DL
             }
         }
 
-        public void Purge(bool AIn, bool AOut)
+        public void Purge(bool AIn = true, bool AOut = true)
         {
             if (comm != null)
             {
@@ -707,7 +707,7 @@ namespace NORDELIX.DL
 
         public DeviceSearchResult Search(DeviceSearchParams prm)
         {
-            switch (NORDELIX.Sys.Core.DevType(prm.DeviceClass))
+            switch (NORDELIX.DL.Core.DevType(prm.DeviceClass))
             {
                 case DeviceType.Datalogger:
                     return SearchDataloggers(prm);
@@ -1004,7 +1004,7 @@ namespace NORDELIX.DL
             if (CommConnected)
             {
                 DL.iSens.CommandoFrame cmd = new DL.iSens.CommandoFrame (0){ 
-                    Address = (prm.DevAddress >= 0) ? RangeByte (prm.DevAddress) : (byte)250,
+                    Address = (prm.DevAddress >= 0) ? Core.RangeByte (prm.DevAddress) : (byte)250,
                     Commando = 1
                 };
                 cmd.CRC = cmd.CalculateCRC();

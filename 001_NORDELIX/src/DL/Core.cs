@@ -3,7 +3,7 @@ using NORDELIX.Sys;
 
 namespace NORDELIX.DL
 {
-  static class Core
+  static partial class Core
   {
     /// <summary>
     /// Upper bound on addresses; the code here does not check against it.

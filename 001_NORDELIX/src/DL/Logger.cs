@@ -5,7 +5,6 @@ using NORDELIX.DL.Device;
 using NORDELIX.DL.Storage;
 using NORDELIX.DL.IOUtils;
 using NORDELIX.DL.Evaluation;
-using NORDELIX.DL.Persistence;
 using NORDELIX.Sys;
 
 namespace NORDELIX.DL

@@ -279,7 +279,7 @@ namespace NORDELIX.DL
 
                     Battery.State = value.GetInt16(72);
                     var mode = value.GetUInt16(74);
-                    Battery.Mode = ((mode & 1) > 0 ? BatteryMode.Rechargeable : BatteryMode.Primary);
+                    Battery.Mode = ((mode & 1) > 0 ? BatteryMode.Rechargeable : BatteryMode.Standard);
                     Battery.Empty = (mode & 2) > 0;
                     Battery.Date = Sys.Core.EncodeDate(value.GetUInt16(76), value.Data[78], value.Data[79]);
 

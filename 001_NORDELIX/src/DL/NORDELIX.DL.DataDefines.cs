@@ -1,4 +1,3 @@
-using NORDELIX.Resources;
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -59,6 +58,9 @@ namespace NORDELIX.DL
 		XMemory     = 0x0000200,
 		CanReadDataViaXModem = 0x0000400,
 		TestPhases  = 0x0000800,
+		StartStop   = 0x0001000,
+		MeasSynchron = 0x0002000,
+		MeasAsynchron = 0x0004000,
 		DORREVAN         = 0x0010000,
 		IEC         = 0x0020000,
 		Battery     = 0x1000000,
@@ -107,6 +109,7 @@ namespace NORDELIX.DL
         LoRa,
         VDL4,
         MPK,
+        N2,
     }
 
 	public enum DeviceType
@@ -187,7 +190,11 @@ namespace NORDELIX.DL
 		Analog = 0,
 		Flow,
 		Counter,
-		Status
+		Status,
+		/// <summary>
+		/// The value is already physical and needs no conversion.
+		/// </summary>
+		Physical
 	}
 
 	/// <summary>
@@ -204,6 +211,10 @@ namespace NORDELIX.DL
 		Invalid    = 0xE004,
 		Alarm      = 0x0010,
 		Limit      = 0x0020,
+		/// <summary>
+		/// Bit 0x8000 of Invalid: no value could be formed for this point.
+		/// </summary>
+		Range      = 0x8000,
 	}
 
 	public struct MeasLimit
@@ -243,13 +254,28 @@ namespace NORDELIX.DL
 		Counter               = 26,
 		AbsolutePressure      = 27,
 		RelativePressure      = 28,
+		// The following values are chosen; the family drivers map them in code.
+		DifferentialTemperature = 29,
+		AnalogOutput          = 30,
+		RS485                 = 31,
+		CalcGeneral           = 32,
+		CalcCopy              = 33,
+		CalcTemperature       = 34,
+		CalcPig               = 35,
+		CalcDewpoint          = 36,
+		CalcOxygen            = 37,
+		CalcCellar            = 38,
 	}
 
     public enum PreConfirmationType
     {
 		None = 0,
 		Start,
-		Cyclic
+		Cyclic,
+		/// <summary>
+		/// The unset setting (0): the connection chooses its own pre-confirmation.
+		/// </summary>
+		Default = None
 	}
 
 	public struct PreConfirmation

@@ -9,7 +9,16 @@ namespace NORDELIX.DL
         public byte Command;
         public byte Confirmation;
 
-        public DeviceCommand(byte AAddress, byte ACommand, byte AConfirmation)
+        /// <summary>
+        /// Command codes named by their function (N7 numbering: Log 14, Update 30).
+        /// </summary>
+        public enum Code : byte
+        {
+            TextLog = 14,
+            FileAccess = 30
+        }
+
+        public DeviceCommand(byte AAddress, byte ACommand, byte AConfirmation = 0)
         {
             Address = AAddress;
             Command = ACommand;

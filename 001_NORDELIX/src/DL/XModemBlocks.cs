@@ -56,7 +56,8 @@ namespace NORDELIX.DL
             Sent = 0;
         }
 
-        public void Fill(int AMaxCount)
+        // Without a count one block is in flight at a time, as plain XModem.
+        public void Fill(int AMaxCount = 1)
         {
             // Walks backwards so RemoveAt does not shift items not yet visited.
             for (int i = Count - 1; i >= 0; i--)

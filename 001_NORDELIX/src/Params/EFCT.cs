@@ -13,6 +13,9 @@ public enum EFCT
 	Compare = 8,
 	Consequence = 9,
 	Edited = 10,
-	Update = 11
+	Update = 11,
+	UpdateComplete = 12,
+	REPAINT = 13,
+	NONE = None
 }
 }

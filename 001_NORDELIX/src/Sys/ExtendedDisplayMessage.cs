@@ -87,7 +87,7 @@ namespace NORDELIX.Sys
         /// Options are flags, so a message can be both a debug message and a submessage.
         /// </summary>
         public bool IsDebugMsg => ((Options & DisplayMessageOptions.Debug) > 0);
-        public bool IsSubMsg => ((Options & DisplayMessageOptions.Submessage) > 0);
+        public bool IsSubMsg => ((Options & DisplayMessageOptions.Sub) > 0);
 
         /// <summary>
         /// The time part uses the current culture's long time format.

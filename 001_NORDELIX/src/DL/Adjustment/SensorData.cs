@@ -2,10 +2,8 @@ using System;
 using SkiaSharp;
 
 using NORDELIX.Sys;
-using NORDELIX.DL.Record;
 using NORDELIX.DL.Device;
 using NORDELIX.DL.Parameterisation;
-using NORDELIX.Util;
 
 namespace NORDELIX.DL.Adjustment {
     /// <summary>

@@ -6,8 +6,6 @@ using NORDELIX.Com;
 using NORDELIX.DL.IOUtils;
 using NORDELIX.DL.Device;
 using NORDELIX.DL.Parameterisation;
-using NORDELIX.DL.Record;
-using NORDELIX.Util;
 using NORDELIX.Sys;
 
 using File = NORDELIX.DL.IOUtils.File;

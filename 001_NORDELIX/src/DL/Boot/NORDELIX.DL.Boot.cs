@@ -55,6 +55,7 @@ namespace NORDELIX.DL.Boot
 		ReceiveError = -13,
 		TransferError = -14,
 		InvalidAddress = -15,
-		InvalidData = -16
+		InvalidData = -16,
+		WrongVersion = -17
 	}
 }

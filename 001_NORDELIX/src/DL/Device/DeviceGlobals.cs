@@ -2,9 +2,7 @@ namespace NORDELIX.DL.Device
 {
     using NORDELIX.DL;
     using NORDELIX.DL.ELS;
-    using NORDELIX.DL.UMG96S;
     using NORDELIX.Sys;
-    using static NORDELIX.DL.ELS.DeviceVarsStruct;
 
     public class CommonVariables
     {
@@ -81,7 +79,7 @@ namespace NORDELIX.DL.Device
             // device header written from offset 0 must stay under 248 bytes.
             get { return Data[248]; }
             // Values are clamped to one byte before they are stored.
-            set { Data[248] = (byte)Core.RangeByte(value); }
+            set { Data[248] = (byte)Sys.Core.RangeByte(value); }
         }
 
         /// <summary>
@@ -108,9 +106,9 @@ namespace NORDELIX.DL.Device
             }
             set
             {
-                SetUInt16(252, Core.RangeWord((ushort)value.Year));
-                Data[254] = Core.RangeByte((byte)value.Month);
-                Data[255] = Core.RangeByte((byte)value.Day);
+                SetUInt16(252, Sys.Core.RangeWord((ushort)value.Year));
+                Data[254] = Sys.Core.RangeByte((byte)value.Month);
+                Data[255] = Sys.Core.RangeByte((byte)value.Day);
             }
         }
     }

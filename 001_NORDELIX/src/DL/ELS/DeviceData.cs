@@ -200,7 +200,7 @@ namespace NORDELIX.DL.ELS
             return false;
         }
 
-        public override bool ConvertToDeviceData(KfgFileParams prm, NORDELIX.DL.Device.Configurator configurator)
+        public override bool ConvertToDeviceData(KfgFileParams prm, NORDELIX.DL.Configurator configurator)
         {
             return false;
         }

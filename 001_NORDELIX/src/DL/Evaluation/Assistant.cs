@@ -8,7 +8,6 @@ using NORDELIX.Sys;
 using NORDELIX.DL.Evaluation.Channels;
 using NORDELIX.DL.Evaluation.Chart;
 
-using sc = NORDELIX.DL.Device.SettingsCode;
 
 namespace NORDELIX.DL.Evaluation
 {
@@ -391,11 +390,11 @@ namespace NORDELIX.DL.Evaluation
 		/// Only in overlay mode with a test sensor above 0, only that sensor's channel stays shown
 		/// and drawn on the left axis.
 		/// </summary>
-		public Protocol PrepareTestProtocol(Logger logger, Chapter chapter, MeasRecords measrecords)
+		public DORREVAN.Protocol PrepareTestProtocol(Logger logger, Chapter chapter, MeasRecords measrecords)
 		{
 			var overlayon = (chapter.ProtocolData != null) && 
 						   (chapter.ProtocolData.Variante != Variation.Auswertung);
-			var result = new Protocol(logger.Device, chapter.ProtocolData);
+			var result = new DORREVAN.Protocol(logger.Device, chapter.ProtocolData);
 			result.PrepareEvaluation(Channels, chapter.TimeRange, measrecords, 
 			                         logger.GetTestPhases(chapter.TimeRange), logger.Device.Specialization);
 			var ti = result == null ? 0 : result.TestSensor;

@@ -151,14 +151,14 @@ namespace NORDELIX.DL.Evaluation
 			}
 			return Text.Join(": ", Title, Text.Join(" - ", vfr, bis, true), true);
 		}
-		public pwm.TimeRange TimeRange 
+		public DL.TimeRange TimeRange 
 		{
 			get {
-				return new pwm.TimeRange()
+				return new DL.TimeRange()
 				{
 					From = From,
 					Until = Until,
-					Kind = ID.Equals(Evaluation.ID.AllDataID) ? pwm.TimeRangeKind.All : pwm.TimeRangeKind.Normal
+					Kind = ID.Equals(Evaluation.ID.AllDataID) ? TimeRangeKind.All : TimeRangeKind.Range
 				};
 			}
 		}
@@ -290,7 +290,7 @@ namespace NORDELIX.DL.Evaluation
 		public ID FindFreeID(Origin origin)
 		{
 			var result = new ID(){Number = 1, Origin = origin};
-			while (result.Number < Int32.MaxValue)
+			while (result.Number < int.MaxValue)
 			{
 				if (FindChapter(result) == null)
 				{

@@ -1,5 +1,4 @@
 using System;
-using NORDELIX.Resources;
 using Xamarin.Forms;
 
 namespace NORDELIX.DL.Evaluation

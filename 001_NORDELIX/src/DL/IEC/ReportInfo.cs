@@ -3,9 +3,6 @@ using System;
 using NORDELIX.Com;
 using NORDELIX.DL.Device;
 using NORDELIX.DL.IOUtils;
-using NORDELIX.DL.Record;
-using NORDELIX.Function;
-using NORDELIX.Util;
 using NORDELIX.Sys;
 
 namespace NORDELIX.DL.IEC {

@@ -5,6 +5,7 @@ using NORDELIX.DL.NORDELIX2;
 using NORDELIX.DL.NORDELIX3;
 
 using G = NORDELIX.DL.Globals;
+using static NORDELIX.DL.Globals;
 
 namespace NORDELIX.DL.IOUtils
 {
@@ -505,7 +506,7 @@ namespace NORDELIX.DL.IOUtils
         /// file content. The stream must already be open for any branch that reads. It returns the
         /// same FileVersion instance that it changes.
         /// </summary>
-        public FileVersion DetermineVersion(NORDELIX.DL.LoadSelectFuncs select = null)
+        public FileVersion DetermineVersion(NORDELIX.DL.IOUtils.LoadSelectFuncs select = null)
         {
             // Saved before Reset so that a 512-byte .cfg can keep a device class that was chosen
             // earlier.
@@ -623,7 +624,7 @@ namespace NORDELIX.DL.IOUtils
                 else if (Size == 512)
                 {
                     version.DevClass = devClass;
-                    if(version.DevClass == DeviceClass.NotAssigned)
+                    if(version.DevClass == DeviceClass.unknown)
                     {
                         // Asks the caller for the device class when none was kept, and falls back
                         // to NQ if no callback is given.

@@ -73,7 +73,7 @@ namespace NORDELIX.DL.IOUtils
             Main = 0;
             Sub = 0;
             Type = 0;
-            DevClass = NORDELIX.DL.Device.DeviceClass.unknown;
+            DevClass = NORDELIX.DL.DeviceClass.unknown;
             SelectedIndex = 0;
         }
 

@@ -1,7 +1,6 @@
 using System;
 
 using NORDELIX.Sys;
-using NORDELIX.Data;
 
 namespace NORDELIX.DL.LoRaWan
 {

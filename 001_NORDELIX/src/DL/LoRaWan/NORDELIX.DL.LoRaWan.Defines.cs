@@ -29,6 +29,33 @@ namespace NORDELIX.DL.LoRaWan
         cf_battype      = 0b0000_0000_0000_0001,
     }
 
+	/// <summary>
+	/// Value of DeviceConfiguration.FrequencyBand (the band flag); 1 is the other band.
+	/// </summary>
+	public enum Frequencyband
+	{
+		EU868       = 0,
+	}
+
+	/// <summary>
+	/// Value of DeviceConfiguration.Authorization (the lora_abp flag).
+	/// </summary>
+	public enum Authorization
+	{
+		OTAA        = 0,
+		ABP         = 1,
+	}
+
+	/// <summary>
+	/// Value of DeviceConfiguration.Radio_mmod. The values are chosen: nothing in the code shows
+	/// them.
+	/// </summary>
+	public enum Modulation
+	{
+		LoRa        = 0,
+		FSK         = 1,
+	}
+
 	[Flags]
 	public enum VariablesCtrlFlag : ushort
 	{

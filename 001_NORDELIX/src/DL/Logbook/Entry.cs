@@ -35,7 +35,7 @@ public class Entry
   }
   public EntryMode Mode
   { get
-    { if ((Flags & EntryFlags.used) > 0)
+    { if ((Flags & EntryFlags.Defined) > 0)
       { switch (Flags & EntryFlags.Mode)
         { case EntryFlags.StatusMode : return EntryMode.Status;
           case EntryFlags.TextMode   : return EntryMode.Text;

@@ -1,9 +1,7 @@
 using NORDELIX.DL;
-using NORDELIX.DL.Messages;
 using NORDELIX.DL.Parameterisation;
 using NORDELIX.DL.Specialization;
 using NORDELIX.Sys;
-using NORDELIX.Sys.Messages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -394,7 +392,7 @@ namespace NORDELIX.DL.N7
         /// </summary>
         public override bool IsVisibleForUser
         {
-            get { return NORDELIX.Soft.Parameterisation.Settings.Bootmode || this.Data.IsVisibleForCustomer; }
+            get { return DL.Settings.Bootmode || this.Data.IsVisibleForCustomer; }
         }
 
         //-------------------------------------------------------------------------------------------------------------------------------

@@ -1,5 +1,4 @@
 using NORDELIX.DL;
-using NORDELIX.DL.Messages;
 using NORDELIX.DL.Specialization;
 using System;
 

@@ -1154,7 +1154,7 @@ namespace NORDELIX.DL.N7
                     // The cast to sbyte cannot overflow here, because the range check above keeps
                     // the value within ±120. Negative corrections travel as two's complement, for
                     // example -7 becomes 0xF9.
-                    bytes[4] = Convert.ToByte((sbyte)dTime);
+                    bytes[4] = (byte)(sbyte)dTime;
                     bytes[5] = 0;
 
                     // The raw frame must go out in full before the command is confirmed. A short
@@ -1726,12 +1726,12 @@ namespace NORDELIX.DL.N7
                                     // at MaxValue means neither.
                                     if(versions[0] != uint.MaxValue && versions[1] != uint.MaxValue)
                                     {
-                                        storage.GPS.Insert(new DL.Storage.GlobalPosition() { Time = record_time, Latitude = versions[0], Longitude = versions[1] });
+                                        storage.GPS.Insert(new DL.GlobalPosition() { Time = record_time, Latitude = versions[0], Longitude = versions[1] });
                                         InsertGPS = true;
                                     }
                                     else if (versions[0] == uint.MaxValue && versions[1] != uint.MaxValue)
                                     {
-                                        storage.Stamps.Insert(new DL.Storage.Stamp() { Time = record_time, Data = versions[1] });
+                                        storage.Stamps.Insert(new DL.Stamp() { Time = record_time, Data = versions[1] });
                                         InsertStamp = true;
                                     }
 
@@ -1764,9 +1764,9 @@ namespace NORDELIX.DL.N7
                                     record.Time = record_time;
                                     record.RecState = MeasRecState.Valid;
                                     if (InsertGPS)
-                                        record.RecState |= DL.Storage.MeasRecState.GPS;
+                                        record.RecState |= DL.MeasRecState.GPS;
                                     if (InsertStamp)
-                                        record.RecState |= DL.Storage.MeasRecState.Stamp;
+                                        record.RecState |= DL.MeasRecState.Stamp;
                                     measdata.InsertDataRecord(record);
                                 }
                                 else
@@ -1842,7 +1842,7 @@ namespace NORDELIX.DL.N7
                                         // Bit 3 of the state marks a stamped record.
                                         if ((chunk.Data[1] & 4) > 0)
                                         {
-                                            record.RecState |= DL.Storage.MeasRecState.Stamp;
+                                            record.RecState |= DL.MeasRecState.Stamp;
                                         }
                                         measdata.InsertDataRecord(record);
                                         record_time = record.Time;

@@ -148,7 +148,7 @@ namespace NORDELIX.DL.NORDELIX2
                 if (data.TAnf.Ticks >= 0 && data.TAnf.Compare(dt9999) <= 0 &&
                     data.TEnde.Ticks >= 0 && data.TEnde.Compare(dt9999) <= 0)
                 {
-                    result.Origin = data.User ? Evaluation.Origin.User : Evaluation.Origin.Device;
+                    result.Origin = data.User ? Evaluation.Origin.Calculated : Evaluation.Origin.Device;
                     result.From = data.TAnf;
                     result.Until = data.TEnde;
 
@@ -200,7 +200,7 @@ namespace NORDELIX.DL.NORDELIX2
 
             // The result shows only whether the header was read. Later read failures do not change
             // it unless an exception or a cancel occurs.
-            Result result = new Result() { ErrorCode = ok ? ErrorCode.Ok : ErrorCode.Error };
+            Result result = new Result() { ErrorCode = ok ? ErrorCode.OK : ErrorCode.Error };
 
             GeneralLoggerConfig cfg = new GeneralLoggerConfig();
             GeneralProgParams prm = new GeneralProgParams();

@@ -29,10 +29,10 @@ public class Assistant
 		// Software and file info
 		var word7 = loggerdata.Software;
 		// Major, minor and build are clamped to a byte each, since the header stores single bytes.
-		word7.FileMainVersion = Core.RangeByte(logger.General.FileVersion.Major);
-		word7.FileSubVersion = Core.RangeByte(logger.General.FileVersion.Minor);
-		word7.FileType = Core.RangeByte(logger.General.FileVersion.Build);
-		word7.ProgVersion = Core.CreateVersion(logger.General.ProgVersion);
+		word7.FileMainVersion = Sys.Core.RangeByte(logger.General.FileVersion.Major);
+		word7.FileSubVersion = Sys.Core.RangeByte(logger.General.FileVersion.Minor);
+		word7.FileType = Sys.Core.RangeByte(logger.General.FileVersion.Build);
+		word7.ProgVersion = Sys.Core.CreateVersion(logger.General.ProgVersion);
 		word7.ProgSerialNumber = logger.General.ProgSerialNumber;
 		word7.SaveDate = logger.General.FileDate.DateTime;
 		word7.CommandBaud = logger.Control.CommandBaud;
@@ -56,15 +56,15 @@ public class Assistant
 		// Counts are truncated to 16 bits by the cast; more than 65535 channels would wrap.
 		fri2.ChannelCount = (ushort)evalsrc.Channels.Count;
 		fri2.RecordLength = (ushort)logger.Device.RecordLength;
-		fri2.DeviceChannelCount = (ushort)evalsrc.Channels.ChannelCount(Origin.Device);
-		fri2.SoftwareChannelCount = (ushort)evalsrc.Channels.ChannelCount(Origin.Calculated);
+		fri2.DeviceChannelCount = (ushort)evalsrc.Channels.ChannelCount(Evaluation.Origin.Device);
+		fri2.SoftwareChannelCount = (ushort)evalsrc.Channels.ChannelCount(Evaluation.Origin.Calculated);
 		fri2.RecordDataLength = (ushort)logger.Device.RecordDataLength;
 		// Records per block is how many whole records fit in 32764 bytes, e.g. a 40-byte record
 		// gives 819; a zero record length yields 0 instead of dividing by zero.
 		fri2.RecordsPerBlock = (ushort)((fri2.RecordLength > 0) ? (32764 / fri2.RecordLength) : 0);
 		loggerdata.Channels = fri2;
 		// evaluation info
-		Chapter evalChapter = evalsrc.Chapters.FindChapter(evalsrc.SelectedChapter) ?? evalsrc.Chapters.FindChapter(ID.AllDataID);
+		Evaluation.Chapter evalChapter = evalsrc.Chapters.FindChapter(evalsrc.SelectedChapter) ?? evalsrc.Chapters.FindChapter(ID.AllDataID);
 		var word9 = loggerdata.Evaluation;
 		word9.SelectedChapter = evalsrc.SelectedChapter;
 		word9.SelectedPage = evalsrc.SelectedPage;

@@ -225,8 +225,8 @@ public class ChartAnnotation : DeviceStruct
 		dest.SetShowAt(DisplayYAxis.Left2, (Ausgeblendet & 0x20) == 0);
 		dest.SetShowAt(DisplayYAxis.Right, (Ausgeblendet & 0x08) == 0);
 		dest.SetShowAt(DisplayYAxis.Right2, (Ausgeblendet & 0x04) == 0);
-		// Any stored value other than 1 maps back to ValuePositive.
-		dest.TimeRangeMode = (Extremwertbereich == 1) ? AnnotationTimeRangeMode.Complete : AnnotationTimeRangeMode.ValuePositive;
+		// Any stored value other than 1 maps back to Current.
+		dest.TimeRangeMode = (Extremwertbereich == 1) ? AnnotationTimeRangeMode.Complete : AnnotationTimeRangeMode.Current;
 		dest.Text[0] = Textzeile1;
 		dest.Text[1] = Textzeile2;
 		// Only text boxes already in dest are filled; none are added for stored slots.

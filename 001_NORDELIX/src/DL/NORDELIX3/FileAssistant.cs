@@ -101,7 +101,7 @@ namespace NORDELIX.DL.NORDELIX3
 
             res = new Result()
             {
-                ErrorCode = ret ? ErrorCode.OK : ErrorCode.NonSpecified
+                ErrorCode = ret ? ErrorCode.OK : ErrorCode.Error
             };
 
             id = 0;
@@ -151,7 +151,7 @@ namespace NORDELIX.DL.NORDELIX3
 
                                 store.Storages.Evaluation.InsertChannel(chn);
 
-                                if (chn.ID.Origin == Origin.Device)
+                                if (chn.ID.Origin == Evaluation.Origin.Device)
                                 {
                                     devchannels.Add(cnl);
                                     // First-file handling stays active only while more device
@@ -368,7 +368,7 @@ namespace NORDELIX.DL.NORDELIX3
                                 bld.ChannelID.Number = ill.Kanalnummer;
                                 // Channel numbers above the device channel count belong to
                                 // calculated channels.
-                                bld.ChannelID.Origin = ill.Kanalnummer > store.Logger.Device.ChannelCount ? Origin.Calculated : Origin.Device;
+                                bld.ChannelID.Origin = ill.Kanalnummer > store.Logger.Device.ChannelCount ? Evaluation.Origin.Calculated : Evaluation.Origin.Device;
                             }
 
                             break;
@@ -584,8 +584,8 @@ namespace NORDELIX.DL.NORDELIX3
             ch.ChannelCount = (UInt16)info.Channels.Count;
 
             ch.RecordLength = (UInt16)logger.Device.RecordLength;
-            ch.DeviceChannelCount = (ushort)info.Channels.ChannelCount(Origin.Device);
-            ch.SoftwareChannelCount = (ushort)info.Channels.ChannelCount(Origin.Calculated);
+            ch.DeviceChannelCount = (ushort)info.Channels.ChannelCount(Evaluation.Origin.Device);
+            ch.SoftwareChannelCount = (ushort)info.Channels.ChannelCount(Evaluation.Origin.Calculated);
             ch.RecordDataLength = (UInt16)logger.Device.RecordDataLength;
             // Records per block follow from a 32764-byte block; e.g. a record length of 100 gives
             // 327 records. A zero length yields 0 to avoid division by zero.

@@ -136,8 +136,8 @@ namespace NORDELIX.DL.NORDELIX3
         /// </summary>
         public DateTime BatteryDate
         {
-            get { return Core.OADateToDate(GetDouble(668)); }
-            set { SetDouble(668, Core.DateToOADate(value)); }
+            get { return Sys.Core.OADateToDate(GetDouble(668)); }
+            set { SetDouble(668, Sys.Core.DateToOADate(value)); }
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace NORDELIX.DL.NORDELIX3
         {
             get { return (int)Data[677]; }
             // Values are clamped to a byte range by RangeByte instead of wrapping on the cast.
-            set { Data[677] = Core.RangeByte(value); }
+            set { Data[677] = Sys.Core.RangeByte(value); }
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace NORDELIX.DL.NORDELIX3
         {
             get { return (int)GetUInt16(678); }
             // Values are clamped to a 16-bit range by RangeWord.
-            set { SetUInt16(678, Core.RangeWord(value)); }
+            set { SetUInt16(678, Sys.Core.RangeWord(value)); }
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace NORDELIX.DL.NORDELIX3
         public int LcdInfoLine
         {
             get { return (int)Data[680]; }
-            set { Data[680] = Core.RangeByte(value); }
+            set { Data[680] = Sys.Core.RangeByte(value); }
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace NORDELIX.DL.NORDELIX3
         public int BatteryCapacity
         {
             get { return (int)GetUInt16(694); }
-            set { SetUInt16(694, Core.RangeWord(value)); }
+            set { SetUInt16(694, Sys.Core.RangeWord(value)); }
         }
 
         /// <summary>
@@ -337,7 +337,7 @@ namespace NORDELIX.DL.NORDELIX3
         public int BatteryLimit
         {
             get { return (int)GetUInt16(724); }
-            set { SetUInt16(724, Core.RangeWord(value)); }
+            set { SetUInt16(724, Sys.Core.RangeWord(value)); }
         }
 
     }

@@ -103,7 +103,7 @@ namespace NORDELIX.DL.NORDELIX3
                 return new ID()
                 {
                     Number = GetInt32(400),
-                    Origin = Data[717] == 0 ? Evaluation.Origin.Device : Evaluation.Origin.Logger
+                    Origin = Data[717] == 0 ? Evaluation.Origin.Device : Evaluation.Origin.Calculated
                 }; }
             set { SetInt32(400, value.Number); Data[717] = (byte)(value.Origin == Evaluation.Origin.Device ? 0 : 1); }
         }

@@ -24,6 +24,6 @@ namespace NORDELIX.DL.NORDELIX3
         /// <summary>
         /// The battery date is an OLE Automation double in bytes 16..23.
         /// </summary>
-        public DateTime IeciModemBatteryDate { get { return Core.OADateToDate(GetDouble(16)); } set { SetDouble(16, Core.DateToOADate(value)); } }
+        public DateTime IeciModemBatteryDate { get { return Sys.Core.OADateToDate(GetDouble(16)); } set { SetDouble(16, Sys.Core.DateToOADate(value)); } }
     }
 }

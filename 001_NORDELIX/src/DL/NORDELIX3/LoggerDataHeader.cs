@@ -127,8 +127,8 @@ namespace NORDELIX.DL.NORDELIX3
         /// </summary>
         public DateTime ProdDate
         {
-            get { return Core.OADateToDate(GetDouble(8)); }
-            set { SetDouble(8, Core.DateToOADate(value)); }
+            get { return Sys.Core.OADateToDate(GetDouble(8)); }
+            set { SetDouble(8, Sys.Core.DateToOADate(value)); }
         }
 
         /// <summary>

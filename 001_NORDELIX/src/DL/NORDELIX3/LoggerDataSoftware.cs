@@ -48,7 +48,7 @@ namespace NORDELIX.DL.NORDELIX3
             // Reads four 16-bit fields at 4, 6, 8 and 10, so every version part must fit 0..65535;
             // the setter casts to ushort, so a Version with only two parts (Build and Revision -1)
             // is stored as 65535.
-            get { return Core.CreateVersion((int)GetUInt16(4), (int)GetUInt16(6), (int)GetUInt16(8), (int)GetUInt16(10)); }
+            get { return Sys.Core.CreateVersion((int)GetUInt16(4), (int)GetUInt16(6), (int)GetUInt16(8), (int)GetUInt16(10)); }
             set { SetUInt16(4, (ushort)value.Major); SetUInt16(6, (ushort)value.Minor); SetUInt16(8, (ushort)value.Build); SetUInt16(10, (ushort)value.Revision); }
         }
 
@@ -68,8 +68,8 @@ namespace NORDELIX.DL.NORDELIX3
         public DateTime SaveDate
         {
             // The date is kept as an OLE Automation double of 8 bytes at 56..63.
-            get { return Core.OADateToDate(GetDouble(56)); }
-            set { SetDouble(56, Core.DateToOADate(value)); }
+            get { return Sys.Core.OADateToDate(GetDouble(56)); }
+            set { SetDouble(56, Sys.Core.DateToOADate(value)); }
         }
 
         /// <summary>

@@ -34,8 +34,23 @@ namespace NORDELIX.DL.NORDELIX3
 		MeasValueType_Day         = 3000102, // Meas + DayTime
 		MeasValueType_Month       = 3000103, // Meas + MonthTime
 		MeasValueType_Second      = 3000104, // Milliseconds + Time
+
+		// Names used by FileAssistant for the two protocol parts and the data-block variant.
+		ProtocolData              = TestProtocolPart1,
+		ProtocolData2             = TestProtocolPart2,
+		MeasData                  = MeasValues,
 	}
 
+
+	/// <summary>
+	/// Software file type (LoggerDataSoftware.FileType): a file for the terminal display or a
+	/// telegram file. The values are chosen: nothing in the code shows them.
+	/// </summary>
+	public enum FileType : byte
+	{
+		Telegram    = 0,
+		Display     = 1,
+	}
 
 	// available from Device v2.x
 	public enum DeviceChannelType : byte

@@ -156,27 +156,27 @@ namespace NORDELIX.DL.NORDELIX3
     //! <summary>
     //! Zeit von
     //! </summary>
-    public NORDELIX.Sys.S104 From
+    public NORDELIX.DL.S104 From
     {
-      get => new NORDELIX.Sys.S104(GetInt64(404));
+      get => new NORDELIX.DL.S104(GetInt64(404));
       set => SetInt64(404, value.Ticks);
     }
 
     //! <summary>
     //! Zeit bis
     //! </summary>
-    public NORDELIX.Sys.S104 Until
+    public NORDELIX.DL.S104 Until
     {
-      get => new NORDELIX.Sys.S104(GetInt64(412));
+      get => new NORDELIX.DL.S104(GetInt64(412));
       set => SetInt64(412, value.Ticks);
     }
 
     //! <summary>
     //! Intervall
     //! </summary>
-    public NORDELIX.Sys.Interval Interval
+    public NORDELIX.DL.Interval Interval
     {
-      get => new NORDELIX.Sys.Interval(GetInt64(420));
+      get => new NORDELIX.DL.Interval(GetInt64(420));
       set => SetInt64(420, value.Ticks);
     }
 
@@ -350,8 +350,8 @@ namespace NORDELIX.DL.NORDELIX3
       }
       else
       {
-        chapter.DisplayRanges.From = new NORDELIX.Sys.S104(XAxisFrom);
-        chapter.DisplayRanges.Until = new NORDELIX.Sys.S104(XAxisUntil);
+        chapter.DisplayRanges.From = new NORDELIX.DL.S104(XAxisFrom);
+        chapter.DisplayRanges.Until = new NORDELIX.DL.S104(XAxisUntil);
 
         chapter.DisplayRanges.UpdateValueRange(DL.Evaluation.DisplayYAxis.Left,
           GetYAxisStart(ChartAxis.Left1), GetYAxisEnd(ChartAxis.Left1));
@@ -1407,10 +1407,10 @@ namespace NORDELIX.DL.NORDELIX3
     }
 
 
-    public NORDELIX.Sys.S104 Time
+    public NORDELIX.DL.S104 Time
     {
       // The time is kept in the device's 6-byte form at offset 0.
-      get => new NORDELIX.Sys.S104() { NBytes = GetNTime(0) };
+      get => new NORDELIX.DL.S104() { NBytes = GetNTime(0) };
       set => SetNTime(0, value.NBytes);
     }
 
@@ -1433,10 +1433,10 @@ namespace NORDELIX.DL.NORDELIX3
       set => SetInt32(14, value);
     }
 
-    public NORDELIX.Sys.GlobalPosition Position
+    public NORDELIX.DL.GlobalPosition Position
     {
       // A new position is built on every read, so changing it does not touch this record.
-      get => new NORDELIX.Sys.GlobalPosition()
+      get => new NORDELIX.DL.GlobalPosition()
       {
         Time = Time,
         Latitude = Latitude,

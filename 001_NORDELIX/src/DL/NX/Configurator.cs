@@ -34,7 +34,7 @@ namespace NORDELIX.DL.NX
         public Intervals IntervalsOnline;
 
         /// <summary>Configuration for IEC60870 (NORDELIX-IV only)</summary>
-        public IEC IEC;
+        public Specialization.IEC IEC;
 
         /// <summary>Configuration for GW321 (NORDELIX-IV only)</summary>
         public GW321 GW321;
@@ -204,7 +204,7 @@ namespace NORDELIX.DL.NX
         /// </summary>
         /// <param name="device">Reference datalogger device</param>
         /// <returns>List of available and changed configuration items</returns>
-        public override List<Info> GetChanges(Datalogger device)
+        public override List<Info> GetChanges(DL.Device.Datalogger device)
         {
             List<Info> Infos = Compare(device);
             List<Info> Changes = new List<Info>();
@@ -1193,7 +1193,7 @@ namespace NORDELIX.DL.NX
         {
             // Both specializations are built from the same Extension. UpdateSpecializations writes
             // back only the one matching Extension.Version.
-            IEC = new IEC(DevClass, new DeviceStruct(Extension));
+            IEC = new Specialization.IEC(DevClass, new DeviceStruct(Extension));
             IEC.Variante = Variation.IEC;
 
             GW321 = new GW321(DevClass, new DeviceStruct(Extension));

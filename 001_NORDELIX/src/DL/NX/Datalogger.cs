@@ -56,7 +56,7 @@ namespace NORDELIX.DL.NX
             get { return Module.ExtVars; }
         }
 
-        public Datalogger(NORDELIX.Com.Control AControl)
+        public Datalogger(DL.Control AControl)
             : base(AControl)
         {
             Module = new DeviceData();
@@ -479,7 +479,7 @@ namespace NORDELIX.DL.NX
                 S104 r = new S104(0) { NBytes = Variables.DataFrom };
                 // Data-range times get the shared measurement offset added. Start and device time
                 // below do not.
-                r.Ticks += NORDELIX.DL.NX.Common.MeasTimeOffset;
+                r.Ticks += Common.MeasTimeOffset;
                 return r;
             }
         }
@@ -489,7 +489,7 @@ namespace NORDELIX.DL.NX
             get
             {
                 S104 r = new S104(0) { NBytes = Variables.DataUntil };
-                r.Ticks += NORDELIX.DL.NX.Common.MeasTimeOffset;
+                r.Ticks += Common.MeasTimeOffset;
                 return r;
             }
         }
@@ -1240,7 +1240,7 @@ namespace NORDELIX.DL.NX
                     bcmd[3] = 0x21; //Synchronization of time between 5 and 120 seconds
                     // The signed delta is cast to sbyte and then converted to byte. This byte
                     // carries the correction sent to the device.
-                    bcmd[4] = Convert.ToByte((sbyte)delta);
+                    bcmd[4] = (byte)(sbyte)delta;
                     bcmd[5] = 0;
                     // The parameter block is sent raw first, and then the command sequence goes
                     // through SendCommand. Both steps must succeed for the sync to count as done.
@@ -1323,7 +1323,7 @@ namespace NORDELIX.DL.NX
                     if (ch.SensorType == SensorType.Impulse)
                     {
                         bi = new BuildInfo();
-                        bi.Source = NORDELIX.DL.MeasData.MeasValSource.Device;
+                        bi.Source = NORDELIX.DL.MeasValSource.Device;
                         bi.Fill(ch, false, Configuration.Interval2);
                         // Startindex is set only for values that occupy bytes. An inactive value
                         // adds 0 to index and keeps the default start.
@@ -1334,7 +1334,7 @@ namespace NORDELIX.DL.NX
                         index += bi.ByteLen;
                         res.Add(bi);
                         bi = new BuildInfo();
-                        bi.Source = NORDELIX.DL.MeasData.MeasValSource.Device;
+                        bi.Source = NORDELIX.DL.MeasValSource.Device;
                         bi.Fill(ch, true, Configuration.Interval2);
                         if (bi.ByteLen > 0)
                         {
@@ -1346,7 +1346,7 @@ namespace NORDELIX.DL.NX
                     else
                     {
                         bi = new BuildInfo();
-                        bi.Source = NORDELIX.DL.MeasData.MeasValSource.Device;
+                        bi.Source = NORDELIX.DL.MeasValSource.Device;
                         bi.Fill(ch, false, Configuration.Interval2);
                         if (bi.ByteLen > 0)
                         {
@@ -1363,7 +1363,7 @@ namespace NORDELIX.DL.NX
         public NORDELIX.DL.MeasData.BuildInfo CreateMeasValBuildInfo(DeviceChannel AChannel, bool second)
         {
             NORDELIX.DL.MeasData.BuildInfo bi = new NORDELIX.DL.MeasData.BuildInfo();
-            bi.Source = NORDELIX.DL.MeasData.MeasValSource.Device;
+            bi.Source = NORDELIX.DL.MeasValSource.Device;
             if (AChannel.SensorType == SensorType.Impulse)
             {
                 if (second) //Durchfluss
@@ -1868,7 +1868,7 @@ namespace NORDELIX.DL.NX
                                         {
                                             drec.Time = oldtime;
                                             drec.Time.Ticks += 1;
-                                            drec.RecState = NORDELIX.DL.MeasData.MeasRecState.Empty;
+                                            drec.RecState = NORDELIX.DL.MeasRecState.Empty;
                                             drec.DataIsEmpty = true;
                                             measdata.InsertDataRecord(drec);
                                         }
@@ -1881,10 +1881,10 @@ namespace NORDELIX.DL.NX
                             else
                             {
                                 drec.Time = oldtime;
-                                drec.RecState = NORDELIX.DL.MeasData.MeasRecState.Valid;
+                                drec.RecState = NORDELIX.DL.MeasRecState.Valid;
                                 if (timestamp)
                                 {
-                                    drec.RecState |= NORDELIX.DL.MeasData.MeasRecState.Stamp;
+                                    drec.RecState |= NORDELIX.DL.MeasRecState.Stamp;
                                 }
                                 timestamp = false;
                                 // The first byte of a data record was already read as the marker,
@@ -1923,7 +1923,7 @@ namespace NORDELIX.DL.NX
                                 index = 0;
                                 for (int i = 0; i < reccount; i++)
                                 {
-                                    drec.RecState = NORDELIX.DL.MeasData.MeasRecState.Valid;
+                                    drec.RecState = NORDELIX.DL.MeasRecState.Valid;
                                     Array.Copy(block, index, tbytes, 0, 6);
                                     drec.Time.NBytes = tbytes;
                                     // Each record starts with 6 time bytes and 2 more bytes, which
@@ -1933,7 +1933,7 @@ namespace NORDELIX.DL.NX
                                     index += reclen;
                                     if (drec.DataIsEmpty)
                                     {
-                                        drec.RecState = NORDELIX.DL.MeasData.MeasRecState.Empty;
+                                        drec.RecState = NORDELIX.DL.MeasRecState.Empty;
                                     }
 
                                     if (recindex < len)
@@ -2094,11 +2094,11 @@ namespace NORDELIX.DL.NX
                                 if ((bt1 & 0x02) > 0 && drec.Time.Ticks >= 0)
                                 {
                                     drec.Time.Ticks += 1;
-                                    drec.RecState = NORDELIX.DL.MeasData.MeasRecState.Empty;
+                                    drec.RecState = NORDELIX.DL.MeasRecState.Empty;
                                     drec.DataIsEmpty = true;
                                     measdata.InsertDataRecord(drec);
                                 }
-                                drec.RecState = NORDELIX.DL.MeasData.MeasRecState.Valid;
+                                drec.RecState = NORDELIX.DL.MeasRecState.Valid;
                                 Array.Copy(data.Data, 2, tbytes, 0, 6);
                                 drec.Time.NBytes = tbytes;
                                 Array.Copy(data.Data, 8, drec.Data, 0, reclen);
@@ -2421,7 +2421,7 @@ namespace NORDELIX.DL.NX
                                         {
                                             drec.Time = timeold;
                                             drec.Time.Ticks += 1;
-                                            drec.RecState = NORDELIX.DL.MeasData.MeasRecState.Empty;
+                                            drec.RecState = NORDELIX.DL.MeasRecState.Empty;
                                             drec.DataIsEmpty = true;
                                             measdata.InsertDataRecord(drec);
                                         }
@@ -2439,10 +2439,10 @@ namespace NORDELIX.DL.NX
                             if (nodata)
                             {
                                 drec.Time = timeold;
-                                drec.RecState = NORDELIX.DL.MeasData.MeasRecState.Valid;
+                                drec.RecState = NORDELIX.DL.MeasRecState.Valid;
                                 if (timestamp)
                                 {
-                                    drec.RecState |= NORDELIX.DL.MeasData.MeasRecState.Stamp;
+                                    drec.RecState |= NORDELIX.DL.MeasRecState.Stamp;
                                 }
                                 timestamp = false;
 
@@ -2481,7 +2481,7 @@ namespace NORDELIX.DL.NX
                                     {
                                         drec.Time = timeold;
                                         drec.Time.Ticks += 1;
-                                        drec.RecState = NORDELIX.DL.MeasData.MeasRecState.Empty;
+                                        drec.RecState = NORDELIX.DL.MeasRecState.Empty;
                                         drec.DataIsEmpty = true;
                                         measdata.InsertDataRecord(drec);
                                     }
@@ -2492,10 +2492,10 @@ namespace NORDELIX.DL.NX
                                     // In this layout a record counts as empty when all its data
                                     // bytes are empty. Otherwise the state is reset to 0 before
                                     // the timestamp bit is added.
-                                    drec.RecState = drec.DataIsEmpty ? NORDELIX.DL.MeasData.MeasRecState.Empty : 0x00;
+                                    drec.RecState = drec.DataIsEmpty ? NORDELIX.DL.MeasRecState.Empty : 0x00;
                                     if ((b1 & 0x04) > 0)
                                     {
-                                        drec.RecState |= NORDELIX.DL.MeasData.MeasRecState.Stamp;
+                                        drec.RecState |= NORDELIX.DL.MeasRecState.Stamp;
                                     }
                                     measdata.InsertDataRecord(drec);
                                     timeold = drec.Time;

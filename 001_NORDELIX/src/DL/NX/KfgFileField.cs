@@ -101,7 +101,7 @@ public class KfgFileField : DL.KfgFileField
                 blockindex = 14;
                 Array.Copy(prm.Data, blockindex, Module.Header.Data, 0, Module.Header.Size); blockindex = 89;
                 Array.Copy(prm.Data, blockindex, Module.SCR.Data, 0, Module.SCR.Size);
-                DevClass = Module.Header.IsN6() ? DeviceClass.N6 : DeviceClass.NX;
+                DevClass = Module.Header.IsN6() ? DeviceClass.N6 : DeviceClass.N5;
             } //if
             if (prm.Version == KfgFileVersion.N6IM)
             {

@@ -10,6 +10,9 @@ public enum ID
 	SCR = 5,				// Schaltrechte
 	SysCfg = 6,				// SetValues
 	Variables = 7,			// Variablenbildschirm
-	HeadLines = 8			// spezielle Messkopfzeilen
+	HeadLines = 8,			// spezielle Messkopfzeilen
+	Main = 9,				// the one parameter block of a small device (iSens)
+	Undefined = -1,			// no block assigned
+	CoreParams = Configuration	// the core parameters of a configuration file: the general channel settings
 }
 }

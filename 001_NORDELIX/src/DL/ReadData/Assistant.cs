@@ -311,7 +311,7 @@ namespace NORDELIX.DL.ReadData
 					chk += bval[i];
 				}
 
-				if (Params.TimeRange.Kind == RangeKind.SU)
+				if (Params.TimeRange.Kind == TimeRangeKind.Range)
 				{
 					t4 = Params.TimeRange.Until.Ticks - Params.TimeOffset;
 					if (t4 < 0) { t4 = 0; }
@@ -1063,7 +1063,7 @@ namespace NORDELIX.DL.ReadData
 			{
 				// This applies only to ranges with an explicit end. Records after Until stop the
 				// transfer.
-				return (Params.TimeRange.Kind == RangeKind.SU) && (CurrRecTime > Params.TimeRange.Until);
+				return (Params.TimeRange.Kind == TimeRangeKind.Range) && (CurrRecTime > Params.TimeRange.Until);
 			}
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NORDELIX.Sys;
-using NORDELIX.Ser;
 using NORDELIX.DL.Specialization;
 
 namespace NORDELIX.DL.ReadData

@@ -1,10 +1,8 @@
 using NORDELIX.DL;
 using NORDELIX.DL.iModem;
-using NORDELIX.Presentation;
 using NORDELIX.Sys;
 using System;
 using System.Collections.Generic;
-using static NORDELIX.Presentation.AppGui;
 
 namespace NORDELIX.DL.iModem
 	{

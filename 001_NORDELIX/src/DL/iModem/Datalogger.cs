@@ -388,7 +388,7 @@ namespace NORDELIX.DL.iModem
 			{
 			data = base.FillTemplate(data);
 			var head = data.Header;
-			head.BootClass = Boot.DeviceBootClass.iM_G2;
+			head.BootClass = DL.Boot.DeviceBootClass.iM_G2;
 			head.Polynomial = SCR.Polynomial;
 			head.Preset = SCR.Preset;
 			head.Variant = 1;

@@ -1,6 +1,4 @@
-using NORDELIX.Presentation;
 using NORDELIX.Sys;
-using static NORDELIX.Presentation.AppGui;
 
 namespace NORDELIX.DL.iModem
 	{

@@ -51,8 +51,8 @@ namespace NORDELIX.DORREVAN.Base
         public DateTime Datum
         {
             // Only the calendar day is kept; the time of day is dropped in both directions.
-            get => Core.EncodeDate(datum.Year, datum.Month, datum.Day);
-            set => datum = Core.EncodeDate(value.Year, value.Month, value.Day);
+            get => Sys.Core.EncodeDate(datum.Year, datum.Month, datum.Day);
+            set => datum = Sys.Core.EncodeDate(value.Year, value.Month, value.Day);
         }
 
         public void Reset()
@@ -60,7 +60,7 @@ namespace NORDELIX.DORREVAN.Base
             Typ = TestType.None;
             Vorschrift = -1;
             Pruefart = 0;
-            Datum = Core.NullTime;
+            Datum = Sys.Core.NullTime;
             Messung.Reset();
             GPS.Reset();
 
@@ -186,7 +186,7 @@ namespace NORDELIX.DORREVAN.Base
                     bwrt.Write((byte[])blob.Data, 0, (int)blob.Size);
                 }
 
-                return new DataStruct(ms.ToArray());
+                return new DataStruct(ms.ToArray(), false);
             }
             set
             {

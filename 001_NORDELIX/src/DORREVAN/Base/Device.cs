@@ -28,8 +28,8 @@ namespace NORDELIX.DORREVAN.Base
 
         public bool PhasenVorhanden => (Phasen != null) && (Phasen.Count > 0);
         public bool MesswerteVorhanden => (Messdaten != null) && (Messdaten.Count > 0);
-        public DateTime Messwertanfang => MesswerteVorhanden ? Messdaten[0].Time.DateTime : Core.NullTime;
-        public DateTime Messwertende => MesswerteVorhanden ? Messdaten[Messdaten.Count - 1].Time.DateTime : Core.NullTime;
+        public DateTime Messwertanfang => MesswerteVorhanden ? Messdaten[0].Time.DateTime : Sys.Core.NullTime;
+        public DateTime Messwertende => MesswerteVorhanden ? Messdaten[Messdaten.Count - 1].Time.DateTime : Sys.Core.NullTime;
 
         public List<S104> HoleMessdatenmarken()
         {

@@ -14,7 +14,7 @@ namespace NORDELIX.DORREVAN.Base
     {
         protected Data data;
         protected Device device;
-        public Pages.Pages Pages;
+        public DORREVAN.Pages.Pages Pages;
 
         public List<Section> Abschnitte;
         public List<TestHint> Hinweise;
@@ -50,7 +50,7 @@ namespace NORDELIX.DORREVAN.Base
         {
             this.data = data;
             this.device = device;
-            this.Pages = new Pages.Pages();
+            this.Pages = new DORREVAN.Pages.Pages();
             Abschnitte = new List<Section>();
             // One Section wraps each entry of data.Abschnittdaten. ValidiereLeitungsdaten later
             // rebuilds this list, so its entries are not kept across a revalidation.
@@ -98,11 +98,11 @@ namespace NORDELIX.DORREVAN.Base
         /// </summary>
         public DateTime TextZuDatum(string text) { return !DateTime.TryParse(text, out var date) ? new DateTime(1899, 1, 30) : date; }
 
-        public double PositiveFloat(double val) { return Core.IsValid(val) ? Math.Max(val, 0) : 0; }
+        public double PositiveFloat(double val) { return Sys.Core.IsValid(val) ? Math.Max(val, 0) : 0; }
 
         public double BildeDifferenz(double minuend, double subtrahend, double def, out bool changed)
         {
-            var a = Core.Subtract(minuend, subtrahend, def);
+            var a = Sys.Core.Subtract(minuend, subtrahend, def);
             // changed is true when the result differs from the default def, meaning the
             // subtraction produced its own value.
             changed = def.CompareTo(a) != 0;
@@ -537,12 +537,12 @@ namespace NORDELIX.DORREVAN.Base
                         case PFCT.Visible: args.StateVal = this.Pages.Contains(args.ID); return;
                         case PFCT.Editable: args.StateVal = true; return;
                         case PFCT.Title: args.TextVal = Localization.Text(IDS.Pruefvorschrift, true, ""); return;
-                        case PFCT.Detail: norm = Core.Norminfo(data.Vorschrift); args.TextVal = norm.Titel; return;
+                        case PFCT.Detail: norm = DORREVAN.Core.Norminfo(data.Vorschrift); args.TextVal = norm.Titel; return;
                         case PFCT.Get: args.IntVal = data.Vorschrift; return;
                         // Choosing a standard also sets the test type from the norm info, and the
                         // stored ID is the one the norm info returns, not necessarily the value
                         // passed in.
-                        case PFCT.Set: norm = Core.Norminfo(args.IntVal); data.Vorschrift = norm.ID; data.Typ = norm.Typ; return;
+                        case PFCT.Set: norm = DORREVAN.Core.Norminfo(args.IntVal); data.Vorschrift = norm.ID; data.Typ = norm.Typ; return;
                         // The order matters. Sections are validated and time marks found before
                         // the test defaults are updated, and the pages are rebuilt before the
                         // hints are evaluated.

@@ -65,7 +65,7 @@ namespace NORDELIX.DORREVAN.Base
                             bwrt.Write(z.Zulaessig);
                         }
                     }
-                    return new DataStruct(ms.ToArray());
+                    return new DataStruct(ms.ToArray(), false);
                 }
             }
             set

@@ -52,7 +52,7 @@ namespace NORDELIX.DORREVAN.Base
                         writer.Write((byte)(Enabled ? 1 : 0));
                         writer.Write(Number);
                     }
-                    return new DataStruct(ms.ToArray());
+                    return new DataStruct(ms.ToArray(), false);
                 }
             }
             set

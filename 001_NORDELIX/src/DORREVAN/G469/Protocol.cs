@@ -6,10 +6,6 @@ using NORDELIX.DL.NORDELIX3;
 using NORDELIX.DL.Specialization;
 using NORDELIX.Params;
 using NORDELIX.DORREVAN.Base;
-using static NORDELIX.DL.TestClass;
-using static NORDELIX.DORREVAN.Base.Localization;
-using static NORDELIX.Sys.Diag;
-using static NORDELIX.Sys.DT;
 using static NORDELIX.Sys.Text;
 using Variation = NORDELIX.DORREVAN.Base.Variation;
 

@@ -2,9 +2,6 @@ using System;
 
 using NORDELIX.DORREVAN.Base;
 using NORDELIX.Params;
-using NORDELIX.Forms.Controls;
-using NORDELIX.Forms;
-using NORDELIX.SYS;
 
 namespace NORDELIX.DORREVAN.GE101
 {

@@ -25,7 +25,7 @@ namespace NORDELIX.DORREVAN.GE101
 		const int _iDP = 2; //        DL 331 für mittleren Prüfdruck
 							//        DL 332 für hohen Prüfdruck
 
-		public Protocol(Data data, Device device)
+		public Protocol(Base.Data data, Device device)
 		  : base(data, device)
 		{
 		}

@@ -128,10 +128,10 @@ public override void ConvertFrom(SectionRLBK4 pipe)
 {
 Benutzt = ( pipe.Optionen & 0x0080 ) > 0;
 ManuelleVolumeneingabe = ( pipe.Optionen & 0x0100 ) > 0;
-Laenge = Sys.Core.LongwordToDouble( pipe.Wert1 );
-Aussendurchmesser = Sys.Core.LongwordToDouble( pipe.Wert2 );
-SDR = Sys.Core.LongwordToDouble( pipe.Wert3 );
-Volumen = Sys.Core.LongwordToDouble( pipe.Wert5 );
+Laenge = Core.LongwordToDouble( pipe.Wert1 );
+Aussendurchmesser = Core.LongwordToDouble( pipe.Wert2 );
+SDR = Core.LongwordToDouble( pipe.Wert3 );
+Volumen = Core.LongwordToDouble( pipe.Wert5 );
 }
 
 
@@ -142,10 +142,10 @@ pipe.Optionen = 0;
 if( Benutzt ) pipe.Optionen |= 0x0080;   // GE101.LEITUNG_AKTIV
 if( ManuelleVolumeneingabe ) pipe.Optionen |= 0x0100;   // GE101.EXT_VOLUMEN_EINGABE
 
-pipe.Wert1 = Sys.Core.DoubleToLongword( Laenge );
-pipe.Wert2 = Sys.Core.DoubleToLongword( Aussendurchmesser );
-pipe.Wert3 = Sys.Core.DoubleToLongword( SDR );
-pipe.Wert5 = Sys.Core.DoubleToLongword( Volumen );
+pipe.Wert1 = Core.DoubleToLongword( Laenge );
+pipe.Wert2 = Core.DoubleToLongword( Aussendurchmesser );
+pipe.Wert3 = Core.DoubleToLongword( SDR );
+pipe.Wert5 = Core.DoubleToLongword( Volumen );
 }
 
 
@@ -231,7 +231,7 @@ args.StateVal = true;
 break;
 
 case Params.PFCT.Title:
-args.TextVal = Localization.Text<IDS>( IDS.Laenge );
+args.TextVal = Localization.Text( IDS.Laenge );
 break;   // eingebaute Länge
 
 case Params.PFCT.Detail:
@@ -282,7 +282,7 @@ args.StateVal = true;
 break;
 
 case Params.PFCT.Title:
-args.TextVal = Localization.Text<IDS>( IDS.Aussendurchmesser );
+args.TextVal = Localization.Text( IDS.Aussendurchmesser );
 break;
 
 case Params.PFCT.Detail:
@@ -339,7 +339,7 @@ args.StateVal = true;
 break;    // editable
 
 case Params.PFCT.Title:
-args.TextVal = Localization.Text<IDS>( IDS.SDR );
+args.TextVal = Localization.Text( IDS.SDR );
 break;
 
 case Params.PFCT.Detail:
@@ -395,7 +395,7 @@ args.StateVal = ManuelleVolumeneingabe;
 break;   // pipe.Volumen of selected GE section
 
 case Params.PFCT.Title:
-args.TextVal = Localization.Text<IDS>( IDS.Volumen );
+args.TextVal = Localization.Text( IDS.Volumen );
 break;   // pipe.Volumen of selected GE section
 
 case Params.PFCT.Detail:
@@ -445,7 +445,7 @@ args.StateVal = true;
 break;   // pipe.ManuelleVolumeneingabe
 
 case Params.PFCT.Title:
-args.TextVal = Localization.Text<IDS>( IDS.Berechnet );
+args.TextVal = Localization.Text( IDS.Berechnet );
 break;   // pipe.ManuelleVolumeneingabe
 
 case Params.PFCT.Get:

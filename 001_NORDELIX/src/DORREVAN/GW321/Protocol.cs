@@ -3,9 +3,6 @@ using System;
 using NORDELIX.DORREVAN.Base;
 using NORDELIX.Params;
 using NORDELIX.DL.NORDELIX3;
-using NORDELIX.Forms.Controls;
-using NORDELIX.Forms;
-using NORDELIX.SYS;
 
 namespace NORDELIX.DORREVAN.GW321
 {

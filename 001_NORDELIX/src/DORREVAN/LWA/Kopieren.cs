@@ -1,7 +1,5 @@
 using NORDELIX.Sys;
-using NORDELIX.DDS;
 using NORDELIX.DL;
-using NORDELIX.DL.DEP;
 using NORDELIX.Params;
 
 namespace NORDELIX.DORREVAN.LWA
@@ -31,7 +29,7 @@ namespace NORDELIX.DORREVAN.LWA
         /// <summary>
         /// Codes with no text return def unchanged.
         /// </summary>
-        public static string Text(int pruefart, string def)
+        public static string Text(int pruefart, string def = "")
         {
             switch (pruefart)
             {
@@ -64,7 +62,7 @@ namespace NORDELIX.DORREVAN.LWA
             return pruefart;
         }
 
-        public static string Text(int pruefart, string def)
+        public static string Text(int pruefart, string def = "")
         {
             switch (pruefart)
             {
@@ -114,7 +112,7 @@ namespace NORDELIX.DORREVAN.LWA
         /// <summary>
         /// Unknown codes return def, and callers rely on this for out-of-range values.
         /// </summary>
-        public static string Text(int index, string def)
+        public static string Text(int index, string def = "")
         {
             switch (index)
             {
@@ -140,7 +138,7 @@ namespace NORDELIX.DORREVAN.LWA
         public const int Kabelkanal = 3;
         public const int MaxIndex = (int)Kabelkanal;
 
-        public static string Text(int index, string def)
+        public static string Text(int index, string def = "")
         {
             switch (index)
             {
@@ -164,7 +162,7 @@ namespace NORDELIX.DORREVAN.LWA
         public const int Maulprofil = 2;
         public const int MaxIndex = (int)Maulprofil;
 
-        public static string Text(int index, string def)
+        public static string Text(int index, string def = "")
         {
             switch (index)
             {
@@ -186,7 +184,7 @@ namespace NORDELIX.DORREVAN.LWA
         public const int GegenFliessrichtung = 1;
         public const int MaxIndex = (int)GegenFliessrichtung;
 
-        public static string Text(int index, string def)
+        public static string Text(int index, string def = "")
         {
             switch (index)
             {

@@ -1,7 +1,6 @@
 using System;
 
 using NORDELIX.Params;
-using NORDELIX.DORREVAN.ExtendenRain;
 
 namespace NORDELIX.DORREVAN.LWA
 {

@@ -1,7 +1,6 @@
 using System;
 using NORDELIX.Sys;
 using NORDELIX.DL;
-using NORDELIX.DL.DEP;
 using NORDELIX.DL.Specialization;
 using NORDELIX.DL.NORDELIX3;
 using NORDELIX.Params;
@@ -247,8 +246,8 @@ namespace NORDELIX.DORREVAN.Pipe
             {
                 // Shows "-" for a length or diameter that is not positive, for example "12 m / Ø
                 // 300 mm" or "- / Ø 300 mm".
-                string slaenge = Core.IsPositiveFloat(Laenge, false) ? Text.FloatToStr(Laenge, -1, "") + " m" : "-";
-                string sdurchmesser = Core.IsPositiveFloat(Durchmesser, false) ? "Ø " + Text.FloatToStr(Durchmesser, -1, "") + " mm" : "-";
+                string slaenge = Sys.Core.IsPositiveFloat(Laenge, false) ? Text.FloatToStr(Laenge, -1, "") + " m" : "-";
+                string sdurchmesser = Sys.Core.IsPositiveFloat(Durchmesser, false) ? "Ø " + Text.FloatToStr(Durchmesser, -1, "") + " mm" : "-";
                 return slaenge + " / " + sdurchmesser;
             }
         }
@@ -298,10 +297,10 @@ namespace NORDELIX.DORREVAN.Pipe
             Oberflaeche = Double.NaN;
             try
             {
-                double dlaenge = Core.IsPositiveFloat(Laenge, true) ? Laenge : 0;
+                double dlaenge = Sys.Core.IsPositiveFloat(Laenge, true) ? Laenge : 0;
                 // The diameter is in millimetres and is converted to metres; a missing value
                 // counts as 0 and gives an area of 0 rather than NaN.
-                double ddurchmesser = Core.IsPositiveFloat(Durchmesser, true) ? Durchmesser / 1000.0 : 0;
+                double ddurchmesser = Sys.Core.IsPositiveFloat(Durchmesser, true) ? Durchmesser / 1000.0 : 0;
                 // Wall area = π·d·L; for example d = 300 mm and L = 10 m give about 9.42 m².
                 Oberflaeche = dlaenge * ddurchmesser * Math.PI;
             }
@@ -315,8 +314,8 @@ namespace NORDELIX.DORREVAN.Pipe
             Volumen = Double.NaN;
             try
             {
-                double dlaenge = Core.IsPositiveFloat(Laenge, true) ? Laenge : 0;
-                double ddurchmesser = Core.IsPositiveFloat(Durchmesser, true) ? Durchmesser / 1000.0 : 0;
+                double dlaenge = Sys.Core.IsPositiveFloat(Laenge, true) ? Laenge : 0;
+                double ddurchmesser = Sys.Core.IsPositiveFloat(Durchmesser, true) ? Durchmesser / 1000.0 : 0;
                 // Volume = π/4·d²·L; for example d = 300 mm and L = 10 m give about 0.707 m³.
                 Volumen = Math.PI / 4.0 * ddurchmesser * ddurchmesser * dlaenge;
             }

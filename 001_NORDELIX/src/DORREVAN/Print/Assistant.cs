@@ -8,6 +8,8 @@ using NORDELIX.DORREVAN.Base;
 
 namespace NORDELIX.DORREVAN.Print
 {
+    using Protocol = NORDELIX.DORREVAN.Base.Protocol;
+
     public class Assistant
     {
         public const string PlaceholderDate = "_____._____";
@@ -96,7 +98,7 @@ namespace NORDELIX.DORREVAN.Print
                 //Format für Digits
                 string format = Text.FloatFormat(protocol.GetDigits(id));
                 double dValue = protocol.GetRangeStart(id);
-                detail = (positiveonly) ? (Core.IsPositiveFloat(dValue, true) ? dValue.ToString(format) : "") : ((Core.IsValid(dValue)) ? dValue.ToString(format) : "");
+                detail = (positiveonly) ? (Sys.Core.IsPositiveFloat(dValue, true) ? dValue.ToString(format) : "") : ((Sys.Core.IsValid(dValue)) ? dValue.ToString(format) : "");
             }
             return ValidateFloatDetail(protocol, id, detail);
         }
@@ -108,7 +110,7 @@ namespace NORDELIX.DORREVAN.Print
                 //Format für Digits
                 string format = Text.FloatFormat(protocol.GetDigits(id));
                 double dValue = protocol.GetRangeEnd(id);
-                detail = (positiveonly) ? (Core.IsPositiveFloat(dValue, true) ? dValue.ToString(format) : "") : ((Core.IsValid(dValue)) ? dValue.ToString(format) : "");
+                detail = (positiveonly) ? (Sys.Core.IsPositiveFloat(dValue, true) ? dValue.ToString(format) : "") : ((Sys.Core.IsValid(dValue)) ? dValue.ToString(format) : "");
             }
             return ValidateFloatDetail(protocol, id, detail);
         }
@@ -127,9 +129,9 @@ namespace NORDELIX.DORREVAN.Print
                 // With positiveonly, a bound that fails IsPositiveFloat prints as empty. Otherwise
                 // only a bound that fails IsValid prints as empty. The ".." separator is always
                 // added, so detail is never empty on this path.
-                detail = (positiveonly) ? (Core.IsPositiveFloat(start, true) ? start.ToString(format) : "") : ((Core.IsValid(start)) ? start.ToString(format) : "");
+                detail = (positiveonly) ? (Sys.Core.IsPositiveFloat(start, true) ? start.ToString(format) : "") : ((Sys.Core.IsValid(start)) ? start.ToString(format) : "");
                 detail += "..";
-                detail += (positiveonly) ? (Core.IsPositiveFloat(end, true) ? end.ToString(format) : "") : ((Core.IsValid(end)) ? end.ToString(format) : "");
+                detail += (positiveonly) ? (Sys.Core.IsPositiveFloat(end, true) ? end.ToString(format) : "") : ((Sys.Core.IsValid(end)) ? end.ToString(format) : "");
                 if (!string.IsNullOrEmpty(sUnit))
                 {
                     detail += " " + sUnit;
@@ -202,7 +204,7 @@ namespace NORDELIX.DORREVAN.Print
 
             // The caption widths below are measured with this text setup, so it must be set before
             // TextWidth is called.
-            printer.InitTextOutput(8);
+            printer.InitTextOutput(8, false);
 
             // Caption columns are sized by the text width of their captions, with one sixth of the
             // area width given as the width limit.

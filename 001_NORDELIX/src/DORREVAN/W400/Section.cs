@@ -223,11 +223,11 @@ namespace NORDELIX.DORREVAN.W400
         public override void ConvertFrom(DL.Specialization.SectionRLBK4 pipe)
         {
             this.Benutzt = ((int)pipe.Optionen & 128) > 0;
-            this.Laenge = Core.LongwordToDouble(pipe.Wert1);
-            this.Wanddicke = Core.LongwordToDouble(pipe.Wert4);
+            this.Laenge = DORREVAN.Core.LongwordToDouble(pipe.Wert1);
+            this.Wanddicke = DORREVAN.Core.LongwordToDouble(pipe.Wert4);
             this.faktor = pipe.Spezial;
-            this.Materialindex = (int)Math.Round(Core.LongwordToDouble(pipe.Wert3));
-            this.Aussendurchmesser = this.BerechneODausID(Core.LongwordToDouble(pipe.Wert2), this.Wanddicke, this.tabelleMaterialien.SDR(this.Materialindex, double.NaN));
+            this.Materialindex = (int)Math.Round(DORREVAN.Core.LongwordToDouble(pipe.Wert3));
+            this.Aussendurchmesser = this.BerechneODausID(DORREVAN.Core.LongwordToDouble(pipe.Wert2), this.Wanddicke, this.tabelleMaterialien.SDR(this.Materialindex, double.NaN));
             this.BerechneVolumen();
         }
 
@@ -237,10 +237,10 @@ namespace NORDELIX.DORREVAN.W400
             pipe.Optionen = (ushort)(this.Benutzt ? 128 : 0);
             // As with the other device format, the factor written is at least 105.
             pipe.Spezial = this.faktor >= (ushort)105 ? this.faktor : (ushort)105;
-            pipe.Wert1 = Core.DoubleToLongword(this.Laenge);
-            pipe.Wert2 = Core.DoubleToLongword(this.Innendurchmesser);
-            pipe.Wert4 = Core.DoubleToLongword(this.Wanddicke);
-            pipe.Wert3 = Core.DoubleToLongword((double)this.Materialindex);
+            pipe.Wert1 = DORREVAN.Core.DoubleToLongword(this.Laenge);
+            pipe.Wert2 = DORREVAN.Core.DoubleToLongword(this.Innendurchmesser);
+            pipe.Wert4 = DORREVAN.Core.DoubleToLongword(this.Wanddicke);
+            pipe.Wert3 = DORREVAN.Core.DoubleToLongword((double)this.Materialindex);
         }
 
         /// <summary>
@@ -261,8 +261,8 @@ namespace NORDELIX.DORREVAN.W400
         public override void ConvertTo(DL.NORDELIX3.ProtocolSectionData pipe)
         {
             // This format always records Art and Schachttyp as 1 for these sections.
-            pipe.Art = (ushort)1;
-            pipe.Schachttyp = (ushort)1;
+            pipe.Art = (byte)1;
+            pipe.Schachttyp = (byte)1;
             pipe.Optionen = (ushort)(this.Benutzt ? 128 : 0);
             pipe.Spezialwert = (double)this.faktor;
             pipe.Material = this.Materialindex;

@@ -34,7 +34,7 @@ namespace NORDELIX.DORREVAN.W400
         /// </summary>
         public double Wasservolumen(double od)
         {
-            if (Core.IsPositiveFloat(od, true))
+            if (Sys.Core.IsPositiveFloat(od, true))
             {
                 // With a single entry, that entry's volume is returned for any positive od.
                 if (Eintraege.Count == 1)
@@ -317,7 +317,7 @@ namespace NORDELIX.DORREVAN.W400
         /// </summary>
         public bool EnthaeltOD(int material, double od)
         {
-            if (Core.IsPositiveFloat(od, true))
+            if (Sys.Core.IsPositiveFloat(od, true))
             {
                 ListeWasservolumen liste = ListePerMaterial(material);
                 if (liste != null)
@@ -346,7 +346,7 @@ namespace NORDELIX.DORREVAN.W400
         /// </summary>
         public double Wasservolumen(int material, double od)
         {
-            if (Core.IsPositiveFloat(od, true))
+            if (Sys.Core.IsPositiveFloat(od, true))
             {
                 ListeWasservolumen liste = ListePerMaterial(material);
                 if (liste != null)

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.UI.Views;
 using NORDELIX.Com;
 using NORDELIX.DL;
 using NORDELIX.DL.Device;

@@ -29,7 +29,7 @@ namespace NORDELIX.Soft.App
 		public bool DeviceRestarted;
 		public bool RestartCancelled = false;
 
-		public BootAssistant(Logger logger)
+		public BootAssistant(DL.Logger logger)
 		{
 			Logger = logger;
 			Device = logger.Device;
@@ -37,7 +37,7 @@ namespace NORDELIX.Soft.App
 			Parameter = new DL.Boot.Parameter();
 			N6 = new DL.N6.Boot.Assistant(Parameter);
 			N7 = new DL.N7.Boot.Assistant(Parameter);
-			Result = new DL.Boot.Result(ErrorCode.OK);
+			Result = new DL.Boot.Result(DL.Boot.ErrorCode.OK);
 			CurStep = 0;
 		}
 
@@ -63,13 +63,13 @@ namespace NORDELIX.Soft.App
 						assistant.PrepareWork(Device, true, new BootDirectories(), new BootSpeeds());
 						break;
 					default:
-						Result.ErrorCode = ErrorCode.UnsupportedDevice;
+						Result.ErrorCode = DL.Boot.ErrorCode.UnsupportedDevice;
 						break;
 				}
 			}
 			catch
 			{
-				Result.ErrorCode = ErrorCode.Error;
+				Result.ErrorCode = DL.Boot.ErrorCode.Error;
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace NORDELIX.Soft.App
 			}
 		}
 
-		private ErrorCode GetFileInfo()
+		private DL.Boot.ErrorCode GetFileInfo()
 		{
 			assistant.BootFile = new BootFileInfo()
 			{

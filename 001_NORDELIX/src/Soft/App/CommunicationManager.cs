@@ -172,11 +172,11 @@ namespace NORDELIX.Soft.App
 			{
 				string sub = "BtDev" + i.ToString () + "_";
 				BluetoothDeviceInfo info = new BluetoothDeviceInfo();
-				info.Type = Preferences.Get (sub + "LE", false) ? Com.BluetoothType.LE : Com.BluetoothType.SPP;
+				info.Type = Preferences.Get (sub + "LE", false) ? Com.BluetoothType.LE : Com.BluetoothType.Classic;
 				info.Name = Preferences.Get (sub + "Name", "");
 				info.Identifier = Preferences.Get (sub + "Identifier", "");
 				info.CustomName = Preferences.Get (sub + "CustomName", "");
-				info.ReadMode = Preferences.Get (sub + "BTA", true) ? Com.BluetoothReadMode.Automatic : Com.BluetoothReadMode.Manually;
+				info.ReadMode = Preferences.Get (sub + "BTA", true) ? Com.BluetoothReadMode.BTA : Com.BluetoothReadMode.Internal;
 				info.ReadSpeed = Preferences.Get (sub + "Speed",19200);
 				info.ShowAlways = Preferences.Get (sub + "ShowAlways", false);
 				if (info.Identifier != "") list.Add(info);

@@ -13,7 +13,6 @@ using NORDELIX.DL.Storage;
 
 using NORDELIX.Sys;
 using NORDELIX.Sys.Printer;
-using NORDELIX.Sys.Printer.Form;
 
 namespace NORDELIX.Soft.App
 {
@@ -23,7 +22,7 @@ namespace NORDELIX.Soft.App
     /// </summary>
     public class EvalSession
     {
-        public Logger Logger;
+        public DL.Logger Logger;
         public Assistant Assistant;
 
         public Chapter Chapter;
@@ -44,7 +43,7 @@ namespace NORDELIX.Soft.App
 
         public DORREVAN.Protocol Protocol;
 
-        public EvalSession(Logger logger,Assistant assistant)
+        public EvalSession(DL.Logger logger,Assistant assistant)
         {
             Logger= logger;
             Assistant= assistant;

@@ -1,24 +1,15 @@
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SkiaSharp;
 
-using NORDELIX.CTRL;
 using NORDELIX.DL.ReadData;
-using NORDELIX.DL.WriteData;
-using NORDELIX.First.PlattformAbhängig;
-using NORDELIX.First.Protokoll;
-using NORDELIX.Soft.Comm;
-using NORDELIX.Soft.Email;
 using NORDELIX.DORREVAN;
 using NORDELIX.DORREVAN.Base;
 using NORDELIX.DORREVAN.G469;
 using NORDELIX.DORREVAN.GE101;
 using NORDELIX.DORREVAN.W400;
 using NORDELIX.Sys;
-using NORDELIX.Windows;
-using NORDELIX.Windows.Components;
 
 namespace NORDELIX.Soft.App
 {

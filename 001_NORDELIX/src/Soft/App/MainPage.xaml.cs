@@ -418,7 +418,7 @@ namespace NORDELIX.Soft.App
     {
       base.OnAppearing();
       mctrl.Pages.Current = ProgPageID.Main;
-      if (mctrl.Settings.Language == Language.Unknown)
+      if (mctrl.Settings.Language == Language.None)
       {
         SelectLanguage();
       }
@@ -531,7 +531,7 @@ namespace NORDELIX.Soft.App
     /// </summary>
     private void ConnectQuery()
     {
-      if (ProgSettings.ConType == ConType.Unknown)
+      if (ProgSettings.ConType == ConType.None)
       {
         // first check for favorite module and if we need to ask for it
         CPM.Comm.SelectedModule = CPM.Comm.GetFavorite();
@@ -637,7 +637,7 @@ namespace NORDELIX.Soft.App
       // The connection type comes from the selected module only when the program setting leaves it
       // open; any type not listed below, including wireless, goes through the permission check and
       // device scan.
-      ConType contype = ProgSettings.ConType == ConType.Unknown ? CPM.Comm.SelectedModule.ConType : ProgSettings.ConType;
+      ConType contype = ProgSettings.ConType == ConType.None ? CPM.Comm.SelectedModule.ConType : ProgSettings.ConType;
       switch (contype)
       {
         case ConType.Serial:
@@ -885,7 +885,7 @@ namespace NORDELIX.Soft.App
     {
       CloseModalPageAndReturnToMainPage(true);
 
-      if (e.Result != ModalResult.Success)
+      if (e.Result != ProgPageResult.OK)
       {
         DisplayAlert(e.Title, e.Text, Localization.Text(IDS.Ok));
       }
@@ -914,11 +914,11 @@ namespace NORDELIX.Soft.App
     /// </summary>
     private void ReadDataPageClosed(object sender,  ReadDataOptionsEventArgs e)
     {
-      if (e.Result == ModalResult.Success)
+      if (e.Result == ProgPageResult.OK)
       {
         CloseModalPageAndReturnToMainPage(false);
         // there's a short break required to satisfy the communication driver
-        Core.Delay(250);
+        Sys.Core.Delay(250);
         StartReading(e.Options);
       }
       else
@@ -1133,7 +1133,7 @@ namespace NORDELIX.Soft.App
 
     private void OpenFilePageClosed(object sender,  PageClosedEventArgs e)
     {
-      if (e.Result == ModalResult.Success)
+      if (e.Result == ProgPageResult.OK)
       {
         CloseModalPageAndReturnToMainPage(false);
         // with the original file name
@@ -1232,12 +1232,12 @@ namespace NORDELIX.Soft.App
 
     private void SaveFilePageClosed(object sender, PageClosedEventArgs e)
     {
-      if (e.Result == ModalResult.Success)
+      if (e.Result == ProgPageResult.OK)
       {
         CloseModalPageAndReturnToMainPage(false);
         // The chosen name is passed through path validation with the .nordelix extension before
         // writing.
-        string path = Core.ValidatePathName(e.Text, ".nordelix");
+        string path = Sys.Core.ValidatePathName(e.Text, ".nordelix");
         SaveToFile(path, false, SaveToFileFinished);
       }
       else
@@ -1397,7 +1397,7 @@ namespace NORDELIX.Soft.App
     {
       CloseModalPageAndReturnToMainPage(true);
 
-      if (e.Result == ModalResult.Success)
+      if (e.Result == ProgPageResult.OK)
       {
         ShowRestartPage();
       }
@@ -1421,7 +1421,7 @@ namespace NORDELIX.Soft.App
     /// </summary>
     private void RestartPageClosed(object sender,  ParameterisationEventArgs e)
     {
-      if (e.Result == ModalResult.Success)
+      if (e.Result == ProgPageResult.OK)
       {
         CloseModalPageAndReturnToMainPage(false);
         if (e.Changes.Count > 0)
@@ -1761,7 +1761,7 @@ namespace NORDELIX.Soft.App
     private void ProtocolPageClosed(object sender,  ParameterisationEventArgs e)
     {
       CloseModalPageAndReturnToMainPage(true);
-      if ((e.Result == ModalResult.Success) && (e.Changes.Count > 0))
+      if ((e.Result == ProgPageResult.OK) && (e.Changes.Count > 0))
       {
         e.Restart = false;
         e.Reconnect = false;
@@ -1875,7 +1875,7 @@ namespace NORDELIX.Soft.App
     {
       CloseModalPageAndReturnToMainPage(true);
       // do not check the password anymore
-      if (e.Result == ModalResult.Success)
+      if (e.Result == ProgPageResult.OK)
       {
         if (MainThread.IsMainThread)
         {
@@ -2248,7 +2248,7 @@ namespace NORDELIX.Soft.App
       {
         // The delay honours the control's cancel token, so a cancel during the fixed wait ends it
         // early while DeviceReady is still set to true.
-        Core.Delay(2000, BootAssistant.Logger.Control.CancelToken);
+        Sys.Core.Delay(2000, BootAssistant.Logger.Control.CancelToken);
         BootAssistant.DeviceReady = true;
         ContinueBoot();
       }
@@ -2279,7 +2279,7 @@ namespace NORDELIX.Soft.App
     {
       Task.Factory.StartNew(() =>
       {
-        Core.Delay(5000, BootAssistant.Logger.Control.CancelToken);
+        Sys.Core.Delay(5000, BootAssistant.Logger.Control.CancelToken);
         if (pageProgress != null)
         {
           pageProgress.WriteStateMessage(Localization.Text(IDS.OeffneSchnittstelle));
@@ -2567,7 +2567,7 @@ namespace NORDELIX.Soft.App
     {
       CloseModalPageAndReturnToMainPage(true);
 
-      if (e.Result == ModalResult.Success)
+      if (e.Result == ProgPageResult.OK)
       {
         if (MainThread.IsMainThread)
         {
@@ -2792,7 +2792,7 @@ namespace NORDELIX.Soft.App
     {
       CloseModalPageAndReturnToMainPage(true);
 
-      if (e.Result == ModalResult.Success)
+      if (e.Result == ProgPageResult.OK)
       {
         ShowModemPage();
       }
@@ -2816,7 +2816,7 @@ namespace NORDELIX.Soft.App
     /// </summary>
     private void ModemPageClosed(object sender, ParameterisationEventArgs e)
     {
-      if (e.Result == ModalResult.Success)
+      if (e.Result == ProgPageResult.OK)
       {
         if (e.Changes.Count > 0)
         {

@@ -6,6 +6,8 @@ public enum BluetoothEditPageMode
 {
 	Default = 0,
 	Connect,
-	Apply
+	Apply,
+	Device,
+	Scale
 }
 }

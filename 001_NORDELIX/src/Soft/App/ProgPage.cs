@@ -4,28 +4,12 @@ using System.Collections.Generic;
 using System.IO;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using Xamarin.CommunityToolkit.UI.Views;
 using NORDELIX.Com;
 using NORDELIX.DL;
 using NORDELIX.DL.Device;
 
 namespace NORDELIX.Soft.App
 {
-	public enum ProgPageID
-	{
-        CommList, CommEdit, Bluetooth, SetupSelect, 
-		SetupEditN6, SetupQuickN6, SetupEditN7, SetupQuickN7, 
-		AnalogConfigN6, AnalogConfigN7, Reading, Error, 
-		ParamN6, ParamN7, ParamReadingN7, ParamFlowN7, ParamIntervalN7, ParamOtherN7, 
-		BootMain, BootFinish, BootFileDialog,
-		ConVersion
-    }
-
-	public enum ProgPageResult
-	{
-		None, OK, Cancel, Button1, Button2, Button3, Button4, Button5, Ready, Skip, Next, Done, Menu
-	}
-
     public class PageClosedEventArgs : EventArgs 
 	{
 		public ProgPageID PageID;
@@ -37,14 +21,14 @@ namespace NORDELIX.Soft.App
 
 	public class ReadingTaskArgs : EventArgs 
 	{
-		public ReadData.Options Options;
+		public DL.ReadData.Options Options;
 		public ReadingTaskArgs() { }	
 	}
 
     public class ParameterisationEventArgs : EventArgs 
 	{
 		public ProgPageResult Result = ProgPageResult.Cancel;
-		public List<Parameterisation.Info> Changes = new List<Parameterisation.Info>();
+		public List<DL.Parameterisation.Info> Changes = new List<DL.Parameterisation.Info>();
 		public bool Restart = false;
 		public bool Reconnect = false;
 		public bool ApplyAlways = false;

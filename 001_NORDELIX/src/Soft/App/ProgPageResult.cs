@@ -8,6 +8,6 @@ namespace NORDELIX.Soft.App
     /// <summary>
     /// None sits in the middle, so it is not the default value; a default ProgPageResult is OK.
     /// </summary>
-    OK, Cancel, Abort, Ignore, None, Retry, Yes, No, Error
+    OK, Cancel, Abort, Ignore, None, Retry, Yes, No, Error, NoConnection
   }
 }

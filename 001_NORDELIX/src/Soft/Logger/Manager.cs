@@ -6,7 +6,7 @@ using Xamarin.Forms;
 using NORDELIX.Com;
 using NORDELIX.Sys;
 using NORDELIX.DL;
-using static NORDELIX.DL.IOUtils;
+using NORDELIX.DL.IOUtils;
 
 namespace NORDELIX.Soft.Logger
 {
@@ -236,7 +236,7 @@ namespace NORDELIX.Soft.Logger
         {
             if (Settings.WaitBeforeSearching > 0)
             {
-                Core.Delay(Settings.WaitBeforeSearching);
+                Sys.Core.Delay(Settings.WaitBeforeSearching);
             }
 
             try
@@ -276,7 +276,7 @@ namespace NORDELIX.Soft.Logger
                             {
                                 if (trialcount > 1)
                                 {
-                                    Core.Delay(Settings.WaitBeforeNextTrial);
+                                    Sys.Core.Delay(Settings.WaitBeforeNextTrial);
                                 }
                                 devclass = Logger.Device.IdentifyDeviceClass(addr);
                                 trialcount++;
@@ -310,7 +310,7 @@ namespace NORDELIX.Soft.Logger
         {
             if (Settings.WaitBeforeSearching > 0)
             {
-                Core.Delay(Settings.WaitBeforeSearching);
+                Sys.Core.Delay(Settings.WaitBeforeSearching);
             }
 
             try
@@ -366,7 +366,7 @@ namespace NORDELIX.Soft.Logger
 
             if (Settings.WaitBeforeSearching > 0)
             {
-                Core.Delay(Settings.WaitBeforeSearching);
+                Sys.Core.Delay(Settings.WaitBeforeSearching);
             }
 
             logger.Control.CommDevice?.Prepare();
@@ -459,7 +459,7 @@ namespace NORDELIX.Soft.Logger
 
             DL.IOUtils.Result result = GetLogger().LoadFromFile(AFile, options);
 
-            if (result.ErrorCode == Error.Ok)
+            if (result.ErrorCode == ErrorCode.OK)
             {
                 Logger.ID.Source = LoggerSource.File;
             }
@@ -499,10 +499,10 @@ namespace NORDELIX.Soft.Logger
                 }
                 fn += pwxextension;
             }
-            fn = Core.ValidateFileName(fn, pwxextension);
+            fn = Sys.Core.ValidateFileName(fn, pwxextension);
             if (dir != "")
             {
-                dir = Core.ValidateDirectoryName(dir);
+                dir = Sys.Core.ValidateDirectoryName(dir);
                 fn = Path.Combine(dir, fn);
             }
             return fn;

@@ -1,6 +1,3 @@
-using NORDELIX.Soft.ElemReport;
-using SkiaSharp;
-
 namespace NORDELIX.Sys.Printer
 {
   /// <summary>

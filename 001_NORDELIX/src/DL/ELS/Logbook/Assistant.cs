@@ -178,13 +178,13 @@ namespace NORDELIX.DL.ELS.Logbook
                 switch (index)
                 {
                     case 0:
-                        v = Core.Positify(entry.ExtVal1);
+                        v = Sys.Core.Positify(entry.ExtVal1);
                         // Counter 1 takes its decimal places from the low 4 bits of Flags, and
                         // counter 2 from bits 8 to 11 of ExtOpts.
                         k = ((int)entry.Flags) & 15;
                         break;
                     case 1:
-                        v = Core.Positify(entry.ExtVal2);
+                        v = Sys.Core.Positify(entry.ExtVal2);
                         k = (entry.ExtOpts & 3840) >> 8;
                         break;
                 }

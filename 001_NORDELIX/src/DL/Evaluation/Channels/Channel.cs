@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using NORDELIX.DL.Evaluation.Archive;
 using NORDELIX.Sys;
 
 namespace NORDELIX.DL.Evaluation.Channels;
@@ -24,8 +23,8 @@ public class Channel
   public GraphOptions Graphic;
   public OnlineOptions Online;
   public AlertValueOptions AlertValues;
-  public NORDELIX.DL.Evaluation.Archive.LimitViolations LimitViolations =
-    new NORDELIX.DL.Evaluation.Archive.LimitViolations();
+  public LimitViolations LimitViolations =
+    new LimitViolations();
   public InfoValues InfoValues;
   public List<AuxiliaryValue> AuxiliaryValues;
 
@@ -77,7 +76,7 @@ public class Channel
   public void Reset(bool validate = true)
   {
     ID.Number = -1;
-    ID.Origin = Channels.Origin.Calculated;
+    ID.Origin = Origin.Calculated;
     device.Reset();
     General.Reset();
     MeasVal.Reset();
@@ -220,7 +219,7 @@ public class Channel
           AlertValues.Color = Color.FromArgb(ds.GetInt32(36));
           General.Link.LoggerID.ID = ds.GetInt32(40);
           General.Link.LoggerID.Source = (LoggerSource)ds.GetInt32(44);
-          General.Link.ChannelID.Origin = (Channels.Origin)ds.GetInt32(48);
+          General.Link.ChannelID.Origin = (Origin)ds.GetInt32(48);
           General.Link.ChannelID.Number = ds.GetInt32(52);
         }
       }
@@ -405,7 +404,7 @@ public class Channel
   {
     get
     {
-      int result = MeasVal.RangeMode == RangeMode.Cont ?
+      int result = MeasVal.RangeMode == RangeMode.Display ?
         device.DisplayRange.Digits : device.MeasRange.Digits;
       if (result < 0)
         result = 0;
@@ -441,8 +440,8 @@ public class Channel
     if (ID.Origin == Origin.Device)
     {
       if (MeasVal.Digits < 0)
-        MeasVal.Digits = (MeasVal.RangeMode == RangeMode.Cont) ? device.DisplayRange.Digits : device.MeasRange.Digits;
-      else if (MeasVal.RangeMode == RangeMode.Cont)
+        MeasVal.Digits = (MeasVal.RangeMode == RangeMode.Display) ? device.DisplayRange.Digits : device.MeasRange.Digits;
+      else if (MeasVal.RangeMode == RangeMode.Display)
         MeasVal.Digits = Math.Min(MeasVal.Digits, device.DisplayRange.Digits);
       else
         MeasVal.Digits = Math.Min(MeasVal.Digits, device.MeasRange.Digits);
@@ -533,7 +532,7 @@ public class Channel
         {
           // Bounded values are clamped to the active range before formatting, so out-of-range
           // readings show as the range limit.
-          if (rangeMode == RangeMode.Cont)
+          if (rangeMode == RangeMode.Display)
           {
             val = Math.Max(val, device.DisplayRange.Start);
             val = Math.Min(val, device.DisplayRange.End);
@@ -624,7 +623,7 @@ public class Channel
           // Rounds to the stored digits first, then clamps to the range, just as ValToText
           // displays it.
           val = Math.Round(val, MeasVal.Digits);
-          if (rangeMode == RangeMode.Cont)
+          if (rangeMode == RangeMode.Display)
           {
             val = Math.Max(val, device.DisplayRange.Start);
             val = Math.Min(val, device.DisplayRange.End);

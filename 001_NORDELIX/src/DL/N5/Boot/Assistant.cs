@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using NORDELIX.Sys;
-using NORDELIX.Data;
 using NORDELIX.DL.Boot;
 using NORDELIX.DL.Device;
 using NORDELIX.DL.NX.Boot;
@@ -29,7 +28,7 @@ namespace NORDELIX.DL.N5.Boot
 
         public Assistant(Parameter parameter) : base(parameter)
         {
-            this.DevClass = NORDELIX.DL.Device.DeviceClass.N5;
+            this.DevClass = NORDELIX.DL.DeviceClass.N5;
 
             // Display labels only; the two-letter prefix of each entry is the code used for
             // Parameter.Language in DetermineFileName.

@@ -2,7 +2,6 @@ namespace NORDELIX.DL.N7.Logbook;
 
 using NORDELIX.DL.Logbook;
 using NORDELIX.DL.Device;
-using NORDELIX.Sys.Threading;
 using System;
 using System.Collections.Generic;
 

@@ -65,7 +65,7 @@ namespace NORDELIX.DL.NX.Boot
             {
                 // The confirmation byte of the hello command depends on the firmware currently in
                 // the device.
-                byte code = NORDELIX.DL.NX.Datalogger.SendConfirmation(((NX.Datalogger)device).Header.Firmware);
+                byte code = NORDELIX.DL.NX.Datalogger.SendConfirmation(((NX.Datalogger)device).Header.Firmware, false);
                 DeviceCommand hello = new DeviceCommand(addr, 0x1E, code);
                 if (!device.SendCommand(hello))
                     error = ErrorCode.NoAnswer;

@@ -47,7 +47,7 @@ namespace NORDELIX.DL.iModem.Boot
 		/// Hardware major/minor come from the device's SCR values; target mode is reset to 0, so
 		/// the firmware (.bin) path is the default after every detection.
 		/// </summary>
-		protected override void DetermineDeviceParameter(Datalogger device)
+		protected override void DetermineDeviceParameter(DL.Device.Datalogger device)
 		{
 			base.DetermineDeviceParameter(device);
 			var dev = (Datalogger)device;
@@ -126,7 +126,7 @@ namespace NORDELIX.DL.iModem.Boot
 		/// The boot loader is either the last 512 bytes of a combined "_fw.bin" file or a separate
 		/// "iM&lt;major&gt;&lt;minor&gt;_BOOT.bin" in the same directory.
 		/// </summary>
-		public override ErrorCode SendBootLoader(Datalogger device)
+		public override ErrorCode SendBootLoader(DL.Device.Datalogger device)
 		{
 			var file = new BootFileInfo() { XModemMode = 3 };
 			ErrorCode res = ErrorCode.OK;
@@ -194,7 +194,7 @@ namespace NORDELIX.DL.iModem.Boot
 		/// <summary>
 		/// Mode 1 sends update files as they are; mode 2 sends firmware.
 		/// </summary>
-		public override ErrorCode SendUpdate(Datalogger device, byte addr, BootFileInfo file)
+		public override ErrorCode SendUpdate(DL.Device.Datalogger device, byte addr, BootFileInfo file)
 		{
 			bool ok;
 			//Update

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -263,7 +262,7 @@ namespace NORDELIX.Soft.App.Pages
 		{
 			// On success the list is cleared and seeded with ShowAlways devices before the scan
 			// starts, so those entries appear even if the scan finds nothing.
-			if (result.Code == BluetoothErrorCode.None)
+			if (result.Code == BluetoothErrorCode.OK)
 			{
 				panelError.IsVisible = false;
 				listviewDevices.IsVisible = true;
@@ -563,7 +562,7 @@ namespace NORDELIX.Soft.App.Pages
 				simpledevicelist?.Update(selected);
 				groupeddevicelist?.Update(selected);
 
-				if (e.CloseAfterEdit && e.Result == BluetoothEditResult.Connected)
+				if (e.CloseAfterEdit && e.Result == ProgPageResult.OK)
 				{
 					ClosePage(SelectedDevice);
 				}
@@ -765,7 +764,7 @@ namespace NORDELIX.Soft.App.Pages
 			Navigation.PopModalAsync(true);
 			mctrl.Pages.Current = pageid;
 
-			if (e.Result == PageClosedResult.Closed)
+			if (e.Result == ProgPageResult.OK)
 			{
 				CPM.Comm.SaveBluetoothCustomInfos(Core.ValidatePathName(e.Text, ".txt"), CPM.Comm.Bluetooth.CustomInfos);
 			}
@@ -852,9 +851,7 @@ namespace NORDELIX.Soft.App.Pages
 					string sourcepath = mctrl.SubControl.CopyFile(srcname, filename) ? filename : srcname;
 
 					List<BluetoothDeviceInfo> infos = new List<BluetoothDeviceInfo>();
-					// skipcommparams restores device entries without their communication
-					// parameters.
-					CPM.Comm.LoadBluetoothCustomInfos(sourcepath, ref infos, skipcommparams: true);
+					CPM.Comm.LoadBluetoothCustomInfos(sourcepath, ref infos, true);
 
 					if (MainThread.IsMainThread)
 					{

@@ -216,9 +216,9 @@ namespace NORDELIX.Soft.App.Pages
                                 Cell.IsToogled = device.ReadMode == BluetoothReadMode.BTA;
                                 break;
                             case EFCT.GetValue:
-                                // The switch maps on to BTA and off to RFC, so there is no third
+                                // The switch maps on to BTA and off to Internal, so there is no third
                                 // read mode.
-                                device.ReadMode = Cell.IsToogled ? BluetoothReadMode.BTA : BluetoothReadMode.RFC;
+                                device.ReadMode = Cell.IsToogled ? BluetoothReadMode.BTA : BluetoothReadMode.Internal;
                                 break;
                             case EFCT.Compare:
                                 result = Cell.IsToogled == (device.ReadMode == BluetoothReadMode.BTA);

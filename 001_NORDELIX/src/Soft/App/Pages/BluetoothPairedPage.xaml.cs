@@ -1,7 +1,5 @@
 namespace NORDELIX.Soft.App.Pages
 {
-    using RALNEDOR.Base;
-    using RALNEDOR.Comm;
     using NORDELIX.Sys;
     using System;
     using System.Collections.Generic;
@@ -167,7 +165,7 @@ namespace NORDELIX.Soft.App.Pages
             // closes both modal pages.
             Navigation.PopModalAsync(true);
 
-            RALNEDOR.Comm.Bluetooth.StopScan();
+            CPM.Comm.Bluetooth.StopScan();
             // A null DeviceInfo, meaning the search ended without a device, leaves this page open
             // with its current selection.
             if (e.DeviceInfo != null)

@@ -170,7 +170,7 @@ namespace NORDELIX.Soft.App.Pages
             entries.SetCaptions();
             entries.SetParams(false);
             entries.EditMode = true;
-            entries.ListView.ItemsSource = entries.CellList.Items;
+            entries.ListView.ItemsSource = (entries.CellList as NordelixCellList).Items;
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using NORDELIX.Com;
 using NORDELIX.DL;
 using NORDELIX.Params;
 using NORDELIX.Sys;
-using NORDELIX.Views;
 using System;
 using System.Collections;
 using System.Collections.Generic;

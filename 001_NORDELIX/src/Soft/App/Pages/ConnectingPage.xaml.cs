@@ -1,4 +1,3 @@
-using NORDELIX.Helpers;
 using NORDELIX.Sys;
 using System;
 using System.Runtime.CompilerServices;
@@ -296,7 +295,7 @@ namespace NORDELIX.Soft.App.Pages
 
             {
 
-                string s = NORDELIX.DL.Activity.Description((NORDELIX.DL.ActivityID)id);
+                string s = NORDELIX.DL.Activity.Description((NORDELIX.DL.ActivityID)id, false);
 
                 // Activities with an empty description are not shown.
                 if (s != "")

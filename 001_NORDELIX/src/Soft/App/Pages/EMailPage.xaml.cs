@@ -1,17 +1,14 @@
 using NORDELIX;
 using NORDELIX.DORREVAN;
 using NORDELIX.DORREVAN.W400;
-using NORDELIX.DORREVAN.A400;
 using NORDELIX.Soft;
 using NORDELIX.Soft.App;
 using NORDELIX.Sys;
 using System;
 using System.Net.Security;
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.UI.Views;
 using System.Net.Mail;
 using System.Security.Cryptography.X509Certificates;
-using NORDELIX.Models;
 using System.Runtime.CompilerServices;
 
 namespace NORDELIX.Soft.App.Pages;

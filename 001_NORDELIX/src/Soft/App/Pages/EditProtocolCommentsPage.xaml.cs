@@ -3,7 +3,6 @@ using NORDELIX.DORREVAN;
 using NORDELIX.DORREVAN.W400;
 using NORDELIX.Sys;
 using System;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
@@ -19,10 +18,10 @@ public partial class EditProtocolCommentsPage : ContentPage
 	/// </summary>
 	private readonly EventHandler<NordelixCellEventArgs> onFinished;
     private readonly NordelixCellData data;
-    private readonly Protocol protocol;
-	public EditProtocolCommentsPage(NordelixCellData data, Protocol protocol, EventHandler<NordelixCellEventArgs> onFinished)
+    private readonly DORREVAN.Protocol protocol;
+	public EditProtocolCommentsPage(NordelixCellData data, DORREVAN.Protocol protocol, EventHandler<NordelixCellEventArgs> onFinished)
 	{
-        NavigationPage.SetHasNavigationBar(this, false);
+        Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
         InitializeComponent();
         Padding = new Thickness(Padding.Left, Padding.Top + AppCore.PageTopPadding, Padding.Right, Padding.Bottom);
 

@@ -11,11 +11,9 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Threading.Tasks;
 using NORDELIX.DL;
-using NORDELIX.DL.Communication;
 using Xamarin.Forms;
 using NORDELIX.DL.Evaluation;
 using NORDELIX.DL.Storage;
-using NORDELIX.DL.Evaluation.Session;
 using NORDELIX.DORREVAN.Base;
 using TouchTracking;
 using Xamarin.Essentials;
@@ -29,8 +27,8 @@ namespace NORDELIX.Soft.App.Pages
         private EventHandler<PageClosedEventArgs> onClosed;
         bool appeared;
 
-        private Logger logger;
-        private Assistant assistant;
+        private DL.Logger logger;
+        private DL.Evaluation.Assistant assistant;
         private EvalSession Current;
 
         private Graphic Graphic;
@@ -308,7 +306,7 @@ namespace NORDELIX.Soft.App.Pages
             // headers and values line up character for character.
             Variables.TableFontFamily = labelColHeaderSimple.FontFamily;
             Variables.TableFontSize = labelColHeaderSimple.FontSize;
-            Variables.CenterTableData = Device.RuntimePlatform == Device.UWP;
+            Variables.CenterTableData = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.UWP;
 
             string title = Localization.Text(IDS.Datum, true, "") + "/" + Localization.Text(IDS.Zeit, true, "");
             // The current time only serves as a sample of the widest date/time text. With

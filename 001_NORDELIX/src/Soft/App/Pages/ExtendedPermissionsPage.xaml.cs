@@ -1,8 +1,5 @@
 using System;
 using NORDELIX.DL;
-using NORDELIX.DL.ABS;
-using NORDELIX.Sys.BO;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.Extensions;
 using NORDELIX.Params;
 using NORDELIX.Cells;
 using NORDELIX.DL;
 using NORDELIX.Sys;
-using NORDELIX.Soft.App.ExDialogs;
 using NORDELIX.DL.iModem;
 
 namespace NORDELIX.Soft.App.Pages
@@ -251,7 +249,7 @@ namespace NORDELIX.Soft.App.Pages
 			entries.SetCaptions();
 			entries.SetParams(false, -1);
 			UpdateInputHints();
-			listviewSettings.ItemsSource = entries.CellList.Items;
+			listviewSettings.ItemsSource = (entries.CellList as NordelixCellList).Items;
 			entries.EditMode = inEditMode;
 		}
 
@@ -278,7 +276,7 @@ namespace NORDELIX.Soft.App.Pages
 		}
 
 		/// <summary>
-		/// On OK, pending values are written into config, then only changed and available Serial or
+		/// On OK, pending values are written into config, then only changed and available Configuration or
 		/// SCR items are passed back. With no handler, the modal page pops itself.
 		/// </summary>
 		private void ClosePage(ProgPageResult result)
@@ -288,13 +286,13 @@ namespace NORDELIX.Soft.App.Pages
 			if (result == ProgPageResult.OK)
 			{
 				config.Update();
-				ParameterisationInfoList changeList = config.Compare(logger.Device);
-				foreach (Parameterisation.Info info in changeList)
+				List<DL.Parameterisation.Info> changeList = config.Compare(logger.Device);
+				foreach (DL.Parameterisation.Info info in changeList)
 				{
 					switch (info.ID)
 					{
-						case Parameterisation.ID.Serial:
-						case Parameterisation.ID.SCR:
+						case DL.Parameterisation.ID.Configuration:
+						case DL.Parameterisation.ID.SCR:
 							if (info.Available)
 							{
 								if (info.Changed)
@@ -358,7 +356,7 @@ namespace NORDELIX.Soft.App.Pages
 				device.Variables.BatCharge = config.BatInfo.Charge;
 				entries.SetCaptions();
 				this.DisplayAlert(Localization.Text(IDS.Batterie), reset ? Localization.Text(IDS.BatteriestatusAuf100Gesetzt) :
-					Localization.Text(IDS.BatteriestatusAufXmAhGesetzt).Replace("%d", Core.RangeWord(config.BatInfo.Charge).ToString()), Localization.Text(IDS.Ok));
+					Localization.Text(IDS.BatteriestatusAufXmAhGesetzt).Replace("%d", Sys.Core.RangeWord(config.BatInfo.Charge).ToString()), Localization.Text(IDS.Ok));
 			}
 			else this.DisplayAlert(Localization.Text(IDS.Batterie), Localization.Text(IDS.FehlerBeimUebertragenDerDaten), Localization.Text(IDS.Ok));
 		}
@@ -806,7 +804,7 @@ namespace NORDELIX.Soft.App.Pages
 								break;
 
 							case EFCT.GetValue:
-								config.Configuration.DigWin = Core.RangeByte(cell.IntVal);
+								config.Configuration.DigWin = Sys.Core.RangeByte(cell.IntVal);
 								break;
 
 							// The comparison is against the stored value after RangeByte, so an
@@ -1077,7 +1075,7 @@ namespace NORDELIX.Soft.App.Pages
 
 							case EFCT.GetValue:
 								receiver = config.Receiver[currentReceiver];
-								receiver.Redials = Core.RangeByte(cell.IntVal);
+								receiver.Redials = Sys.Core.RangeByte(cell.IntVal);
 								break;
 
 							case EFCT.Compare:

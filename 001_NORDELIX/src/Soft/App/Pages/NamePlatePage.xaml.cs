@@ -2,11 +2,9 @@ using System;
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.Extensions;
 using NORDELIX.Cells;
 using NORDELIX.Sys;
 using NORDELIX.DL;
-using NORDELIX.DL.Loggers;
 
 
 

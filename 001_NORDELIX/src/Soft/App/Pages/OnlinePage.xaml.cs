@@ -19,7 +19,7 @@ namespace NORDELIX.Soft.App.Pages
         readonly System.Collections.ObjectModel.ObservableCollection<OnlineEvalData> plates;
         readonly System.Timers.Timer onlineTimer;
         readonly Intervals intervals;
-        readonly Logger logger;
+        readonly DL.Logger logger;
         readonly Assistant assistant;
         Task readingTask;
         double curwidth, curheight;

@@ -16,7 +16,7 @@ namespace NORDELIX.Soft.App.Pages
         {
             // Set before the content is built so the page never shows the navigation bar; the
             // custom toolbar grid stands in for it.
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
             // Adds the app-wide top offset to the existing padding rather than replacing it, so
             // other sides and any base padding are kept.
@@ -29,13 +29,13 @@ namespace NORDELIX.Soft.App.Pages
             Password = password;
             evClose = onclosed;
 
-            labelHeader.Text = NORDELIX.Sys.Localization.Text(NORDELIX.Sys.IDS.Passwort);
+            labelHeader.Text = NORDELIX.Localization.Text(NORDELIX.IDS.Passwort);
 
             PasswordEdit.BackgroundColor = AppColor.EditBackground;
             PasswordEdit.TextColor = AppColor.EditText;
-            PasswordEdit.Placeholder = NORDELIX.Sys.Localization.Text(NORDELIX.Sys.IDS.Passwort);
+            PasswordEdit.Placeholder = NORDELIX.Localization.Text(NORDELIX.IDS.Passwort);
             LabelShow.TextColor = AppColor.StaticText;
-            LabelShow.Text = NORDELIX.Sys.Localization.Text(NORDELIX.Sys.IDS.Anzeigen,false);
+            LabelShow.Text = NORDELIX.Localization.Text(NORDELIX.IDS.Anzeigen,false);
         }
         //-------------------------------------------------------------------------------------------
          // Page appearing
@@ -66,7 +66,7 @@ namespace NORDELIX.Soft.App.Pages
             }
             else
             {
-                DisplayAlert(NORDELIX.Sys.Localization.Text(NORDELIX.Sys.IDS.Fehlertitel), NORDELIX.Sys.Localization.Text(NORDELIX.Sys.IDS.FalschesPasswort), NORDELIX.Sys.Localization.Text(NORDELIX.Sys.IDS.Ok));
+                DisplayAlert(NORDELIX.Localization.Text(NORDELIX.IDS.Fehlertitel), NORDELIX.Localization.Text(NORDELIX.IDS.FalschesPasswort), NORDELIX.Localization.Text(NORDELIX.IDS.Ok));
             }
         }
         //-------------------------------------------------------------------------------------------

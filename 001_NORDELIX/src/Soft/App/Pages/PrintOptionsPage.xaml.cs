@@ -7,11 +7,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NORDELIX.DL;
 using NORDELIX.Sys;
-using NORDELIX.Params.P;
 using NORDELIX.Params;
 using NORDELIX.DORREVAN;
 using NORDELIX.Cells;
-using NORDELIX.Error;
 
 
 namespace NORDELIX.Soft.App.Pages
@@ -592,18 +590,18 @@ namespace NORDELIX.Soft.App.Pages
                             case EFCT.SetValue:
                                 // Only Landscape maps to index 1. Every other stored orientation
                                 // shows as portrait.
-                                cell.SelectedIndex = mctrl.Settings.PrintTableOrientation == Printer.Orientation.Landscape ? 1 : 0;
+                                cell.SelectedIndex = mctrl.Settings.PrintTableOrientation == Sys.Printer.Orientation.Landscape ? 1 : 0;
                                 break;
                             case EFCT.GetValue:
                                 // Index 1 stores Landscape and any other index stores Portrait.
                                 // The table picker has no automatic entry.
-                                mctrl.Settings.PrintTableOrientation = (Printer.Orientation)(cell.SelectedIndex == 1 ? (int)Printer.Orientation.Landscape : (int)Printer.Orientation.Portrait);
+                                mctrl.Settings.PrintTableOrientation = (Sys.Printer.Orientation)(cell.SelectedIndex == 1 ? (int)Sys.Printer.Orientation.Landscape : (int)Sys.Printer.Orientation.Portrait);
                                 break;
                             case EFCT.Visible:
                                 result = WithTable && WithExtended;
                                 break;
                             case EFCT.Compare:
-                                result = ((int)mctrl.Settings.PrintTableOrientation == (cell.SelectedIndex == 1 ? (int)Printer.Orientation.Landscape : (int)Printer.Orientation.Portrait));
+                                result = ((int)mctrl.Settings.PrintTableOrientation == (cell.SelectedIndex == 1 ? (int)Sys.Printer.Orientation.Landscape : (int)Sys.Printer.Orientation.Portrait));
                                 break;
                         }
                         break;
@@ -720,10 +718,10 @@ namespace NORDELIX.Soft.App.Pages
                                 // as the third entry, Automatic.
                                 switch (mctrl.Settings.PrintGraphicOrientation)
                                 {
-                                    case Printer.Orientation.Portrait:
+                                    case Sys.Printer.Orientation.Portrait:
                                         cell.SelectedIndex = 0;
                                         break;
-                                    case Printer.Orientation.Landscape:
+                                    case Sys.Printer.Orientation.Landscape:
                                         cell.SelectedIndex = 1;
                                         break;
                                     default:
@@ -736,13 +734,13 @@ namespace NORDELIX.Soft.App.Pages
                                 switch (cell.SelectedIndex)
                                 {
                                     case 0:
-                                        mctrl.Settings.PrintGraphicOrientation = Printer.Orientation.Portrait;
+                                        mctrl.Settings.PrintGraphicOrientation = Sys.Printer.Orientation.Portrait;
                                         break;
                                     case 1:
-                                        mctrl.Settings.PrintGraphicOrientation = Printer.Orientation.Landscape;
+                                        mctrl.Settings.PrintGraphicOrientation = Sys.Printer.Orientation.Landscape;
                                         break;
                                     default:
-                                        mctrl.Settings.PrintGraphicOrientation = Printer.Orientation.Automatic;
+                                        mctrl.Settings.PrintGraphicOrientation = Sys.Printer.Orientation.Automatic;
                                         break;
                                 }
                                 break;
@@ -756,13 +754,13 @@ namespace NORDELIX.Soft.App.Pages
                                 switch (cell.SelectedIndex)
                                 {
                                     case 0:
-                                        result = (mctrl.Settings.PrintGraphicOrientation == Printer.Orientation.Portrait);
+                                        result = (mctrl.Settings.PrintGraphicOrientation == Sys.Printer.Orientation.Portrait);
                                         break;
                                     case 1:
-                                        result = (mctrl.Settings.PrintGraphicOrientation == Printer.Orientation.Landscape);
+                                        result = (mctrl.Settings.PrintGraphicOrientation == Sys.Printer.Orientation.Landscape);
                                         break;
                                     default:
-                                        result = (mctrl.Settings.PrintGraphicOrientation == Printer.Orientation.Automatic);
+                                        result = (mctrl.Settings.PrintGraphicOrientation == Sys.Printer.Orientation.Automatic);
                                         break;
                                 }
                                 break;

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Essentials;
-using Xamarin.CommunityToolkit.UI.Views;
 
 namespace NORDELIX.Soft.App.Pages
 {
@@ -74,7 +73,7 @@ namespace NORDELIX.Soft.App.Pages
 
             this.listviewMessages.IsVisible = ((AMode & ProgressMode.List) > 0);
 
-            this.longDescription = ((AMode & ProgressMode.LongDescription) > 0);
+            this.longDescription = ((AMode & ProgressMode.Long) > 0);
 
             listMessages = new NordelixCellStateList();
             // Reversed puts the newest message first.
@@ -337,7 +336,7 @@ namespace NORDELIX.Soft.App.Pages
             if (this.labelTime.IsVisible)
             {
                 // The Core.NullTime value is shown as an empty time instead of a date.
-                this.labelTime.Text = ATime.Equals(Core.NullTime) ? "" : ATime.ToString();
+                this.labelTime.Text = ATime.Equals(Sys.Core.NullTime) ? "" : ATime.ToString();
             }
             if (this.progressBar.IsVisible)
             {

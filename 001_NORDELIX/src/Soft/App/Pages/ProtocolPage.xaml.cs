@@ -6,7 +6,6 @@ using NORDELIX.DORREVAN.Pages;
 using NORDELIX.DORREVAN.Pipe;
 using System;
 using System.Collections.Generic;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -22,7 +21,7 @@ namespace NORDELIX.Soft.App.Pages
 
         EventHandler<ParameterisationEventArgs> onClosed;
 
-        Logger logger;
+        DL.Logger logger;
         Configurator config;
         Protocol protocol;
         Stack<int> history;
@@ -265,7 +264,7 @@ namespace NORDELIX.Soft.App.Pages
                     nl = new List<Norminfo>();
                     foreach (TestnormID i in Enum.GetValues(typeof(TestnormID)))
                     {
-                        Norminfo n = Core.Norminfo((int)i);
+                        Norminfo n = DORREVAN.Core.Norminfo((int)i);
                         if (mctrl.TestTypeIsAvailableInEvaluation( n.Typ ) && n.Sichtbar)
                         {
                             nl.Add(n);
@@ -583,7 +582,7 @@ namespace NORDELIX.Soft.App.Pages
                         break;
 
                     case Params.EFCT.SetValue:
-                        Norminfo ninfo = Core.Norminfo((int)protocol.Testnorm);
+                        Norminfo ninfo = DORREVAN.Core.Norminfo((int)protocol.Testnorm);
                         cell.Title = ninfo.Kategorietitel;
                         cell.Detail = ninfo.Kurztitel;
                         break;

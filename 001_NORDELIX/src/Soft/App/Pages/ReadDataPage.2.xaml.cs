@@ -13,9 +13,9 @@ namespace NORDELIX.Soft.App.Pages {
         #region Private Fields
         private MainControl mctrl;
         private EventHandler<ReadDataOptionsEventArgs> onClosed;
-        private Logger logger;
-        private ReadData.Speeds speeds;
-        private List<ReadData.MemorySource> memtypes;
+        private DL.Logger logger;
+        private DL.ReadData.Speeds speeds;
+        private List<DL.ReadData.MemorySource> memtypes;
         #endregion
 
         #region Public Constructor
@@ -46,7 +46,7 @@ namespace NORDELIX.Soft.App.Pages {
             onClosed = AOnClosed;
 
             // Baud speeds
-            speeds = new ReadData.Speeds(true);
+            speeds = new DL.ReadData.Speeds(true);
 
             // Initialize page header
             lHeader.TextColor = AppColor.PageToolbarText;
@@ -100,15 +100,15 @@ namespace NORDELIX.Soft.App.Pages {
             pickerMemory.BackgroundColor = AppColor.EditBackground;
             pickerMemory.TextColor = AppColor.EditText;
             // Memory source definitions
-            memtypes = new List<ReadData.MemorySource>();
+            memtypes = new List<DL.ReadData.MemorySource>();
             // Main memory
-            memtypes.Add(ReadData.MemorySource.Standard);
+            memtypes.Add(DL.ReadData.MemorySource.Standard);
             // GPS Position memory
-            if (logger.Enabled(PropID.GPS)) memtypes.Add(ReadData.MemorySource.Position);
+            if (logger.Enabled(PropID.GPS)) memtypes.Add(DL.ReadData.MemorySource.Position);
             // Minute memory
-            if (logger.Enabled(PropID.XMemory)) memtypes.Add(ReadData.MemorySource.Minute);
+            if (logger.Enabled(PropID.XMemory)) memtypes.Add(DL.ReadData.MemorySource.Minute);
             // Compressed memory
-            if (logger.Enabled(PropID.CanReadDataViaXModem)) memtypes.Add(ReadData.MemorySource.Compressed);
+            if (logger.Enabled(PropID.CanReadDataViaXModem)) memtypes.Add(DL.ReadData.MemorySource.Compressed);
             // memtypes always holds Standard at index 0, so a count of 1 means there is no choice
             // to offer.
             if (memtypes.Count <= 1) {
@@ -122,9 +122,9 @@ namespace NORDELIX.Soft.App.Pages {
                 if (memtypes.Count == 2) {
                     // Only 2 memory types: use toggle instead of picker
                     switch (memtypes[1]) {
-                        case ReadData.MemorySource.Position: labelMemory.Text = Localization.Text(IDS.GPS_Position); break;
-                        case ReadData.MemorySource.Minute: labelMemory.Text = Localization.Text(IDS.Minutenspeicher); break;
-                        case ReadData.MemorySource.Compressed: labelMemory.Text = Localization.Text(IDS.komprimiert); break;
+                        case DL.ReadData.MemorySource.Position: labelMemory.Text = Localization.Text(IDS.GPS_Position); break;
+                        case DL.ReadData.MemorySource.Minute: labelMemory.Text = Localization.Text(IDS.Minutenspeicher); break;
+                        case DL.ReadData.MemorySource.Compressed: labelMemory.Text = Localization.Text(IDS.komprimiert); break;
                     }
                     // The switch starts on only if the remembered source is the optional one.
                     switchMemory.IsToggled = mctrl.Settings.DlReadMemory == memtypes[1];
@@ -139,10 +139,10 @@ namespace NORDELIX.Soft.App.Pages {
                     // selection back.
                     for (int i = 0; i < memtypes.Count; i++) {
                         switch (memtypes[i]) {
-                            case ReadData.MemorySource.Standard: pickerMemory.Items.Add(Localization.Text(IDS.Hauptspeicher)); break;
-                            case ReadData.MemorySource.Position: pickerMemory.Items.Add($"{Localization.Text(IDS.Hauptspeicher)} + {Localization.Text(IDS.GPS_Position)}"); break;
-                            case ReadData.MemorySource.Minute: pickerMemory.Items.Add(Localization.Text(IDS.Minutenspeicher)); break;
-                            case ReadData.MemorySource.Compressed: pickerMemory.Items.Add(Localization.Text(IDS.komprimiert)); break;
+                            case DL.ReadData.MemorySource.Standard: pickerMemory.Items.Add(Localization.Text(IDS.Hauptspeicher)); break;
+                            case DL.ReadData.MemorySource.Position: pickerMemory.Items.Add($"{Localization.Text(IDS.Hauptspeicher)} + {Localization.Text(IDS.GPS_Position)}"); break;
+                            case DL.ReadData.MemorySource.Minute: pickerMemory.Items.Add(Localization.Text(IDS.Minutenspeicher)); break;
+                            case DL.ReadData.MemorySource.Compressed: pickerMemory.Items.Add(Localization.Text(IDS.komprimiert)); break;
                             default: pickerMemory.Items.Add(Localization.Text(IDS.Speicher) + " - " + memtypes[i].ToString()); break;
                         }
                         // If the remembered source is not offered by this logger, nothing is
@@ -252,22 +252,22 @@ namespace NORDELIX.Soft.App.Pages {
                 if (memtypes.Count > 2) {
                     // An out-of-range index, such as -1 when nothing was picked, falls back to
                     // Standard.
-                    mctrl.Settings.DlReadMemory = (pickerMemory.SelectedIndex >= 0 && pickerMemory.SelectedIndex < memtypes.Count) ? memtypes[pickerMemory.SelectedIndex] : ReadData.MemorySource.Standard;
+                    mctrl.Settings.DlReadMemory = (pickerMemory.SelectedIndex >= 0 && pickerMemory.SelectedIndex < memtypes.Count) ? memtypes[pickerMemory.SelectedIndex] : DL.ReadData.MemorySource.Standard;
                 } else if (memtypes.Count == 2) {
                     switch (memtypes[1]) {
-                        case ReadData.MemorySource.Position: mctrl.Settings.DlReadMemory = switchMemory.IsToggled ? ReadData.MemorySource.Position : ReadData.MemorySource.Standard; break;
-                        case ReadData.MemorySource.Minute: mctrl.Settings.DlReadMemory = switchMemory.IsToggled ? ReadData.MemorySource.Minute : ReadData.MemorySource.Standard; break;
-                        case ReadData.MemorySource.Compressed: mctrl.Settings.DlReadMemory = switchMemory.IsToggled ? ReadData.MemorySource.Compressed : ReadData.MemorySource.Standard; break;
-                        default: mctrl.Settings.DlReadMemory = ReadData.MemorySource.Standard; break;
+                        case DL.ReadData.MemorySource.Position: mctrl.Settings.DlReadMemory = switchMemory.IsToggled ? DL.ReadData.MemorySource.Position : DL.ReadData.MemorySource.Standard; break;
+                        case DL.ReadData.MemorySource.Minute: mctrl.Settings.DlReadMemory = switchMemory.IsToggled ? DL.ReadData.MemorySource.Minute : DL.ReadData.MemorySource.Standard; break;
+                        case DL.ReadData.MemorySource.Compressed: mctrl.Settings.DlReadMemory = switchMemory.IsToggled ? DL.ReadData.MemorySource.Compressed : DL.ReadData.MemorySource.Standard; break;
+                        default: mctrl.Settings.DlReadMemory = DL.ReadData.MemorySource.Standard; break;
                     }
                 }
                 // With only Standard available, the stored setting is ignored and left unchanged,
                 // so a choice made for another logger is not applied here.
-                args.Options.Memory = (memtypes.Count > 1) ? mctrl.Settings.DlReadMemory : ReadData.MemorySource.Standard;
-                args.Options.ReadDataLog = Settings.ReadDataLog;
+                args.Options.Memory = (memtypes.Count > 1) ? mctrl.Settings.DlReadMemory : DL.ReadData.MemorySource.Standard;
+                args.Options.ReadDataLog = DL.Settings.ReadDataLog;
                 // The log files are created only when data logging is on; otherwise both are null.
-                args.Options.ValueLogFile = (Settings.ReadDataLog) ? mctrl.CreateValueLogFile() : null;
-                args.Options.BlockLogFile = (Settings.ReadDataLog) ? mctrl.CreateBlockLogFile() : null;
+                args.Options.ValueLogFile = (DL.Settings.ReadDataLog) ? mctrl.CreateValueLogFile() : null;
+                args.Options.BlockLogFile = (DL.Settings.ReadDataLog) ? mctrl.CreateBlockLogFile() : null;
             }
             // Both paths run for OK and Cancel alike.
             if (onClosed != null) {

@@ -11,6 +11,6 @@ namespace NORDELIX.Soft.App.Pages
 public class ReadDataOptionsEventArgs : EventArgs
 {
     public ProgPageResult Result;
-    public ReadData.Options Options;
+    public DL.ReadData.Options Options;
 }
 }

@@ -60,7 +60,7 @@ namespace NORDELIX.Soft.App.Pages
         private readonly MainControl mctrl;
         private readonly EventHandler<ParameterisationEventArgs> onClosed;
         private EntryAssistant entries;
-        private Logger logger;
+        private DL.Logger logger;
         private Configurator config;
         private readonly ProgPageID pageid;
         private Intervals intervals1;
@@ -339,9 +339,12 @@ namespace NORDELIX.Soft.App.Pages
                 {
                     switch (changed.ID)
                     {
-                        case Parameterisation.ID.ShortText:
-                        case Parameterisation.ID.MeasStart:
-                        case Parameterisation.ID.MeasState:
+                        // The blocks this page edits: the configuration (short text, intervals,
+                        // memory modes, channels), the variables (measurement state and start)
+                        // and, on N6, the system configuration (sniff).
+                        case DL.Parameterisation.ID.Configuration:
+                        case DL.Parameterisation.ID.Variables:
+                        case DL.Parameterisation.ID.SysCfg:
                             // A change is reported only when the device offers the value and it
                             // really differs from the device.
                             if ( changed.Available && changed.Changed )

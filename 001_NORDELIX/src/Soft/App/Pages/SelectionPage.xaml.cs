@@ -1,4 +1,3 @@
-using AppCore.Icons;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

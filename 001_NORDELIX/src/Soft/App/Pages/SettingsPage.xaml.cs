@@ -2,10 +2,9 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NORDELIX.Params;
-using CPM;
+using static NORDELIX.Soft.App.CPM;
 using NORDELIX.Cells;
 using NORDELIX.Com;
-using static NORDELIX.Soft.App.AppBasics;
 using NORDELIX.Soft.Logger;
 using NORDELIX.DL;
 
@@ -503,8 +502,8 @@ namespace NORDELIX.Soft.App.Pages
 
                             case EFCT.Visible:
                                 // On Bluetooth, reset is offered only for types above
-                                // BluetoothClassic, that is LE or Classic + LE.
-                                success = (ProgSettings.ConType == ConType.None) || ((ProgSettings.ConType == ConType.BT) && (mctrl.Settings.BtType > BluetoothType.BluetoothClassic));
+                                // Classic, that is LE or Classic + LE.
+                                success = (ProgSettings.ConType == ConType.None) || ((ProgSettings.ConType == ConType.BT) && (mctrl.Settings.BtType > BluetoothType.Classic));
                                 break;
 
                             case EFCT.SetValue:
@@ -849,7 +848,7 @@ namespace NORDELIX.Soft.App.Pages
                                 // The chosen mode is also copied into the static
                                 // Settings.XModemMode, so code reading that value sees the change
                                 // without going through mctrl.
-                                Settings.XModemMode = mctrl.Settings.XModemMode;
+                                DL.Settings.XModemMode = mctrl.Settings.XModemMode;
                                 break;
 
                             case EFCT.Compare:

@@ -220,7 +220,7 @@ namespace NORDELIX.Soft.App.Pages
             entries.SetCaptions();
             entries.SetParams(false);
             entries.EditMode = true;
-            listviewSettings.ItemsSource = entries.CellList.Items;
+            listviewSettings.ItemsSource = (entries.CellList as NordelixCellList).Items;
         }
 
         private bool EntryFunction(int ID, EFCT FuncId, NordelixCellData cell)
