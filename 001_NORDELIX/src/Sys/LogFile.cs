@@ -18,11 +18,12 @@ namespace NORDELIX.Sys
 
     /// <summary>
     /// Log file on disk. Setting Opened opens it for appending or closes it; a line written while
-    /// it is closed opens it.
+    /// it is closed opens it, and a changed FileName is opened anew.
     /// </summary>
     public class LogFileStream : LogFile
     {
         private StreamWriter writer;
+        private string openedName;
         private readonly object sync = new object();
 
         public LogFileStream()
@@ -36,14 +37,15 @@ namespace NORDELIX.Sys
             {
                 lock (sync)
                 {
-                    if (value == (writer != null))
-                        return;
-                    if (value)
-                        writer = new StreamWriter(new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite), Encoding.UTF8);
-                    else
+                    if (writer != null && (!value || openedName != FileName))
                     {
                         writer.Dispose();
                         writer = null;
+                    }
+                    if (value && writer == null)
+                    {
+                        writer = new StreamWriter(new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite), Encoding.UTF8);
+                        openedName = FileName;
                     }
                 }
             }
@@ -53,7 +55,7 @@ namespace NORDELIX.Sys
         {
             lock (sync)
             {
-                if (writer == null)
+                if (writer == null || openedName != FileName)
                     Opened = true;
                 writer.WriteLine(text);
                 writer.Flush();

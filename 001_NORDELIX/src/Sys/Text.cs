@@ -12,11 +12,12 @@ namespace NORDELIX.Sys
     public static class Text
     {
         /// <summary>
-        /// .NET number format with the given number of decimals; -1 gives the general format.
+        /// .NET number format with the given number of decimals; -1 gives the general format with
+        /// 15 significant digits.
         /// </summary>
         public static string FloatFormat(int digits)
         {
-            if (digits < 0) return "G";
+            if (digits < 0) return "G15";
             if (digits == 0) return "0";
             return "0." + new string('0', digits);
         }
