@@ -49,8 +49,8 @@ namespace NORDELIX.Com
                 try
                 {
                     var context = Android.App.Application.Context;
-                    BluetoothManager manager =
-                                    (BluetoothManager)context.GetSystemService(Android.Content.Context.BluetoothService);
+                    Android.Bluetooth.BluetoothManager manager =
+                                    (Android.Bluetooth.BluetoothManager)context.GetSystemService(Android.Content.Context.BluetoothService);
                     btAdapter = manager.Adapter;
                 }
                 catch
@@ -95,7 +95,7 @@ namespace NORDELIX.Com
                 }
             }
             device = null;
-            Soft.App.Display.WriteExtDebugMsg("get device", false);
+            Display.WriteExtDebugMsg("get device", false);
             try
             {
                 InitializeAdapter();

@@ -63,8 +63,8 @@ namespace NORDELIX.Com
                 try
                 {
                     var context = Android.App.Application.Context;
-                    BluetoothManager manager =
-                                    (BluetoothManager)context.GetSystemService(Android.Content.Context.BluetoothService);
+                    Android.Bluetooth.BluetoothManager manager =
+                                    (Android.Bluetooth.BluetoothManager)context.GetSystemService(Android.Content.Context.BluetoothService);
                     btAdapter = manager.Adapter;
                 }
                 catch
