@@ -77,7 +77,7 @@ namespace NORDELIX.Device
             SetChannel(0, 0x8000 | 0x4000 | 0x0800 | 0x0400 | 0x0004 | 0x0040 | 0x0001, 1000, -400, false);
             // Channel 2: level (pressure sensor), 16 bit, -2.00 .. 8.00 (two digits), may be set to zero.
             SetChannel(1, 0x8000 | 0x4000 | 0x0800 | 0x0400 | 0x0000 | 0x0080 | 0x0002, 1000, -200, true);
-            SetTexts("Well 1", "Stand-in data logger", new[] { "Temperature\t\u00F8C\t", "Level\tm\t" });
+            SetTexts("Well 1", "Stand-in data logger", "", new[] { "Temperature\t\u00F8C\t", "Level\tm\t" });
             SetCrc(Config);
 
             // Extension (256): version 2 (RLBK2, a logger with test parameters), W400 pressure
@@ -104,8 +104,24 @@ namespace NORDELIX.Device
             Config[o + 21] = (byte)(setToZero ? 0x80 : 0);
         }
 
+        /// <summary>
+        /// The device password (empty = none), kept in the text area the way the logger stores it:
+        /// each character c as (c xor 70) + 128.
+        /// </summary>
+        public void SetPassword(string password)
+        {
+            List<string> texts = new List<string>();
+            for (int i = 218, p = 218; i < 508; i++)
+                if (Config[i] == 0) { texts.Add(System.Text.Encoding.Latin1.GetString(Config, p, i - p)); p = i + 1; }
+            char[] stored = password.ToCharArray();
+            for (int i = 0; i < stored.Length; i++) stored[i] = (char)((stored[i] ^ 70) + 128);
+            Array.Clear(Config, 218, 290);
+            SetTexts(texts[0], texts[1], new string(stored), texts.GetRange(3, texts.Count - 3).ToArray());
+            SetCrc(Config);
+        }
+
         /// <summary>Text area 218..507: short text, long text, password, channel texts, zero-terminated.</summary>
-        private void SetTexts(string shortText, string longText, string[] channels)
+        private void SetTexts(string shortText, string longText, string password, string[] channels)
         {
             int p = 218;
             void Put(string s)
@@ -115,7 +131,7 @@ namespace NORDELIX.Device
             }
             Put(shortText);
             Put(longText);
-            Put("");
+            Put(password);
             foreach (string s in channels) Put(s);
         }
 

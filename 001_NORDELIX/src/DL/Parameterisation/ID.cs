@@ -12,7 +12,6 @@ public enum ID
 	Variables = 7,			// Variablenbildschirm
 	HeadLines = 8,			// spezielle Messkopfzeilen
 	Main = 9,				// the one parameter block of a small device (iSens)
-	Undefined = -1,			// no block assigned
-	CoreParams = Configuration	// the core parameters of a configuration file: the general channel settings
+	Undefined = -1			// no block assigned
 }
 }

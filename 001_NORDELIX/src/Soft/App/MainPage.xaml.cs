@@ -2736,7 +2736,7 @@ namespace NORDELIX.Soft.App
         {
           // Only core parameter differences are sent from a configuration file, while other
           // differences found by Compare are dropped.
-          if (change.ID == NORDELIX.DL.Parameterisation.ID.CoreParams)
+          if (change.ID == NORDELIX.DL.Parameterisation.ID.Configuration && change.Changed)
           {
             args.Changes.Add(change);
           }

@@ -340,10 +340,9 @@ namespace NORDELIX.Soft.App.Pages
                     switch (changed.ID)
                     {
                         // The blocks this page edits: the configuration (short text, intervals,
-                        // memory modes, channels), the variables (measurement state and start)
-                        // and, on N6, the system configuration (sniff).
+                        // memory modes, channels) and, on N6, the system configuration (sniff).
+                        // The variables (measurement state and start) go out with the restart.
                         case DL.Parameterisation.ID.Configuration:
-                        case DL.Parameterisation.ID.Variables:
                         case DL.Parameterisation.ID.SysCfg:
                             // A change is reported only when the device offers the value and it
                             // really differs from the device.
