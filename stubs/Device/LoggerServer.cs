@@ -26,7 +26,7 @@ namespace NORDELIX.Device
             set => Logger.Log = value;
         }
 
-        public LoggerServer(int port, string kind = "N6", byte address = 1)
+        public LoggerServer(int port, string kind = "N6", byte address = 0)
         {
             requestedPort = port;
             Kind = (kind ?? "N6").Trim();

@@ -10,14 +10,14 @@ namespace NORDELIX.Device
             "usage: dotnet run --project stubs/Device -- [--port N] [--kind N6|N7|iModem] [--address A] [--quiet]\n" +
             "  --port     TCP port on 127.0.0.1 (default 9300; 0 = any free port)\n" +
             "  --kind     logger to stand in for (default N6)\n" +
-            "  --address  logger address 0..32 (default 1; not used by the iModem)\n" +
+            "  --address  logger address 0..32 (default 0, the address the app searches on a direct link; not used by the iModem)\n" +
             "  --quiet    print nothing but the listening line";
 
         public static int Main(string[] args)
         {
             int port = 9300;
             string kind = "N6";
-            byte address = 1;
+            byte address = 0;
             bool quiet = false;
             for (int i = 0; i < args.Length; i++)
             {
