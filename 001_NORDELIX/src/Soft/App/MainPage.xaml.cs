@@ -729,7 +729,7 @@ namespace NORDELIX.Soft.App
         CPM.Comm.Bluetooth.StopScan();
 
         mctrl.Pages.Current = ProgPageID.Connecting;
-        ConnectingPage page = new ConnectingPage(e.DeviceInfo, ConnectingMode.Search, SubPageClosed);
+        ConnectingPage page = new ConnectingPage(e.DeviceInfo, ConnectingMode.Search, ConnectionModeChanged);
         Navigation.PushModalAsync(page, true);
       }
       else
@@ -747,7 +747,7 @@ namespace NORDELIX.Soft.App
       if (mctrl.Pages.Current == ProgPageID.Main)
       {
         mctrl.Pages.Current = ProgPageID.Connecting;
-        ConnectingPage page = new ConnectingPage(null, ConnectingMode.Search, SubPageClosed);
+        ConnectingPage page = new ConnectingPage(null, ConnectingMode.Search, ConnectionModeChanged);
         Navigation.PushModalAsync(page, true);
       }
     }
@@ -801,7 +801,7 @@ namespace NORDELIX.Soft.App
       if (mctrl.Pages.Current == ProgPageID.Main)
       {
         mctrl.Pages.Current = ProgPageID.Connecting;
-        ConnectingPage page = new ConnectingPage(null, ConnectingMode.Search, SubPageClosed);
+        ConnectingPage page = new ConnectingPage(null, ConnectingMode.Search, ConnectionModeChanged);
         Navigation.PushModalAsync(page, true);
       }
     }
