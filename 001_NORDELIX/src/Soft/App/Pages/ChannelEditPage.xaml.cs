@@ -218,8 +218,7 @@ namespace NORDELIX.Soft.App.Pages
                             case EFCT.Visible:
                                 result = true;
                                 break;
-                            // The name is shown read-only here. The N5/N6 and N7 paths have no
-                            // Editable case and fall back to false in the same way.
+                            // The name is shown read-only here, as in the N5/N6 and N7 paths.
                             case EFCT.Editable:
                                 result = false;
                                 break;
@@ -247,6 +246,8 @@ namespace NORDELIX.Soft.App.Pages
             {
                 // The cast is safe only because EntryFunction routes just N5/N6 devices here.
                 NORDELIX.DL.NX.ConfigChannel channel = (NORDELIX.DL.NX.ConfigChannel)Channel;
+                // Only the name is read-only; the limits are edited here.
+                if (fct == EFCT.Editable) return id != (int)IDXPNX.Name;
                 switch ((IDXPNX)id)
                 {
                     #region Name
@@ -377,6 +378,7 @@ namespace NORDELIX.Soft.App.Pages
             if((fct == EFCT.Create)||(fct == EFCT.Visible)||(cell != null))
             {
                 NORDELIX.DL.N7.ConfigChannel channel = (NORDELIX.DL.N7.ConfigChannel)Channel;
+                if (fct == EFCT.Editable) return id != (int)IDXPN7.Name;
                 // This cast assumes that an N7 DevClass always comes with an N7 Configurator,
                 // which is needed here for its event list.
                 NORDELIX.DL.N7.Configurator n7config = (NORDELIX.DL.N7.Configurator)Configurator;
