@@ -12,6 +12,8 @@ namespace NORDELIX.Host
         partial void InstallHooks()
         {
             Xamarin.Essentials.HostBridge.DataFolder = dataFolder;
+            // On Android the app's LocalApplicationData is its own files folder, as AppDataDirectory is.
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
             Xamarin.Essentials.HostBridge.Post = action => loop.Post(action);
             Xamarin.Essentials.HostBridge.IsMainThread = () => loop.IsMainThread;
             Xamarin.Essentials.HostBridge.PickFile = AskForFile;

@@ -520,6 +520,9 @@ namespace NORDELIX.Host
                 case VisualElement ve when !ve.IsEnabled:
                     return "element is disabled";
                 case Button button:
+                    // A finger presses and releases before the click, as the phone's button does.
+                    button.SendPressed();
+                    button.SendReleased();
                     button.SendClicked();
                     return null;
                 case ImageButton imageButton:

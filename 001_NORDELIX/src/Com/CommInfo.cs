@@ -210,8 +210,8 @@ public class BluetoothDeviceInfo
     return result;
   }
 
-  public bool IsClassic { get => Type == BluetoothType.Classic; set => Type = BluetoothType.Classic; }
-  public bool IsBLE { get => Type == BluetoothType.LE; set => Type = BluetoothType.LE; }
+  public bool IsClassic { get => Type == BluetoothType.Classic; set { if (value) Type = BluetoothType.Classic; } }
+  public bool IsBLE { get => Type == BluetoothType.LE; set { if (value) Type = BluetoothType.LE; } }
 
   public static string TypeAsText(BluetoothType bttype, string def = "")
   {
