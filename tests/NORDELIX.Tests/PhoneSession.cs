@@ -14,8 +14,9 @@ namespace NORDELIX.Tests;
 /// </summary>
 sealed class PhoneSession : IDisposable
 {
-    readonly Process process;
+    Process process;
     readonly List<string> output = new();
+    readonly string[] bluetooth;
     int read;
 
     public string DataFolder { get; }
@@ -30,10 +31,16 @@ sealed class PhoneSession : IDisposable
             prefs[kv.Key] = kv.Value;
         new XDocument(new XElement("preferences", prefs.Select(kv => new XElement("entry", new XAttribute("key", kv.Key), kv.Value))))
             .Save(Path.Combine(DataFolder, "preferences.xml"));
+        bluetooth = bluetoothDevices;
+        Launch();
+    }
+
+    void Launch()
+    {
         var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
         foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "NORDELIX.Host.dll"), "--data", DataFolder })
             info.ArgumentList.Add(a);
-        foreach (var bt in bluetoothDevices)
+        foreach (var bt in bluetooth)
         {
             info.ArgumentList.Add("--bt");
             info.ArgumentList.Add(bt);
@@ -102,7 +109,16 @@ sealed class PhoneSession : IDisposable
         return Screen;
     }
 
-    public void Dispose()
+    /// <summary>Closes the app and starts it again on the same phone (its storage stays).</summary>
+    public string Restart()
+    {
+        Quit();
+        lock (output) { output.Clear(); read = 0; }
+        Launch();
+        return Screen;
+    }
+
+    void Quit()
     {
         try
         {
@@ -112,6 +128,11 @@ sealed class PhoneSession : IDisposable
         }
         catch (InvalidOperationException) { }
         process.Dispose();
+    }
+
+    public void Dispose()
+    {
+        Quit();
         try { Directory.Delete(DataFolder, true); } catch (IOException) { }
     }
 }
