@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 
 namespace NORDELIX.DL
 {
@@ -9,15 +8,12 @@ namespace NORDELIX.DL
   /// </summary>
   static partial class Core
   {
-    public static DateTime NullTime => Sys.Core.NullTime;
     public static DateTime BaseTime => Sys.Core.BaseTime;
 
     public static byte RangeByte(int v) => Sys.Core.RangeByte(v);
-    public static byte RangeByte(long v) => Sys.Core.RangeByte(v);
     public static byte RangeByte(int v, int min, int max) => Sys.Core.RangeByte(v, min, max);
     public static sbyte RangeInt8(int v) => Sys.Core.RangeInt8(v);
     public static ushort RangeWord(int v) => Sys.Core.RangeWord(v);
-    public static ushort RangeWord(long v) => Sys.Core.RangeWord(v);
     public static ushort RangeWord(int v, int min, int max) => Sys.Core.RangeWord(v, min, max);
     public static short RangeShort(int v) => Sys.Core.RangeShort(v);
     public static short RangeShort(int v, int min, int max) => Sys.Core.RangeShort(v, min, max);
@@ -29,17 +25,13 @@ namespace NORDELIX.DL
     public static bool IsValid(double v) => Sys.Core.IsValid(v);
     public static bool IsPositiveFloat(double v, bool zeroAllowed = false) => Sys.Core.IsPositiveFloat(v, zeroAllowed);
     public static double Validate(double v, double def = 0) => Sys.Core.Validate(v, def);
-    public static double Positify(double v, double def = 0) => Sys.Core.Positify(v, def);
 
     public static DateTime EncodeDate(int year, int month, int day) => Sys.Core.EncodeDate(year, month, day);
     public static DateTime OADateToDate(double d) => Sys.Core.OADateToDate(d);
     public static double DateToOADate(DateTime t) => Sys.Core.DateToOADate(t);
 
     public static Version CreateVersion(int main, int sub, int type) => Sys.Core.CreateVersion(main, sub, type);
-    public static Version CreateVersion(int main, int sub, int type, int build) => Sys.Core.CreateVersion(main, sub, type, build);
-    public static Version CreateVersion(Version v) => Sys.Core.CreateVersion(v);
 
     public static void Delay(int ms) => Sys.Core.Delay(ms);
-    public static void Delay(int ms, CancellationToken ct) => Sys.Core.Delay(ms, ct);
   }
 }
