@@ -68,29 +68,25 @@ namespace NORDELIX.Soft.App
         /// Asks the platform for write access and passes the outcome in e.AccessGranted to the
         /// callback, on the main thread.
         /// </summary>
-        public async void CheckAndRequestStorageWritePermission(LoadFileEventArgs e, EventHandler<LoadFileEventArgs> callback)
+        public void CheckAndRequestStorageWritePermission(LoadFileEventArgs e, EventHandler<LoadFileEventArgs> callback)
         {
-            try
-            {
-                PermissionStatus status = await SubControl.CheckAndRequestStorageWritePermission();
-                e.AccessGranted = status == PermissionStatus.Granted;
-            }
-            catch
-            {
-                e.AccessGranted = false;
-            }
-            InvokeOnMainThread(callback, e);
+            CheckAndRequestPermission(() => SubControl.CheckAndRequestStorageWritePermission(), e, callback);
         }
 
         /// <summary>
         /// Asks the platform for read access and passes the outcome in e.AccessGranted to the
         /// callback, on the main thread.
         /// </summary>
-        public async void CheckAndRequestStorageReadPermission(LoadFileEventArgs e, EventHandler<LoadFileEventArgs> callback)
+        public void CheckAndRequestStorageReadPermission(LoadFileEventArgs e, EventHandler<LoadFileEventArgs> callback)
+        {
+            CheckAndRequestPermission(() => SubControl.CheckAndRequestStorageReadPermission(), e, callback);
+        }
+
+        private async void CheckAndRequestPermission(Func<Task<PermissionStatus>> request, LoadFileEventArgs e, EventHandler<LoadFileEventArgs> callback)
         {
             try
             {
-                PermissionStatus status = await SubControl.CheckAndRequestStorageReadPermission();
+                PermissionStatus status = await request();
                 e.AccessGranted = status == PermissionStatus.Granted;
             }
             catch
