@@ -458,35 +458,8 @@ namespace NORDELIX.Device
             }
             data.Add(0x00); data.Add(0xFF);
 
-            int b;
-            do { b = link.Read(5000); } while (b >= 0 && b != 0x15);
-            if (b < 0) return;
-            int blocks = (data.Count + 127) / 128;
-            byte number = 1;
-            bool ended = false;
-            for (int i = 0; i < blocks && !ended; i++)
-            {
-                byte[] frame = new byte[132];
-                frame[0] = 0x01;
-                frame[1] = number;
-                frame[2] = (byte)(number ^ 0xFF);
-                for (int j = 0; j < 128; j++)
-                {
-                    int p = i * 128 + j;
-                    frame[3 + j] = p < data.Count ? data[p] : (byte)0x00;
-                }
-                frame[131] = Sum8(frame, 3, 128);
-                link.Write(frame);
-                b = link.Read(10000);
-                if (b == 0x04 || b == 0x18 || b < 0) ended = true;
-                number++;
-            }
-            if (!ended)
-            {
-                link.Write(0x04);
-                link.Read(3000);
-            }
-            Trace("read data by XModem: " + n + " records, " + blocks + " blocks");
+            XModemSend(link, data.ToArray(), 0x00, 10000);
+            Trace("read data by XModem: " + n + " records, " + (data.Count + 127) / 128 + " blocks");
         }
 
         /// <summary>Command 14: status log ('R'), text log ('A'), delete text ('D' or no confirmation), delete status ('W'/'B' + the app's 1).</summary>

@@ -181,9 +181,10 @@ namespace NORDELIX.Device
 
         /// <summary>
         /// XModem send (8-bit sum): waits for the app's NAK, sends the data in 128-byte blocks
-        /// numbered from 1, each acknowledged, and ends with EOT.
+        /// numbered from 1 (the last one filled up with pad), each acknowledged, and ends with EOT.
+        /// The app's EOT or CAN instead of an acknowledge breaks the transfer off.
         /// </summary>
-        protected bool XModemSend(Link link, byte[] data)
+        protected bool XModemSend(Link link, byte[] data, byte pad = 0x1A, int ackTimeoutMs = 5000)
         {
             int b;
             do { b = link.Read(5000); } while (b >= 0 && b != 0x15);
@@ -199,15 +200,15 @@ namespace NORDELIX.Device
                 for (int j = 0; j < 128; j++)
                 {
                     int p = i * 128 + j;
-                    frame[3 + j] = p < data.Length ? data[p] : (byte)0x1A;
+                    frame[3 + j] = p < data.Length ? data[p] : pad;
                 }
                 frame[131] = Sum8(frame, 3, 128);
                 int tries = 0;
                 do
                 {
                     link.Write(frame);
-                    b = link.Read(5000);
-                } while (b != 0x06 && b >= 0 && b != 0x04 && ++tries < 5);
+                    b = link.Read(ackTimeoutMs);
+                } while (b != 0x06 && b >= 0 && b != 0x04 && b != 0x18 && ++tries < 5);
                 if (b != 0x06) return false;
                 number++;
             }
