@@ -58,9 +58,6 @@ namespace NORDELIX.Device
         private int telnetState;          // 0 data, 1 after IAC, 2 option byte, 3 in SB, 4 IAC in SB
         private readonly System.Collections.Generic.List<byte> subneg = new System.Collections.Generic.List<byte>();
 
-        /// <summary>True once the app has opened telnet framing.</summary>
-        public bool TelnetMode => rfc;
-
         private void Receive(byte b)
         {
             switch (telnetState)
@@ -151,12 +148,6 @@ namespace NORDELIX.Device
                 result[i] = (byte)b;
             }
             return result;
-        }
-
-        /// <summary>Drops what has arrived so far.</summary>
-        public void Drain()
-        {
-            while (input.TryTake(out _)) { }
         }
 
         public void Write(params byte[] data) => Write(data, 0, data.Length);

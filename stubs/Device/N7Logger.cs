@@ -11,7 +11,7 @@ namespace NORDELIX.Device
     public class N7Logger : MeasuringLogger
     {
         // Commands and confirmations (the values of the app's N7 protocol).
-        private const int CmdHeader = 0, CmdVars = 2, CmdConfig = 4, CmdExtension = 6, CmdCurrent = 8,
+        private const int CmdVars = 2, CmdConfig = 4, CmdExtension = 6, CmdCurrent = 8,
             CmdData = 10, CmdLog = 14, CmdScr = 16, CmdLinearisation = 18, CmdIdentification = 20,
             CmdEvents = 22, CmdTimeSync = 28, CmdUpdate = 30;
         private const char ConfRead = 'R', ConfSend = 'W', ConfBoot = 'B', ConfBootParameters = '?',

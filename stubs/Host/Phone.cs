@@ -47,7 +47,6 @@ namespace NORDELIX.Host
         readonly List<(string Name, string Address, string Host, int Port)> btDevices;
         readonly List<Dialog> dialogs = new List<Dialog>();
         readonly List<string> events = new List<string>();
-        readonly List<string> openedFiles = new List<string>();
         readonly HashSet<NavigationPage> hookedNavigation = new HashSet<NavigationPage>();
         readonly Dictionary<object, View> itemViews = new Dictionary<object, View>();
         List<Target> targets = new List<Target>();
@@ -67,12 +66,7 @@ namespace NORDELIX.Host
         /// <summary>Mails "sent" through the mail app: one folder per message.</summary>
         public string OutboxFolder => Path.Combine(dataFolder, "outbox");
 
-        /// <summary>Files the app asked the phone to open (Launcher).</summary>
-        public IReadOnlyList<string> OpenedFiles { get { lock (events) return openedFiles.ToList(); } }
-
         public Application Application => app;
-
-        public MainLoop Loop => loop;
 
         /// <summary>True once the app asked to quit.</summary>
         public bool Closed { get; private set; }
@@ -373,8 +367,6 @@ namespace NORDELIX.Host
         /// <summary>The phone opening a file with another app: shows and records it.</summary>
         void OpenFile(string path)
         {
-            lock (events)
-                openedFiles.Add(path);
             File.AppendAllText(Path.Combine(dataFolder, "opened.txt"), path + Environment.NewLine);
             var info = File.Exists(path) ? new FileInfo(path).Length + " bytes" : "missing";
             Report("OPEN FILE: " + path + " (" + info + ")");

@@ -66,10 +66,5 @@ namespace Xamarin.Essentials
         public static void Init(object activity, object bundle)
         {
         }
-
-        /// <summary>Forwarded from the activity; permissions are always granted here, so nothing waits for it.</summary>
-        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, object grantResults)
-        {
-        }
     }
 }

@@ -29,41 +29,18 @@ namespace Android.Bluetooth.LE
         {
         }
 
-        // What the scan is asked for; the host's radio has no Low Energy devices to apply it to.
-        internal ScanMode scanMode;
-        internal BluetoothScanMatchMode matchMode = BluetoothScanMatchMode.Aggressive;
-        internal int numOfMatches = 3;
-        internal bool legacy = true;
-
+        // The host's radio has no Low Energy devices, so what the scan is asked for is not kept.
         public sealed class Builder : Java.Lang.Object
         {
-            private readonly ScanSettings settings = new ScanSettings();
+            public Builder SetScanMode(ScanMode scanMode) => this;
 
-            public Builder SetScanMode(ScanMode scanMode)
-            {
-                settings.scanMode = scanMode;
-                return this;
-            }
+            public Builder SetMatchMode(BluetoothScanMatchMode matchMode) => this;
 
-            public Builder SetMatchMode(BluetoothScanMatchMode matchMode)
-            {
-                settings.matchMode = matchMode;
-                return this;
-            }
+            public Builder SetNumOfMatches(int numOfMatches) => this;
 
-            public Builder SetNumOfMatches(int numOfMatches)
-            {
-                settings.numOfMatches = numOfMatches;
-                return this;
-            }
+            public Builder SetLegacy(bool legacy) => this;
 
-            public Builder SetLegacy(bool legacy)
-            {
-                settings.legacy = legacy;
-                return this;
-            }
-
-            public ScanSettings Build() => settings;
+            public ScanSettings Build() => new ScanSettings();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Android.OS
 
         public Message ObtainMessage(int what, int arg1, int arg2, object obj)
         {
-            return new Message(this) { What = what, Arg1 = arg1, Arg2 = arg2, Obj = obj };
+            return new Message(this) { Arg1 = arg1, Arg2 = arg2, Obj = obj };
         }
 
         public bool PostDelayed(Action action, long delayMillis)

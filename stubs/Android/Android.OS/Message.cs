@@ -10,7 +10,6 @@ namespace Android.OS
             this.target = target;
         }
 
-        public int What { get; set; }
         public int Arg1 { get; set; }
         public int Arg2 { get; set; }
         public object Obj { get; set; }
