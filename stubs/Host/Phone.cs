@@ -61,15 +61,8 @@ namespace NORDELIX.Host
             this.btDevices = (btDevices ?? Enumerable.Empty<(string, string, string, int)>()).ToList();
         }
 
-        public string DataFolder => dataFolder;
-
         /// <summary>Mails "sent" through the mail app: one folder per message.</summary>
         public string OutboxFolder => Path.Combine(dataFolder, "outbox");
-
-        public Application Application => app;
-
-        /// <summary>True once the app asked to quit.</summary>
-        public bool Closed { get; private set; }
 
         /// <summary>Screen size in device-independent units.</summary>
         public static Size ScreenSize => HostDeviceInfo.Scaled;
@@ -92,7 +85,7 @@ namespace NORDELIX.Host
         /// <summary>Device.PlatformServices and the rest of Forms.Init; safe to call again.</summary>
         void InstallPlatform()
         {
-            Device.PlatformServices = new HostPlatformServices(loop, OnPlatformReport);
+            Device.PlatformServices = new HostPlatformServices(loop, Report);
             if (platformInstalled)
                 return;
             platformInstalled = true;
@@ -103,13 +96,6 @@ namespace NORDELIX.Host
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => OnAlert(args));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => OnActionSheet(args));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => OnPrompt(args));
-        }
-
-        void OnPlatformReport(string text)
-        {
-            if (text == "APP CLOSED")
-                Closed = true;
-            Report(text);
         }
 
         /// <summary>Called by the activity's LoadApplication: the app is shown.</summary>
