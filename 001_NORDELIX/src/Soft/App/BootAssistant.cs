@@ -109,8 +109,8 @@ namespace NORDELIX.Soft.App
 		}
 
 		/// <summary>
-		/// Exceptions here and in the send steps are swallowed, so Result is not changed by a
-		/// failure.
+		/// Exceptions here and in the send steps are swallowed; only the update transfer's own
+		/// result goes into Result.
 		/// </summary>
 		public void ReadCurrentValues()
 		{
@@ -134,7 +134,7 @@ namespace NORDELIX.Soft.App
 		{
 			try
 			{
-				assistant.SendUpdate(Device);
+				Result.ErrorCode = assistant.SendUpdate(Device);
 			}
 			catch {}
 		}

@@ -2040,17 +2040,17 @@ namespace NORDELIX.Soft.App
         }
         else if (selected == Localization.Text(IDS.Zentralmodul) + " (ZM)")
         {
-          // TargetMode 0 is the central module, 1 the display module, and 2 both, which is also
+          // TargetMode 1 is the central module, 2 the display module, and 0 both, which is also
           // what any other answer than cancel or the two single options selects.
-          BootAssistant.Parameter.TargetMode = 0;
+          BootAssistant.Parameter.TargetMode = 1;
         }
         else if (selected == Localization.Text(IDS.Displaymodul) + " (DM)")
         {
-          BootAssistant.Parameter.TargetMode = 1;
+          BootAssistant.Parameter.TargetMode = 2;
         }
         else
         {
-          BootAssistant.Parameter.TargetMode = 2;
+          BootAssistant.Parameter.TargetMode = 0;
         }
       }
       ContinueBoot();
