@@ -54,12 +54,12 @@ namespace NORDELIX.Device
             Config[5] = 60;                                 // timeout
             Config[6] = 0x01 | 0x02 | 0x04;                 // events: time frame, battery, mains
             Config[7] = 0x01; Config[8] = 0x03; Config[9] = 0x03;   // their receivers
-            // Time frames: weekdays 08:00-08:15 and 16:00-16:15.
+            // Time frames (start hour and minute, duration hours and minutes): weekdays 08:00-08:15 and 16:00-16:15.
             for (int day = 2; day <= 6; day++)
             {
                 int o = 16 + day * 8;
-                Config[o] = 8; Config[o + 1] = 0; Config[o + 2] = 8; Config[o + 3] = 15;
-                Config[o + 4] = 16; Config[o + 5] = 0; Config[o + 6] = 16; Config[o + 7] = 15;
+                Config[o] = 8; Config[o + 1] = 0; Config[o + 2] = 0; Config[o + 3] = 15;
+                Config[o + 4] = 16; Config[o + 5] = 0; Config[o + 6] = 0; Config[o + 7] = 15;
             }
             // Receivers: centre, SMS, e-mail.
             Config[80] = (byte)'Z'; Config[81] = 3;

@@ -99,6 +99,18 @@ namespace NORDELIX.Device
 
         public override byte Address => Scr[0];
 
+        /// <summary>Another unit: the serial number in the SCR texts ('P' first makes it an MPK, anything else a plain N7).</summary>
+        public void SetSerialNumber(string serial)
+        {
+            lock (Sync)
+            {
+                string[] texts = ScrTexts();
+                Array.Clear(Scr, 24, 62 - 24);
+                PutZeroTerminated(Scr, 24, 62, texts[0], serial, texts[2]);
+                SetCrc(Scr);
+            }
+        }
+
         private static void PutZeroTerminated(byte[] d, int start, int end, params string[] texts)
         {
             int p = start;

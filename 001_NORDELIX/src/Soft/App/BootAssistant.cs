@@ -85,7 +85,8 @@ namespace NORDELIX.Soft.App
 		}
 
 		/// <summary>
-		/// The file name check runs first; the file is read only if that check succeeds.
+		/// The file name check runs first; the file is read only if that check succeeds, and its
+		/// size then goes through the assistant's size check.
 		/// </summary>
 		public void LoadFile(DL.IOUtils.File file)
 		{
@@ -95,6 +96,10 @@ namespace NORDELIX.Soft.App
 			if (Result.Success)
 			{
 				Result.ErrorCode = assistant.ReadFile(file);
+			}
+			if (Result.Success && !assistant.FileSizeCheck(assistant.BootFile.Size))
+			{
+				Result.ErrorCode = DL.Boot.ErrorCode.WrongFileSize;
 			}
 		}
 

@@ -1202,6 +1202,11 @@ namespace NORDELIX.Soft.App.Pages
 								evnt.Active = cell.IsToogled;
 								break;
 
+							case EFCT.Compare:
+								eventid = (DL.iModem.CfgEventFlag)cell.IntVal;
+								result = config.GetEvent(eventid).Active == cell.IsToogled;
+								break;
+
 							case EFCT.Consequence:
 								eventid = (DL.iModem.CfgEventFlag)cell.IntVal;
 								cell.Detail = EventInfoText(eventid);
