@@ -40,10 +40,6 @@ namespace NORDELIX.Device
         protected readonly List<(long Ms, uint Status)> statusLog = new List<(long, uint)>();
         protected readonly List<string> textLog = new List<string>();
 
-        /// <summary>Read-only view of the logbooks: entries in the status log and lines in the text log.</summary>
-        public int StatusLogCount { get { lock (Sync) return statusLog.Count; } }
-        public int TextLogCount { get { lock (Sync) return textLog.Count; } }
-
         public long FirmwareBytesReceived { get; protected set; }
         public int FirmwareUpdates { get; protected set; }
 

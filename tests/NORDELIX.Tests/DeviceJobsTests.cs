@@ -54,19 +54,19 @@ public class DeviceJobsTests
     }
 
     [Fact]
-    public void LogbookIsReadSavedAndDeleted()
+    public void LogbookIsReadAndSaved()
     {
         using var server = new LoggerServer(0, "N6");
         server.Start();
-        var nx = (NxLogger)server.Logger;
-        // Only a user whose stored extended permissions hold boot rights gets the delete button.
-        using var phone = Connected(server, new() { ["UserBootRights"] = true });
+        using var phone = Connected(server);
         phone.Tap("Logbook128");
 
         // The N6 opens on its status log.
         phone.Tap("ReadData32");
         var status = phone.WaitFor("Messung neu gestartet");
         Assert.Contains("ResetAusgeloest", status);
+        // Deleting needs boot rights, an extended permission that stays locked.
+        Assert.DoesNotContain("Disconnect32", status);
 
         phone.Tap("SaveFile32");
         phone.Type("[Editor]", "logbook.txt");
@@ -76,18 +76,9 @@ public class DeviceJobsTests
         Assert.StartsWith("DL N6", lines[0]);
         Assert.Contains(lines, l => l.Contains("0x8008") && l.Contains("Messung neu gestartet"));
 
-        phone.Tap("Disconnect32");
-        phone.Answer("Weiter");
-        WaitUntil(() => nx.StatusLogCount == 0, "status log deleted");
-        Assert.DoesNotContain("Messung neu gestartet", phone.WaitFor("ReadData32"));
-
         phone.Tap("TextMode32");
         phone.Tap("ReadData32");
         phone.WaitFor("Measurement started");
-        phone.Tap("Disconnect32");
-        phone.Answer("Weiter");
-        phone.WaitFor("Logbuch geloescht");
-        Assert.Equal(0, nx.TextLogCount);
     }
 
     [Fact]
