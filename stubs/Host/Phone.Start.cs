@@ -50,11 +50,23 @@ namespace NORDELIX.Host
             Xamarin.Forms.Platform.Android.FormsAppCompatActivity.ApplicationLoaded = null;
         }
 
+        NORDELIX.Soft.App.Droid.MainActivity activity;
+
         /// <summary>Android starts the app's activity.</summary>
         partial void Launch()
         {
-            var activity = new NORDELIX.Soft.App.Droid.MainActivity();
+            activity = new NORDELIX.Soft.App.Droid.MainActivity();
             activity.PerformCreate(null);
+        }
+
+        /// <summary>Another app hands the running app a file to view (Android's VIEW intent).</summary>
+        private partial string OpenWith(string path)
+        {
+            if (string.IsNullOrWhiteSpace(path))
+                return "usage: open PATH";
+            var uri = Android.Net.Uri.FromFile(new Java.IO.File(path.Trim()));
+            activity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionView, uri));
+            return null;
         }
 
         private partial string SaveCanvas(View canvas, string path)

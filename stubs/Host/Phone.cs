@@ -1,6 +1,6 @@
 // Stands in for the phone itself: its screen and the user's finger. It shows the page on top as text
 // (numbered elements, open alerts, sheets, prompts and pickers) and carries out console commands on
-// the main loop: tap, type, toggle, pick, back, answer, wait, shot.
+// the main loop: tap, type, toggle, pick, back, answer, open (a file handed to the app), wait, shot.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -469,8 +469,9 @@ namespace NORDELIX.Host
                     case "shot": return WithTarget(rest, true, Shot);
                     case "back": return Back();
                     case "answer": return Answer(rest);
+                    case "open": return OpenWith(rest);
                     case "quit": return "quit ends the console (Run); nothing done";
-                    default: return "unknown command: " + verb + " (tap N, type N TEXT, toggle N, pick N TEXT, back, answer TEXT, wait SECONDS, shot N FILE.png, quit)";
+                    default: return "unknown command: " + verb + " (tap N, type N TEXT, toggle N, pick N TEXT, back, answer TEXT, open PATH, wait SECONDS, shot N FILE.png, quit)";
                 }
             }
             catch (Exception ex)
@@ -1062,5 +1063,6 @@ namespace NORDELIX.Host
         partial void UninstallHooks();
         partial void Launch();
         private partial string SaveCanvas(View canvas, string path);
+        private partial string OpenWith(string path);
     }
 }
