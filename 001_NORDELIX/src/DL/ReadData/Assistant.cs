@@ -434,7 +434,7 @@ namespace NORDELIX.DL.ReadData
 				// Up to 5 bytes above 3 are skipped. Values 0 to 3 form the time-range answer, and
 				// 0 means accepted.
 				while (ok && (zb > 3) && (i2 < 5)) { ok = Control.ReadByte(ref zb, 0xFF); i2++; }
-				ok = ok && (zb <= 3);
+				ok = ok && (zb == 0);
 
 				if (ok)
 				{
