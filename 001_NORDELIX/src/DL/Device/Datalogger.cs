@@ -1078,7 +1078,7 @@ namespace NORDELIX.DL.Device {
 
     public ReadData.Result ReadData(ReadData.Options options, Storage.DataStorage AStorage) {
 
-      // All reads the device's whole range. New continues one tick after the last stored record,
+      // All reads the device's whole range. New continues one millisecond after the last stored record,
       // unless nothing is stored or a reset is asked for.
       switch (options.TimeRange.Kind) {
         case TimeRangeKind.All:
@@ -1096,8 +1096,9 @@ namespace NORDELIX.DL.Device {
               options.TimeRange.From = MeasDataFrom;
             } else {
               options.TimeRange.From = info.Until;
-              // One tick past the stored end, so the last stored record is not read twice.
-              options.TimeRange.From.Ticks++;
+              // One millisecond (the logger's time step, 10 ticks) past the stored end, so the last
+              // stored record is not read twice.
+              options.TimeRange.From.Ticks += 10;
             }
             options.TimeRange.Until = MeasDataUntil;
             break;
