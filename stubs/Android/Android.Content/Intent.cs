@@ -12,8 +12,8 @@ namespace Android.Content
             Data = uri;
         }
 
-        public string Action { get; set; }
+        public string Action { get; }
 
-        public Android.Net.Uri Data { get; set; }
+        public Android.Net.Uri Data { get; }
     }
 }

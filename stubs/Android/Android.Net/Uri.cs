@@ -12,7 +12,5 @@ namespace Android.Net
 
         /// <summary>The decoded path part.</summary>
         public string Path { get; }
-
-        public override string ToString() => "file://" + Path;
     }
 }
