@@ -1,5 +1,7 @@
 // Stands in for Android starting the app: wires the phone's other stand-ins (the Android API, Xamarin.Essentials,
 // SkiaSharp.Views.Forms) to this host and creates 002's MainActivity as Android would.
+using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using SkiaSharp.Views.Forms;
@@ -63,6 +65,35 @@ namespace NORDELIX.Host
                 return "this element is not a canvas";
             view.InvalidateSurface();
             return view.SaveAsPng(path) ? null : "the canvas has no size yet";
+        }
+
+        /// <summary>
+        /// A finger on the screen: the platform part of the TouchEffect on the element or one of its parents
+        /// reports the action with the location relative to that element. X and Y are given relative to the element N.
+        /// </summary>
+        private partial string Touch(Target t, string text)
+        {
+            var parts = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length < 3 || !Enum.TryParse(parts[0], true, out TouchTracking.TouchActionType type) ||
+                !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var x) ||
+                !double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var y))
+                return "usage: touch N pressed|moved|released X Y [FINGER]";
+            long id = parts.Length > 3 && long.TryParse(parts[3], out var finger) ? finger : 1;
+            for (Element e = t.Element; e != null; e = e.Parent)
+            {
+                var effect = e.Effects.OfType<TouchTracking.TouchEffect>().FirstOrDefault();
+                if (effect != null)
+                {
+                    effect.OnTouchAction(e, new TouchTracking.TouchActionEventArgs(id, type, new Point(x, y), type != TouchTracking.TouchActionType.Released));
+                    return null;
+                }
+                if (e is VisualElement ve)
+                {
+                    x += ve.X;
+                    y += ve.Y;
+                }
+            }
+            return "nothing on this element reacts to touch";
         }
     }
 }

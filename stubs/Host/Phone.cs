@@ -1,6 +1,6 @@
 // Stands in for the phone itself: its screen and the user's finger. It shows the page on top as text
 // (numbered elements, open alerts, sheets, prompts and pickers) and carries out console commands on
-// the main loop: tap, type, toggle, pick, back, answer, wait, shot.
+// the main loop: tap, type, toggle, pick, back, answer, wait, shot, touch.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -467,10 +467,11 @@ namespace NORDELIX.Host
                     case "toggle": return WithTarget(rest, false, (t, _) => Toggle(t));
                     case "pick": return WithTarget(rest, true, Pick);
                     case "shot": return WithTarget(rest, true, Shot);
+                    case "touch": return WithTarget(rest, true, Touch);
                     case "back": return Back();
                     case "answer": return Answer(rest);
                     case "quit": return "quit ends the console (Run); nothing done";
-                    default: return "unknown command: " + verb + " (tap N, type N TEXT, toggle N, pick N TEXT, back, answer TEXT, wait SECONDS, shot N FILE.png, quit)";
+                    default: return "unknown command: " + verb + " (tap N, type N TEXT, toggle N, pick N TEXT, back, answer TEXT, wait SECONDS, shot N FILE.png, touch N pressed|moved|released X Y [FINGER], quit)";
                 }
             }
             catch (Exception ex)
@@ -1062,5 +1063,6 @@ namespace NORDELIX.Host
         partial void UninstallHooks();
         partial void Launch();
         private partial string SaveCanvas(View canvas, string path);
+        private partial string Touch(Target t, string text);
     }
 }

@@ -32,7 +32,7 @@ namespace NORDELIX.Host
                     case "-h":
                     case "--help":
                         Console.WriteLine("usage: Host [--data DIR] [--bt NAME=ADDRESS@HOST:PORT ...]");
-                        Console.WriteLine("commands (stdin): tap N | type N TEXT | toggle N | pick N TEXT | back | answer TEXT | wait SECONDS | shot N FILE.png | quit");
+                        Console.WriteLine("commands (stdin): tap N | type N TEXT | toggle N | pick N TEXT | back | answer TEXT | wait SECONDS | shot N FILE.png | touch N pressed|moved|released X Y [FINGER] | quit");
                         return 0;
                     default:
                         Console.Error.WriteLine("unknown option " + args[i] + " (try --help)");
