@@ -192,7 +192,11 @@ namespace NORDELIX.Soft.App
         /// </summary>
         public DL.ReadData.Result ReadDataFromDevice(DL.ReadData.Options options)
         {
-            DL.ReadData.Result result = LoggerManager.GetLogger().ReadDataFromDevice(options);
+            DL.Logger logger = LoggerManager.GetLogger();
+            DL.ReadData.Result result = logger.ReadDataFromDevice(options);
+            // A logger that keeps test phases gives them with its data; the evaluation's time marks come from them.
+            if (result.IsValid && logger.Device.GetPropState(PropID.TestPhases).Enabled)
+                logger.ReadTestPhasesFromDevice();
             LoggerManager.SavedMeasDataFile = "";
             return result;
         }
