@@ -1,6 +1,6 @@
 // Stands in for the phone itself: its screen and the user's finger. It shows the page on top as text
 // (numbered elements, open alerts, sheets, prompts and pickers) and carries out console commands on
-// the main loop: tap, type, toggle, pick, back, answer, wait, shot, touch.
+// the main loop: tap, type, toggle, pick, back, answer, open (a file handed to the app), wait, shot, touch.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -470,8 +470,9 @@ namespace NORDELIX.Host
                     case "touch": return WithTarget(rest, true, Touch);
                     case "back": return Back();
                     case "answer": return Answer(rest);
+                    case "open": return OpenWith(rest);
                     case "quit": return "quit ends the console (Run); nothing done";
-                    default: return "unknown command: " + verb + " (tap N, type N TEXT, toggle N, pick N TEXT, back, answer TEXT, wait SECONDS, shot N FILE.png, touch N pressed|moved|released X Y [FINGER], quit)";
+                    default: return "unknown command: " + verb + " (tap N, type N TEXT, toggle N, pick N TEXT, back, answer TEXT, open PATH, wait SECONDS, shot N FILE.png, touch N pressed|moved|released X Y [FINGER], quit)";
                 }
             }
             catch (Exception ex)
@@ -1067,5 +1068,6 @@ namespace NORDELIX.Host
         partial void Launch();
         private partial string SaveCanvas(View canvas, string path);
         private partial string Touch(Target t, string text);
+        private partial string OpenWith(string path);
     }
 }
