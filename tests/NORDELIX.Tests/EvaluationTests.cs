@@ -80,7 +80,7 @@ public class EvaluationTests : IDisposable
     }
 
     /// <summary>Protocol page from the main menu: norm, object, comment, section length; sent to the logger.</summary>
-    void EnterProtocol(PhoneSession phone, string group, string norm)
+    void EnterProtocol(PhoneSession phone, string group, string norm, Action more = null)
     {
         phone.Tap("DORREVAN128");
         TapBelow(phone, "Forward32"); // the norm row
@@ -98,6 +98,7 @@ public class EvaluationTests : IDisposable
         phone.Tap("Back32");
         Assert.Contains("345", phone.Screen);
         phone.Tap("Back32");
+        more?.Invoke();
         var sent = Logged("extension received");
         phone.Tap("Forward32");
         phone.Answer("Ja");
@@ -203,8 +204,19 @@ public class EvaluationTests : IDisposable
     public void ProtocolEnteredReachesTheExtensionAndTheEvaluationShowsTimeMarksAndResult()
     {
         using var phone = ConnectedN7();
-        EnterProtocol(phone, "W 400-2", "Normalverfahren");
+        EnterProtocol(phone, "W 400-2", "Normalverfahren", () =>
+        {
+            phone.Tap("Dauer |");
+            TapBelow(phone, "Benutzerdefiniert");
+            phone.Tap("Hauptpruefung |");
+            phone.Pick("[Picker]", "2");
+            phone.Do($"pick {phone.Find("[Picker]") + 2} 45");
+            phone.Tap("Back32");
+            Assert.Contains("Hauptpruefung | 02:45:00", phone.Screen);
+            phone.Tap("Back32");
+        });
         var extension = ((N7Logger)loggers[0].Logger).Extension;
+        Assert.Contains(Enumerable.Range(0, 14).Select(i => BitConverter.ToUInt32(extension, 200 + 4 * i)), v => v == 2 * 3600 + 45 * 60);
         var texts = Encoding.Latin1.GetString(extension);
         Assert.Contains("Ring main Zeta", texts);
         Assert.Contains("Comment Quokka", texts);
