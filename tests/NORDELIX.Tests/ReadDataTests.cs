@@ -73,8 +73,12 @@ public class ReadDataTests : IDisposable
         Assert.Contains("SaveFile128", screen);
         Assert.Contains("Upload128", screen);
         var plate = phone.Tap(Serial);
-        var device = Regex.Match(plate, @"Messdaten \(Geraet\) \| (.*)").Groups[1].Value;
-        Assert.Contains("Messdaten (ausgelesen) | " + device, plate);
+        // All of the logger's data was read: from its first record, give or take the one record the
+        // logger may take between the name plate's reading and the data's.
+        var device = Regex.Match(plate, @"Messdaten \(Geraet\) \| (.*) / .* / (\d+)");
+        var read = Regex.Match(plate, @"Messdaten \(ausgelesen\) \| (.*) / .* / (\d+)");
+        Assert.Equal(device.Groups[1].Value, read.Groups[1].Value);
+        Assert.InRange(int.Parse(read.Groups[2].Value), int.Parse(device.Groups[2].Value) - 1, int.Parse(device.Groups[2].Value) + 1);
     }
 
     [Fact]
