@@ -171,6 +171,7 @@ public class ConfigureTests
         phone.WaitFor("Level [m]");
         phone.Tap("SinglePanel32");
         phone.Pick("[Picker] 1 Sekunde", "2 Sekunden");
+        Assert.DoesNotContain("SetZero32", phone.Screen); // the temperature channel may not be zeroed
         phone.Pick("1: Temperature", "2: Level [m]");
         Assert.DoesNotContain("Temperature [°C]\n", phone.Screen);
         var value = phone.Screen.Split('\n').SkipWhile(l => !l.EndsWith("Level [m]")).ElementAt(1);

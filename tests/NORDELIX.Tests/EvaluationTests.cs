@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Text;
+using System.Text.RegularExpressions;
 using NORDELIX.Device;
 using SkiaSharp;
 
@@ -290,12 +291,36 @@ public class EvaluationTests : IDisposable
         using var phone = ConnectedN7();
         foreach (var (group, norm) in new[] { ("W 400-2", "Normalverfahren"), ("G 469", "Druckmessverfahren (B 3)") })
         {
-            EnterProtocol(phone, group, norm);
+            var g469 = group == "G 469";
+            EnterProtocol(phone, group, norm, g469 ? () => { phone.Tap("Pruefparameter"); Edit(phone, "Pruefdruck |", "14"); phone.Tap("Back32"); } : null);
             ReadAndEvaluate(phone);
             phone.Tap("TestProtocol32");
             Assert.Matches(@"Auswertung \| \S+", phone.Screen);
+            if (g469)
+            {
+                // The data hold no G 469 phases: the main test is picked by hand, from the first record at
+                // 15 bar over the test time (a record a minute), so the drop is too large.
+                phone.Tap("Auswertung |");
+                var minutes = (int)Math.Ceiling(TimeSpan.Parse(Regex.Match(phone.Screen, @"Pruefzeit \| (\S+)").Groups[1].Value).TotalMinutes);
+                phone.Tap("Beginn |");
+                var start = Regex.Match(phone.Screen, @"(\S+ \S+)\s+15\.00 bar").Groups[1].Value;
+                phone.Tap(start);
+                phone.Tap("Back32");
+                phone.Tap("Ende |");
+                phone.Do($"tap {phone.Find(start) + minutes}");
+                phone.Tap("Back32");
+                phone.Tap("Back32");
+                phone.Tap("Back32");
+                phone.Tap("TestProtocol32");
+                Assert.Contains("Auswertung | NachPruefnormUndicht", phone.Screen);
+                phone.Tap("Auswertung |");
+                Assert.Contains($"Beginn | {start}", phone.Screen);
+                phone.Tap("Back32");
+            }
             phone.Tap("SaveFile32");
             var text = PdfText(SavePdf(phone));
+            if (g469)
+                Assert.Contains("Ergebnis GuW Groesser", text);
             Assert.Contains(norm.Split(' ')[0], text);
             Assert.Contains("Ring main Zeta", text);
             Assert.Contains("Comment Quokka", text);

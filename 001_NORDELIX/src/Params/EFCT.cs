@@ -15,7 +15,7 @@ public enum EFCT
 	Edited = 10,
 	Update = 11,
 	UpdateComplete = 12,
-	REPAINT = 13,
+	REPAINT = Edited,
 	NONE = None
 }
 }

@@ -355,7 +355,8 @@ namespace NORDELIX.Soft.App.Pages
                 cb.SelectedIndexChanged += PickerChannel_SelectedIndexChanged;
                 gridPlates.Children.Add(cb, 1, 0);
                 gridPlates.Children.Add(btnShowDate, 2, 0);
-                gridPlates.Children.Add(btnSetZero, 3, 0);
+                if (showsetzero)
+                    gridPlates.Children.Add(btnSetZero, 3, 0);
             }
             else if (landscape)
             {

@@ -187,7 +187,7 @@ namespace NORDELIX.Soft.App.Pages
                 // With no row selected, the time falls back to S104.BaseDateTime.
                 data.DateTime = (selectedindex >= 0) ? measreclinks[selectedindex].MeasRec.Time.DateTime : S104.BaseDateTime;
             }
-            // The caller is asked to repaint only when the selection differs from the initial one.
+            // A selection that differs from the initial one is reported as an edit (REPAINT is Edited), so the caller applies it.
             onFinished?.Invoke(data, new NordelixCellEventArgs(changed ? NORDELIX.Params.EFCT.REPAINT : NORDELIX.Params.EFCT.NONE));
             Navigation.PopModalAsync(true);
         }
