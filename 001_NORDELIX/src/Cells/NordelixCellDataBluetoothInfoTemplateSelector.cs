@@ -53,11 +53,10 @@ namespace NORDELIX.Cells
                 grid.Children.Add(image, 0, 0);
                 grid.Children.Add(vsl, 1, 0);
 
-                // Only the text stack becomes the cell view; the grid with the button is not
-                // shown.
+                // The grid with the button and the text stack becomes the cell view.
                 return new ViewCell
                 {
-                    View = vsl
+                    View = grid
                 };
             });
         }
