@@ -314,13 +314,13 @@ namespace NORDELIX.Com
         public bool WaitForDisconnected(int timeout)
         {
             CancellationToken ct;
-            if (cancelConnect == null)
+            if (cancelDisconnect == null)
             {
                 ct = new CancellationToken(false);
             }
             else
             {
-                ct = cancelConnect.Token;
+                ct = cancelDisconnect.Token;
             }
             var start = System.DateTime.Now;
             TimeSpan d = System.DateTime.Now - start;
@@ -834,6 +834,9 @@ namespace NORDELIX.Com
                                 case RFC.DONT:
                                     SingleReadByte(ref b, timeout);
                                     ts = System.DateTime.Now;
+                                    state = 0;
+                                    break;
+                                default:
                                     state = 0;
                                     break;
                             }
