@@ -173,7 +173,7 @@ namespace NORDELIX.Com
         }
 
         /// <summary>
-        /// USB is not copied, so a copy keeps its own USB settings from Reset. Struct members are
+        /// All settings, USB included, are copied. Struct members are
         /// copied by value.
         /// </summary>
         public void CopyFrom(CommDeviceParams source)
@@ -186,6 +186,7 @@ namespace NORDELIX.Com
             TargetName = source.TargetName;
             ReadDataBaud = source.ReadDataBaud;
             InitSearchBaud = source.InitSearchBaud;
+            USB = source.USB;
             BT = source.BT;
             Serial = source.Serial;
             INet = source.INet;
