@@ -150,6 +150,8 @@ namespace NORDELIX.Com
         else
           result.Text = res.Text;
       }
+      else if (!disconnect)
+        result.Success = Connected;
       if (AOnFinished != null)
         AOnFinished(this, result);
       return result.Success;
