@@ -82,8 +82,8 @@ namespace NORDELIX.DL.Adjustment {
             MeasRangeDigits= mr.Digits;
             // Scales the range to an integer with Digits decimals, for example 12.5 with 2 digits
             // gives 1250. An invalid value gives 0.
-            MeasRangeStartInt = mr.Start.IsValid() ? (int)(mr.Start * Math.Pow(10, mr.Digits)) : 0;
-            MeasRangeEndInt   = mr.End.IsValid()   ? (int)(mr.End * Math.Pow(10, mr.Digits))   : 0;
+            MeasRangeStartInt = mr.Start.IsValid() ? (int)Math.Round(mr.Start * Math.Pow(10, mr.Digits)) : 0;
+            MeasRangeEndInt   = mr.End.IsValid()   ? (int)Math.Round(mr.End * Math.Pow(10, mr.Digits))   : 0;
 
             var dr = channel.DisplayRange;
             DisplayRangeStart = dr.Start;
