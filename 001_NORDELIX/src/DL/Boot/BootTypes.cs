@@ -23,7 +23,7 @@ namespace NORDELIX.DL.Boot {
 
         public bool Success {
             get { return ErrorCode == ErrorCode.OK; }
-            set { ErrorCode = ErrorCode.OK; }
+            set { if (value) ErrorCode = ErrorCode.OK; else if (ErrorCode == ErrorCode.OK) ErrorCode = ErrorCode.Error; }
         }
 
         /// <summary>
