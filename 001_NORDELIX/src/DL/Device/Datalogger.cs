@@ -626,7 +626,9 @@ namespace NORDELIX.DL.Device {
           }
         }
       }
-      catch { }
+      catch {
+        result = false;
+      }
 
       return result;
     }
