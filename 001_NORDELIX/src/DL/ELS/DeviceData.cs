@@ -101,9 +101,9 @@ namespace NORDELIX.DL.ELS
             if (data == null)
                 data = new DeviceDataTemplate();
 
-            // The template is tagged with DeviceClass.NQ, not ELS, so anything that sorts saved
-            // templates by DevClass will read it as NQ.
-            data.DevClass = DeviceClass.NQ;
+            // The template is tagged with DeviceClass.ELS, so anything that sorts saved
+            // templates by DevClass will read it as ELS.
+            data.DevClass = DeviceClass.ELS;
             data.Version = 1;
 
             int index = 0;
