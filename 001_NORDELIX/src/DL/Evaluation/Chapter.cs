@@ -304,7 +304,7 @@ namespace NORDELIX.DL.Evaluation
 			Sort(
 				(item1, item2) => {
 					// Puts "all data" first; everything else sorts by From.
-					return item1.IsAllData ? -1 : (item2.IsAllData ? 1 : item1.From.Compare(item2.From));
+					return item1.IsAllData ? (item2.IsAllData ? 0 : -1) : (item2.IsAllData ? 1 : item1.From.Compare(item2.From));
 				}
 			);
 		}
