@@ -92,8 +92,8 @@ public class Annotation
     Value = source.Value;
     Text[0] = source.Text[0];
     Text[1] = source.Text[1];
-    // YAxes and Index are not copied. The copy keeps the axes set by the constructor, and the
-    // collection assigns Index itself.
+    YAxes = source.YAxes;
+    // Index is not copied; the collection assigns Index itself.
     for (int pos = 0; pos < source.TextBoxes.Count; pos++)
       TextBoxes[pos].CopyFrom(source.TextBoxes[pos]);
   }
