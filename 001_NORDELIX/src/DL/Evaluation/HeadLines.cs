@@ -181,7 +181,7 @@ namespace NORDELIX.DL.Evaluation
 			}
 			// p ends just past the closing quote, so skipping p+1 also skips the ';' separator.
 			string caption = ExtractDataText(line, out p);
-			line = line.Substring(p + 1);
+			line = (p < line.Length) ? line.Substring(p + 1) : "";
 			string text = ExtractDataText(line, out p);
 			SetHeadLine(id, caption, text);
 		}
