@@ -36,7 +36,7 @@ namespace NORDELIX.DL.IOUtils
         public bool Success
         {
             readonly get { return ErrorCode == ErrorCode.OK; }
-            set { ErrorCode = ErrorCode.OK; }
+            set { ErrorCode = value ? ErrorCode.OK : (ErrorCode == ErrorCode.OK ? ErrorCode.Error : ErrorCode); }
         }
 
         public static Result SuccessResult
