@@ -131,6 +131,11 @@ public class ConfigRulesTests : IDisposable
         // A V3 file whose head gives block size 0.
         Assert.False(kfg.ReadFile(WriteKfg("v3.kfg", KfgFileVersion.NORDELIX3, false, null, new byte[1024])));
         Assert.Empty(kfg.Fields);
+        // A version the reader does not know, with blocks after the head, is refused at once.
+        var unknown = Task.Run(() => kfg.ReadFile(WriteKfg("v6.kfg", (KfgFileVersion)6, true, NxHeader('6', 3), new byte[1024])));
+        Assert.True(unknown.Wait(10000));
+        Assert.False(unknown.Result);
+        Assert.Empty(kfg.Fields);
         Assert.False(kfg.ReadFile(Path.Combine(folder, "missing.kfg")));
     }
 

@@ -240,6 +240,8 @@ namespace NORDELIX.DL
                                         break;
                                 }
                             }
+                            else
+                                throw new System.IO.InvalidDataException();
                             break;
                     }
 
