@@ -421,9 +421,9 @@ namespace NORDELIX.DL.LoRaWan
 
         public int Radio_pwr
         {
-            get => Data[240];
-            // Clamped to -3..15 and stored as signed. The getter returns the raw byte, so negative
-            // values read back as 253..255.
+            get => (sbyte)Data[240];
+            // Clamped to -3..15 and stored as signed. The getter reads the byte back as signed, so
+            // negative values read back as -3..-1.
             set => SetInt8(240, NORDELIX.Sys.Core.RangeInt8(NORDELIX.Sys.Core.RangeInt(value, -3, 15)));
         }
 
