@@ -22,7 +22,7 @@ class Assistant : NORDELIX.DL.Logbook.Assistant
   { return mode == EntryMode.Text;
   }
   protected override DeviceCommand RequestTextLogCommand(byte address)
-  { return new DeviceCommand(0xC0,(byte)DeviceCommandID.Log,0);
+  { return new DeviceCommand(address,(byte)DeviceCommandID.Log,0);
   }
   protected override DeviceCommand DeleteTextLogCommand(byte address)
   { return new DeviceCommand(address,(byte)DeviceCommandID.LGDL,0);
