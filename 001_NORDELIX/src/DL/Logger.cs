@@ -124,7 +124,9 @@ namespace NORDELIX.DL
                         case DeviceClass.N7:    // NORDELIX.DL.N7.Datalogger
                         // MPK is handled by the same device type as N7.
                         case DeviceClass.MPK:
-                            Device = new NORDELIX.DL.N7.Datalogger(Control);
+                            // An N7 device already in place is kept, as it reports N7 for MPK too.
+                            if (!(Device is NORDELIX.DL.N7.Datalogger))
+                                Device = new NORDELIX.DL.N7.Datalogger(Control);
                             break;
                         case DeviceClass.I3:    // NORDELIX.DL.iModem.Datalogger
                             Device = new NORDELIX.DL.iModem.Datalogger(Control);
