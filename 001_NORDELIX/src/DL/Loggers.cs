@@ -137,6 +137,7 @@ namespace NORDELIX.DL
             LongText = source.LongText;
             ShortText = source.ShortText;
             Password = source.Password;
+            Sensors = source.Sensors;
             DevIdentifier = source.DevIdentifier;
             ProgSerialNumber = source.ProgSerialNumber;
             FilePath = source.FilePath;
