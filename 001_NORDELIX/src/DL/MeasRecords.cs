@@ -312,6 +312,11 @@ namespace NORDELIX.DL
             }
             else if (c1index < 0)
             {
+                if (startindex > 0)
+                {
+                    startindex = 0;
+                    return FindOrInsertNew(time, ref startindex, chcnt, recstate);
+                }
                 record = new MeasRecord(chcnt, time, recstate, MeasValState.Undefined, 0);
                 Insert(0, record);
                 startindex = 0;
