@@ -205,9 +205,9 @@ public class Assistant : NORDELIX.DL.Boot.Assistant
                         // Datenzähler und Blockcounter erhöhen
                         i++;
                         nChunk--;
-                        // The checksum handshake only runs when the block counter reaches zero
-                        // exactly at the last byte.
-                        if ((nChunk == 0) && (i == Expected))
+                        // The checksum handshake runs when the block counter reaches zero
+                        // or at the last byte.
+                        if ((nChunk == 0) || (i == Expected))
                         {
                             if (device.Control.IsCancelled)
                                 result = ErrorCode.Cancelled;
