@@ -89,6 +89,7 @@ namespace NORDELIX.DL.N7
                 ImpulseFrequency = source.ImpulseFrequency;
                 LowerLimit = source.LowerLimit;
                 UpperLimit = source.UpperLimit;
+                Hysteresis = source.Hysteresis;
                 // The resolution list is rebuilt from the copied sensor type and is never copied
                 // itself.
                 UpdateParameters();
