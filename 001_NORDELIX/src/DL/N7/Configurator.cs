@@ -1252,6 +1252,8 @@ namespace NORDELIX.DL.N7
                 Linearisation.SetAdu(index, 0 + i * 2, (ushort)channel.Data.ResInADU);
                 Linearisation.SetAdu(index, 1 + i * 2, (ushort)channel.Data.ResInADU);
               }
+              else
+                break;
             }
           }
         }
