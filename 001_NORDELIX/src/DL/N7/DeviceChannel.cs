@@ -996,6 +996,8 @@ namespace NORDELIX.DL.N7
 				Val = prm.Schwellwert2
 			};
 
+			Hysteresis = prm.Hysterese;
+
 			ExternalOutput = prm.ExternerTyp == 1;
 			Multiplier = prm.Multiplikator;
 			NaturalSignal = (prm.Werteart == 1);
