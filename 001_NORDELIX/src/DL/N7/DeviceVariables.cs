@@ -152,8 +152,8 @@ namespace NORDELIX.DL.N7
         /// </summary>
         public uint ByteLen
         {
-            get { return GetUInt32(72); }
-            set { SetUInt32(72, value); }
+            get { return GetUInt16(72); }
+            set { SetUInt16(72, (ushort)value); }
         }
 
     }
