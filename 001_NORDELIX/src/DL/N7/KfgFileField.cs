@@ -105,9 +105,10 @@ namespace NORDELIX.DL.N7
                 }
                 else
                 {
-                    // Unlike SetData, this reads the system control bytes from offset 89 even when
-                    // WithHeader is false.
-                    Array.Copy(prm.Data, 89, modDevData.SCR.Data, 0, modDevData.SCR.Size);
+                    // As in SetData, the system control bytes are read from offset 89 only when
+                    // WithHeader is set.
+                    if (prm.WithHeader)
+                        Array.Copy(prm.Data, 89, modDevData.SCR.Data, 0, modDevData.SCR.Size);
                     // The header's first 38 bytes are taken from system control offset 24, the
                     // identity string area.
                     Array.Copy(modDevData.SCR.Data, 24, modDevData.Header.Data, 0, 38);
