@@ -58,13 +58,11 @@ namespace NORDELIX.DL.NORDELIX2
                         // offset moves on, so it only acts on the bytes just copied.
                         device.Configuration.CorrectOEM(); Pos += device.Configuration.Size;
 
-                        // Pos does not advance after Extension, so Linearisation is read from the
-                        // same offset as Extension. Both blocks receive bytes from that one
-                        // position.
-                        Array.Copy(cfg.Data, Pos, device.Extension.Data, 0, device.Extension.Size);
+                        // Pos advances after Extension, so Linearisation is read from the bytes
+                        // that follow Extension.
+                        Array.Copy(cfg.Data, Pos, device.Extension.Data, 0, device.Extension.Size); Pos += device.Extension.Size;
                         Array.Copy(cfg.Data, Pos, device.Linearisation.Data, 0, device.Linearisation.Size); Pos += device.Linearisation.Size;
-                        // Pos does not advance after Linearisation either, so SCR starts where
-                        // Linearisation starts.
+                        // SCR starts where Linearisation ends.
                         Array.Copy(cfg.Data, Pos, device.SCR.Data, 0, device.SCR.Size);
                     }
                     break;
@@ -121,8 +119,7 @@ namespace NORDELIX.DL.NORDELIX2
             result.Kind = Evaluation.ChapterKind.Range;
 
             byte nlen = 0;
-            // The one length byte gives both the name length and the count of range data bytes
-            // that follow. A length of zero gives an empty name and no data.
+            // The one length byte gives the name length. A length of zero gives an empty name.
             if (pos < len) { file.ReadByte(ref nlen, 5000); wcrc += nlen; } pos++;
 
             string s = "";
@@ -135,7 +132,7 @@ namespace NORDELIX.DL.NORDELIX2
             }
             result.Name = s;
             ChapterDisplayRangesData data = new ChapterDisplayRangesData();
-            for (int i = 0; i < nlen; i++)
+            for (int i = 0; i < data.Data.Length; i++)
             {
                 if (pos < len) { file.ReadByte(ref c, 5000); wcrc += c; data.Data[i] = c; } pos++;
             }
@@ -401,10 +398,10 @@ namespace NORDELIX.DL.NORDELIX2
 
                         case FileEntryID.UserTimeRanges:
                             {
-                                // pos starts at 1, so one byte of the entry is counted as already
-                                // used. len leaves out the trailing 2-byte checksum. The range
+                                // pos starts at 0, so no byte of the entry is counted as used
+                                // yet. len leaves out the trailing 2-byte checksum. The range
                                 // checksum wcrc1 is built but never compared.
-                                int pos = 1;
+                                int pos = 0;
                                 id = 1;
                                 ushort wcrc1 = 0;
 
