@@ -248,7 +248,7 @@ namespace NORDELIX.DL.NORDELIX2
 
         public int CollectionInterval
         {
-            get { return GetInt32(120); }
+            get { return GetInt32(121); }
         }
 
         public DeviceStruct Header // 64 Bytes
@@ -257,7 +257,7 @@ namespace NORDELIX.DL.NORDELIX2
             {
                 DeviceStruct r = new DeviceStruct(64);
                 // The 64-byte header sits at 0x100 (256), right after the fields that end at byte
-                // 123.
+                // 124.
                 Array.Copy(Data, 0x100, r.Data, 0, 64);
                 return r;
             }
@@ -1221,28 +1221,28 @@ namespace NORDELIX.DL.NORDELIX2
 
         /// <summary>
         /// Widens a 32-bit adjustment record to the 64-bit layout. The first 31 bytes are copied as
-        /// is, then 10 channel blocks of 148 source bytes (4 + 142 + 1 + 1) become 276 destination
-        /// bytes (4 + 270 + 1 + 1). The extra 128 bytes after each 142-byte block stay zero.
+        /// is, then 10 channel blocks of 142 source bytes (4 + 136 + 1 + 1) become 270 destination
+        /// bytes (4 + 264 + 1 + 1). The extra 128 bytes after each 136-byte block stay zero.
         /// </summary>
         public Adjustment64Data(Adjustment32Data source)
             : base(2773)
         {
             Array.Copy(source.Data, 0x00, Data, 0, 31);
-            // Byte 31 of both records is skipped, because the header copy above covers only bytes
-            // 0 to 30.
-            int src_pos = 32;
-            int dest_pos = 32;
+            // The channel blocks start at byte 31 of both records, right after the header copy
+            // above, which covers bytes 0 to 30.
+            int src_pos = 31;
+            int dest_pos = 31;
             for (int chPLM = 0; chPLM < 10; chPLM++)
             {
                 SetInt32(dest_pos, source.GetInt32(src_pos));
                 src_pos += 4; 
                 dest_pos += 4;
 
-                Array.Copy(source.Data, src_pos, Data, dest_pos, 142);
-                src_pos += 142; 
-                // The destination moves on by 270, not 142, so bytes 142 to 269 of each 64-bit
-                // channel block keep the zeros from the constructor.
-                dest_pos += 270;
+                Array.Copy(source.Data, src_pos, Data, dest_pos, 136);
+                src_pos += 136; 
+                // The destination moves on by 264, not 136, so the 128 bytes after the copied 136
+                // of each 64-bit channel block keep the zeros from the constructor.
+                dest_pos += 264;
                 
                 Data[dest_pos] = source.Data[src_pos];
                 src_pos++;
@@ -1252,8 +1252,8 @@ namespace NORDELIX.DL.NORDELIX2
                 src_pos++;
                 dest_pos++;
             }
-            // After 10 blocks the source position is 32 + 10*148 = 1512 and the destination
-            // position is 32 + 10*276 = 2792. The tail is copied from the fixed offsets 1451 and
+            // After 10 blocks the source position is 31 + 10*142 = 1451 and the destination
+            // position is 31 + 10*270 = 2731. The tail is copied from the fixed offsets 1451 and
             // 2731, and 2731 + 42 = 2773 fills the record exactly.
             Array.Copy(source.Data, 1451, Data, 2731, 42);
         }
