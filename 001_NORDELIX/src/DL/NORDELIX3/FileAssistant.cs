@@ -254,7 +254,9 @@ namespace NORDELIX.DL.NORDELIX3
                                     ID section = temp.Abschnitt;
 
                                     // Leitung and Nummer are 1-based; the ranges 1..8 and 1..5
-                                    // keep the array indexing below within bounds.
+                                    // keep the array indexing below within bounds. Nummer 1 to 5
+                                    // are the value slots 1 to 5, as written; slot 0 is the
+                                    // section's own sensor.
                                     if (!section.Equals(ID.EmptyID) && temp.Leitung >= 1 && temp.Leitung <= 8 && temp.Nummer >= 1 && temp.Nummer <= 5)
                                     {
                                         // Da es einen Abschnitt gibt
@@ -267,7 +269,7 @@ namespace NORDELIX.DL.NORDELIX3
                                             {
                                                 // die Werte im gefunden Prüfwert setzen
 
-                                                DORREVAN.Pipe.PipeValue val = chap.ProtocolData.Abschnittdaten[temp.Leitung - 1].Werte[temp.Nummer - 1];
+                                                DORREVAN.Pipe.PipeValue val = chap.ProtocolData.Abschnittdaten[temp.Leitung - 1].Werte[temp.Nummer];
                                                 val.Index = temp.Sensor;
                                                 val.Wert1 = temp.Wert1;
                                                 val.Wert2 = temp.Wert2;
