@@ -115,11 +115,10 @@ namespace NORDELIX.DL.NX.Boot
                         {
                             index++;
                             bsz--;
-                            // A checksum handshake happens only when the block counter reaches 0
-                            // while index equals count, that is, on the final block of an image
-                            // whose sent length is a multiple of 512. Intermediate blocks are sent
-                            // without a checksum, and bsz keeps counting down below 0.
-                            if(bsz == 0 && index == count)
+                            // A checksum handshake happens when the block counter reaches 0 or
+                            // when the last byte has been sent, so every block, including a final
+                            // partial one, is acknowledged.
+                            if(bsz == 0 || index == count)
                             {
                                 if (device.Control.IsCancelled)
                                 {
