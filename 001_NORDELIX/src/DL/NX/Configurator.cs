@@ -670,9 +670,9 @@ namespace NORDELIX.DL.NX
             else
             {
                 int SCRMemFlag = DevClass == DeviceClass.N6 ? SCR.MemFlag : Header.MemFlag;
-                // Flag 7 maps to the fixed value 507904. Flags 0 to 6 give 64 × (flag + 1), so
-                // flag 3 gives 256.
-                Memory = SCRMemFlag == 7 ? 507904 : 64 * (SCRMemFlag + 1);
+                // Flag 7 maps to the fixed value 507904. Flags 0 to 6 give 64 × 1024 × (flag + 1),
+                // so flag 3 gives 262144.
+                Memory = SCRMemFlag == 7 ? 507904 : 64 * 1024 * (SCRMemFlag + 1);
             }
 
             int ChannelBytes = 0;
@@ -1659,8 +1659,9 @@ namespace NORDELIX.DL.NX
                     // Not empty - pad unused points with the maximum ADU value
                     if (!Empty)
                     {
-                        // No comment is given for this loop.
-                        for (int i = MaxChannelCount - 1; i <= 0; i--)
+                        // Walks back from the last point and stops at the last used pair, so genuine
+                        // zero points stay.
+                        for (int i = MaxChannelCount - 1; i >= 0; i--)
                         {
                             ActualValue = this.Linearisation.GetAdu(cal_index, 2 * i);
                             TargetValue = this.Linearisation.GetAdu(cal_index, 2 * i + 1);
@@ -1669,6 +1670,8 @@ namespace NORDELIX.DL.NX
                                 this.Linearisation.SetAdu(cal_index, 2 * i, (ushort)channel.Data.ResInADU);
                                 this.Linearisation.SetAdu(cal_index, 2 * i + 1, (ushort)channel.Data.ResInADU);
                             }
+                            else
+                                break;
                         }
                     }
                 }
