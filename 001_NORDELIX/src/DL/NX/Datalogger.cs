@@ -209,9 +209,12 @@ namespace NORDELIX.DL.NX
                 vars.CurrentTime = ot.NBytes;
                 S104 st = new S104() { NBytes = vars.StartTime };
                 if (st < ot)
+                {
                     vars.StartTime = ot.NBytes;
-                // st still holds the StartTime as read, not the value clamped just above. If
-                // StartTime was moved up to now, DataFrom is compared against the old start.
+                    st = new S104() { NBytes = vars.StartTime };
+                }
+                // st holds the StartTime after the clamp above. If StartTime was moved up to now,
+                // DataFrom is compared against the new start.
                 S104 df = new S104() { NBytes = vars.DataFrom };
                 if (df < st)
                     vars.DataFrom = st.NBytes;
@@ -2014,10 +2017,10 @@ namespace NORDELIX.DL.NX
                 if (AOptions.Parameters == OptionRange.Info)
                 {
                     // For Info only, the record count is estimated from the remaining size divided
-                    // by pcklen, not pcklen+1, and only the first and last packets are read for
+                    // by pcklen+1, and only the first and last packets are read for
                     // the time range.
                     long recs = AFile.Size - AFile.Position;
-                    recs /= pcklen;
+                    recs /= pcklen + 1;
                     Variables.MeasCount = (uint)((recs > 0) ? recs : 0);
                     res &= AFile.ReadBytes(ref data.Data);
                     res &= AFile.ReadByte(ref bt2, 5000);
@@ -3055,11 +3058,11 @@ namespace NORDELIX.DL.NX
             DeviceChannel ch;
             int offset = 0;
             // The byte offset of this channel in a record is the sum of the widths of the used
-            // slots before it. Unlike RecordDataLength, this sum does not check Active.
+            // slots before it. Like RecordDataLength, this sum counts only active slots.
             for (int i = 0; i < Math.Min(8, info.DevIndex); i++)
             {
                 ch = Module.Configuration.GetChannel(i);
-                if (ch.Used)
+                if (ch.Used && ch.Active)
                 {
                     offset += ch.ResInBytes;
                 }
