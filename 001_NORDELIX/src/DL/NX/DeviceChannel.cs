@@ -950,7 +950,7 @@ namespace NORDELIX.DL.NX
                 MeasRange erg = new MeasRange();
                 erg.Start = 0.0;
                 // The two ends are fixed and depend on the frequency mode. They cannot be edited.
-                erg.End = LowFrequency ? 32767000 : 16;
+                erg.End = LowFrequency ? 16 : 32767000;
                 erg.Digits = DigitsQ;
                 return erg;
             }
