@@ -420,9 +420,9 @@ namespace NORDELIX.DL.NX
 		/// </summary>
 		public bool LinearisationLoaded
 		{
-			// This flag bit and the one below share byte 0 with the low byte of State.
-			get { return ((Data[0] & 0x02) > 0); }
-			set { if (value) Data[0] |= 0x02; else Data[0] &= 0xFD; }
+			// This flag bit and the one below share byte 11 with ExtensionLoaded.
+			get { return ((Data[11] & 0x02) > 0); }
+			set { if (value) Data[11] |= 0x02; else Data[11] &= 0xFD; }
 		}
 
 		/// <summary>
@@ -430,8 +430,8 @@ namespace NORDELIX.DL.NX
 		/// </summary>
 		public bool SysCfgLoaded
 		{
-			get { return ((Data[0] & 0x04) > 0); }
-			set { if (value) Data[0] |= 0x04; else Data[0] &= 0xFB; }
+			get { return ((Data[11] & 0x04) > 0); }
+			set { if (value) Data[11] |= 0x04; else Data[11] &= 0xFB; }
 		}
 		#endregion
 	}
