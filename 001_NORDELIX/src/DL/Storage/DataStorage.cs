@@ -1181,9 +1181,13 @@ namespace NORDELIX.DL.Storage
             else
             {
                 // With a bounded range, both ends are matched to their nearest stored position, so
-                // a range that only overlaps the stored span also reports data.
+                // a range that only overlaps the stored span also reports data; one that lies wholly
+                // before or after it does not. An open end (negative ticks) reaches the last
+                // position.
                 int fromindex = IndexOf(timerange.From, false);
-                int untilindex = IndexOf(timerange.Until, false);
+                int untilindex = (timerange.Until.Ticks < 0) ? list.Count - 1 : IndexOf(timerange.Until, false);
+                if (fromindex >= 0 && timerange.From.Compare(list[list.Count - 1].Time) > 0) return false;
+                if (timerange.Kind == TimeRangeKind.Range && timerange.Until.Ticks >= 0 && untilindex >= 0 && timerange.Until.Compare(list[0].Time) < 0) return false;
                 return (fromindex >= 0 && untilindex >= 0) ? (untilindex >= fromindex) : false;
             }
         }
