@@ -168,6 +168,7 @@ namespace NORDELIX.DL.Storage {
 		///<summary>Gibt das erste mit PrepareSelection selektierte Phasenanzeigefeld zurück oder null wenn keines selektiert ist</summary>
 		public override TestPhase GetFirstSelected() {
 			selidx = selidxFirst;
+			if(selidx > selidxLast) { return null; }
 			return GetRecord(selidx);
 		}
 
@@ -233,7 +234,7 @@ namespace NORDELIX.DL.Storage {
 				lock(listlock) {
 					try {
 						int a = FirstIndexFrom(timerange.From);
-						int b = LastIndexUntil(timerange.Until);
+						int b = ((timerange.Until.Ticks < 0)) ? list.Count - 1 : LastIndexUntil(timerange.Until);
 						// The range holds data only if both ends were found and do not cross, e.g.
 						// a range lying between two phases gives b = a - 1.
 						ret = a >= 0 && b >= 0 && b >= a;
