@@ -16,7 +16,7 @@ public class ConfigRulesTests : IDisposable
     public void Dispose() => Directory.Delete(folder, true);
 
     [Fact]
-    public void XModemBlocksAreNumberedFromZeroPaddedWith26AndSummed()
+    public void XModemBlocksAreNumberedFromOnePaddedWith26AndSummed()
     {
         var data = Enumerable.Range(0, 300).Select(i => (byte)(i * 7 + 3)).ToArray();
         var blocks = new XModemBlocks(data, -1);
@@ -35,8 +35,8 @@ public class ConfigRulesTests : IDisposable
             blocks.Fill();
         }
 
-        Assert.Equal(new byte[] { 0, 1, 2 }, sent.Select(b => b.Number));
-        Assert.Equal(new byte[] { 0xFF, 0xFE, 0xFD }, sent.Select(b => b.XOR));
+        Assert.Equal(new byte[] { 1, 2, 3 }, sent.Select(b => b.Number));
+        Assert.Equal(new byte[] { 0xFE, 0xFD, 0xFC }, sent.Select(b => b.XOR));
         Assert.All(sent, b => Assert.Equal(0x01, b.Type));
         // The last block: data bytes 256..299, then 84 bytes of 26.
         var last = data.Skip(256).Concat(Enumerable.Repeat((byte)26, 84)).ToArray();

@@ -52,7 +52,7 @@ namespace NORDELIX.DL
             {
                 Total++;
             }
-            Number = 0;
+            Number = 1;
             Sent = 0;
         }
 
