@@ -214,7 +214,8 @@ namespace NORDELIX.DL.iSens
                 do
                 {
                     packt64.SetUInt16(0, addr16);
-                    Array.Copy(data, n, packt64.Data, 2, 64);
+                    Array.Clear(packt64.Data, 2, 64);
+                    Array.Copy(data, n, packt64.Data, 2, Math.Min(64, data.Length - n));
                     result = SendiSensCommando(addr, 42, packt64.Data, (Variables).Echo, ref unused, 1000, 5);
                     if (result)
                     {
