@@ -39,12 +39,11 @@ namespace NORDELIX.DORREVAN.Base
                 z1 += " " + (h % 100).ToString();
                 h = (UInt16)(latitude & 0xFFFF);
                 // The low 16 bits are a fraction of a minute in units of 1/10000, scaled by 60;
-                // for example 5000 gives 30.0, printed as "30.0".
+                // for example 5000 gives 30.0, printed as "30.000".
                 double h2 = h * 60.0 / 10000.0;
-                h = (UInt16)Math.Floor(h2);
-                z1 += " " + h.ToString();
-                h = (UInt16)(Math.Round((h2 - h) * 1000));
-                z1 += "." + h.ToString();
+                UInt32 s1 = (UInt32)Math.Round(h2 * 1000);
+                z1 += " " + (s1 / 1000).ToString();
+                z1 += "." + (s1 % 1000).ToString("D3");
 
                 h = (UInt16)(longitude >> 16);
                 z1 += (h & 0x8000) > 0 ? " W" : " E";
@@ -53,10 +52,9 @@ namespace NORDELIX.DORREVAN.Base
                 z1 += " " + (h % 100).ToString();
                 h = (UInt16)(longitude & 0xFFFF);
                 double h3 = h * 60.0 / 10000.0;
-                h = (UInt16)Math.Floor(h3);
-                z1 += " " + h.ToString();
-                h = (UInt16)(Math.Round((h3 - h) * 1000));
-                z1 += "." + h.ToString();
+                UInt32 s2 = (UInt32)Math.Round(h3 * 1000);
+                z1 += " " + (s2 / 1000).ToString();
+                z1 += "." + (s2 % 1000).ToString("D3");
 
                 return z1;
             }
