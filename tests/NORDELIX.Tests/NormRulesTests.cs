@@ -168,11 +168,22 @@ public class NormRulesTests
     [Fact]
     public void G469LimitsThePressureLossTo50MbarForB3AndTo1_4PerMilleOfTheAbsoluteStartForC3()
     {
-        (string text, Data data) Run(int norm, double start, double end, double minutes)
+        (string text, Data data) Run(int norm, double start, double end, double minutes, double t1 = double.NaN, double t2 = double.NaN)
         {
             var data = Evaluation(TestType.G469, norm);
             var p = new NORDELIX.DORREVAN.G469.Protocol(data, new NORDELIX.DORREVAN.Base.Device());
             p.ValidiereLeitungsdaten();
+            if (!double.IsNaN(t1))
+            {
+                // One exposed section (laying type 2), so the whole outside temperature change counts.
+                var section = (NORDELIX.DORREVAN.G469.Section)p.Abschnitte[0];
+                section.Benutzt = true;
+                section.Verlegeart = 2;
+                section.ManuelleVolumeneingabe = true;
+                section.Volumen = 1;
+                data.Pruefungen[4].Wert[1].Beginn = t1;   // °C
+                data.Pruefungen[4].Wert[1].Ende = t2;
+            }
             p.Dichtheitstestbeginn = T0;
             p.Dichtheitstestende = T0.AddMinutes(minutes);
             data.Pruefungen[4].Wert[0].Beginn = start;   // mbar, gauge
@@ -198,6 +209,9 @@ public class NormRulesTests
         Assert.Equal(dicht, text);
         Assert.Equal(undicht, Run(469, 2000, 1995, 24 * 60).text);
         Assert.Equal(Localization.Text(IDS.PruefzeitNichtEingehalten), Run(469, 2000, 1997, 23 * 60).text);
+        // Cooling from 10 °C to 9 °C lowers the pressure by 3013.25 / 283.15 ≈ 10.64 mbar, which is
+        // taken off the measured -10 mbar: +0.64 mbar remain, tight.
+        Assert.Equal(dicht, Run(469, 2000, 1990, 24 * 60, 10, 9).text);
     }
 
     [Fact]
@@ -225,4 +239,5 @@ public class NormRulesTests
         Assert.Equal(1.0, Fp(Run(330, 0, 0.05)), 9);         // low pressure strength test: 1 bar
         Assert.Equal(0.15, Dp(Run(330, 1, 0.05)), 9);        // low pressure tightness test: at least 150 mbar for a small volume
     }
+
 }

@@ -837,7 +837,7 @@ namespace NORDELIX.DORREVAN.G469
           if (test.Benutzt)
           {
             spec.Anzahl++;
-            v += Math.Max(0, test.Volumen);
+            v += Math.Max(0, NORDELIX.Sys.Core.Validate(test.Volumen, 0));
           }
         }
         spec.Gesamtvolumen = Core.DoubleToLongword(v);
@@ -2379,7 +2379,7 @@ namespace NORDELIX.DORREVAN.G469
         {
           // With ground temperature, volume-weighted mean section temperatures are used, and the
           // whole pressure is scaled. Example: 3013.25 mbar, 10 °C start, 9 °C end gives 3013.25 /
-          // 283.15 × 1 ≈ 10.64 mbar.
+          // 283.15 × -1 ≈ -10.64 mbar.
           var t1 = BerechneDurchschnittlicheErdtemperatur(TestTimeStep.Start, 4);
           var t2 = BerechneDurchschnittlicheErdtemperatur(TestTimeStep.End, 4);
           if (NORDELIX.Sys.Core.IsPositiveFloat(t1) && NORDELIX.Sys.Core.IsPositiveFloat(t2))
@@ -2387,7 +2387,7 @@ namespace NORDELIX.DORREVAN.G469
             try
             {
               var t = t1 + 273.15;
-              v = v / t * (t1 - t2);
+              v = v / t * (t2 - t1);
               UmweltbedingteDruckaenderung = Core.Druckumrechnung(v, "mbar", unit);
               change = true;
             }
@@ -2405,11 +2405,11 @@ namespace NORDELIX.DORREVAN.G469
             try
             {
               // Without ground temperature, the outside temperature change counts only for the
-              // buried share of the volume. Example: 50 %, 10 °C to 8 °C, 3000 mbar gives 0.5 × 2
-              // = 1 K, so 3000 / 283.15 × 1 ≈ 10.6 mbar.
+              // buried share of the volume. Example: 50 %, 10 °C to 8 °C, 3000 mbar gives 0.5 × -2
+              // = -1 K, so 3000 / 283.15 × -1 ≈ -10.6 mbar.
               t1 = t1 + 273.15;
               t2 = t2 + 273.15;
-              var t = RelativerVolumenanteil() / 100 * (t1 - t2);
+              var t = RelativerVolumenanteil() / 100 * (t2 - t1);
               v = v / t1 * t;
               UmweltbedingteDruckaenderung = Core.Druckumrechnung(v, "mbar", unit);
               change = true;
