@@ -287,7 +287,14 @@ namespace NORDELIX.DORREVAN.G469
                         case PFCT.Unit: args.TextVal = "m"; break;
                         case PFCT.Get: args.FloatVal = Laenge; break;
                         case PFCT.Set: Laenge = args.FloatVal; break;
-                        case PFCT.Consequence: Protokoll?.AktualisiereNachLeitungsdatenaenderung(true); break;
+                        case PFCT.Consequence:
+                            if (!ManuelleVolumeneingabe)
+                            {
+                                BerechneVolumen();
+                                UpdateEntry(ParamID.U_GID_Volumen);
+                            }
+                            Protokoll?.AktualisiereNachLeitungsdatenaenderung(true);
+                            break;
                         default: base.ParamFunc(args); break;
                     }
                     break;
