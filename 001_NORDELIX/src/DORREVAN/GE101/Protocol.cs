@@ -269,12 +269,12 @@ namespace NORDELIX.DORREVAN.GE101
 
 		/// <summary>
 		/// The temperature sensor is shown only with differential measurement. For 332 it is
-		/// further limited to Pruefart 0 or 2.
+		/// further limited to Pruefart 1 or 2.
 		/// </summary>
 		private bool MitTemperatursensor { get { 							switch (Pruefvorschrift)
 							{ case 330: return false;
 							  case 331: return Differenzdruckmessung;
-							  case 332: return Differenzdruckmessung && (Pruefart == 0 || Pruefart == 2);
+							  case 332: return Differenzdruckmessung && (Pruefart == 1 || Pruefart == 2);
 							  default : return false;
 							}
 						} }
