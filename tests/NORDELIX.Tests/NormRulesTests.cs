@@ -240,4 +240,20 @@ public class NormRulesTests
         Assert.Equal(0.15, Dp(Run(330, 1, 0.05)), 9);        // low pressure tightness test: at least 150 mbar for a small volume
     }
 
+    [Fact]
+    public void GE101SectionKeepsItsDimensionsThroughTheProtocolRecord()
+    {
+        var section = new NORDELIX.DORREVAN.GE101.Section(new NORDELIX.DORREVAN.Pipe.Data())
+            { Benutzt = true, ManuelleVolumeneingabe = true, Laenge = 120, Aussendurchmesser = 110, SDR = 11, Volumen = 0.75 };
+        var record = new NORDELIX.DL.NORDELIX3.ProtocolSectionData();
+        section.ConvertTo(record);
+        var reopened = new NORDELIX.DORREVAN.GE101.Section(new NORDELIX.DORREVAN.Pipe.Data());
+        reopened.ConvertFrom(record);
+        Assert.True(reopened.Benutzt);
+        Assert.Equal(120.0, reopened.Laenge, 9);
+        Assert.Equal(110.0, reopened.Aussendurchmesser, 9);
+        Assert.Equal(11.0, reopened.SDR, 9);
+        Assert.Equal(0.75, reopened.Volumen, 9);
+    }
+
 }

@@ -150,12 +150,16 @@ pipe.Wert5 = Core.DoubleToLongword( Volumen );
 
 
 /// <summary>
-/// Only the flags are read back from this format; the dimensions and the volume are left unchanged.
+/// The flags, the dimensions and the volume are read back from this format.
 /// </summary>
 public override void ConvertFrom(ProtocolSectionData pipe)
 {
 Benutzt = ( pipe.Optionen & 0x0080 ) > 0;   // GE101.LEITUNG_AKTIV
 ManuelleVolumeneingabe = ( pipe.Optionen & 0x0100 ) > 0;   // GE101.EXT_VOLUMEN_EINGABE
+Laenge = pipe.Laenge;
+Aussendurchmesser = pipe.Aussendurchmesser;
+SDR = pipe.SDR;
+Volumen = pipe.Volumen;
 }
 
 
@@ -256,6 +260,11 @@ Laenge = args.FloatVal;
 break;   // float set PipeData
 
 case Params.PFCT.Consequence:
+if( !ManuelleVolumeneingabe )
+{
+BerechneVolumen();
+UpdateEntry( 3105 );   // pipe.Volumen
+}
 Protokoll?.AktualisiereNachLeitungsdatenaenderung( true );
 break;   // Test result validity
 
