@@ -256,4 +256,13 @@ public class NormRulesTests
         Assert.Equal(0.75, reopened.Volumen, 9);
     }
 
+    [Fact]
+    public void LwaSurfacesOfARectangularShaftAreInSquareMetres()
+    {
+        // 2 m long, 1000 mm wide; the wetted walls up to 500 mm, without the bottom.
+        var shaft = new NORDELIX.DORREVAN.LWA.Section(new NORDELIX.DORREVAN.Pipe.Data())
+            { Erweitert = true, Rechteckig = true, LaengeInM = true, Laenge = 2, Breite = 1000 };
+        Assert.Equal(2.0, shaft.WasseroberflaecheInM2(500), 9);
+        Assert.Equal(2 * 2 * 0.5 + 2 * 1 * 0.5, shaft.BenetzteOberflaecheinM2(0, 500), 9);
+    }
 }

@@ -794,7 +794,7 @@ namespace NORDELIX.DORREVAN.LWA
         {
           if (Rechteckig)
           {
-            B = Sys.Core.Positify(Breite);
+            B = Sys.Core.Positify(Breite) / 1000.0;
             return L * B; // ------------------------------------------------------------------------------------------------------
           }
           else
@@ -851,7 +851,7 @@ namespace NORDELIX.DORREVAN.LWA
                 else
                 {
                   Hw = Hw - (R2 - R1);
-                  rs = (R1 * R1) + ((R1 - Hw) * (R1 - Hw));
+                  rs = (R1 * R1) - ((R1 - Hw) * (R1 - Hw));
                   rs = 2 * Math.Sqrt(rs);
                 }
 
@@ -897,11 +897,11 @@ namespace NORDELIX.DORREVAN.LWA
           if (Rechteckig)
           {
             double Hu = (hbis - hvon) / 1000.0;
-            B = Sys.Core.Positify(Breite);
+            B = Sys.Core.Positify(Breite) / 1000.0;
 
             zw1 = (2 * L * Hu) + (2 * B * Hu);
 
-            // Uses Breite as stored in mm, while L and Hu are in metres.
+            // Breite is converted from mm to metres, like L and Hu.
             if ((MitUnten) && (hvon.CompareTo(0.0) <= 0))
               zw1 = zw1 + L * B;
 
@@ -1112,7 +1112,7 @@ namespace NORDELIX.DORREVAN.LWA
 
           if (Rechteckig)
           {
-            r1 = Sys.Core.Positify(Breite);
+            r1 = Sys.Core.Positify(Breite) / 1000.0;
             suma = L * r1;
             if (suma.CompareTo(0.0) == 0)
               tmp = 0.0;
@@ -1252,7 +1252,7 @@ namespace NORDELIX.DORREVAN.LWA
                       a1 = step;
                       while (a1 < L)
                       {
-                        rx = (Differenz * a1) + r2;
+                        rx = (Differenz * a1 / L) + r2;
                         hx = rx - (r1 - Hu);
 
                         if (hx > 0)
