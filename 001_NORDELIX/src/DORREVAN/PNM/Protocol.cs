@@ -433,8 +433,8 @@ namespace NORDELIX.DORREVAN.PNM
                     spec.Abschnittanzahl = 1;
 
                     ProtocolSectionData section = spec.GetAbschnitt(0);
-                    section.Durchmesser1 = Core.DoubleToLongword(Durchmesser);
-                    section.Nennweite = Core.DoubleToLongword(Buchsenabstand);
+                    section.Durchmesser1 = Durchmesser;
+                    section.Nennweite = Buchsenabstand;
                     section.Spezialwert = (FaktorW2.CompareTo(0.0) >= 0) ? (ushort)Math.Round(FaktorW2 * 100.0) : 0xffff;
                     section.Optionen = MitKompensatoren ? (ushort)1 : (ushort)0;
                     spec.SetAbschnitt(0, section);
@@ -631,10 +631,8 @@ namespace NORDELIX.DORREVAN.PNM
                                 data.Zeitmarken[1].Enabled = true;
                                 data.Zeitmarken[1].Time = phase.Time;
 
-                                // This adds the rest time on top of the test start as well, so the
-                                // predicted end lies one rest time later than the start plus the
-                                // test time.
-                                data.Zeitmarken[2].Time = phase.Time + dauerBeruhigung + dauerTest;
+                                // The predicted end is the test start plus the test time.
+                                data.Zeitmarken[2].Time = phase.Time + dauerTest;
 
                                 break;
 
@@ -887,10 +885,11 @@ namespace NORDELIX.DORREVAN.PNM
                             case PFCT.Detail: { args.TextVal = device.Sensoren.TitleOfNumber(Drucksensor); break; }
                             case PFCT.Options: { args.Options = device.Sensoren.Titles; break; }
                             case PFCT.Get: { args.IntVal = device.Sensoren.IndexOfNumber(Drucksensor); break; }
-                            // The unit of the newly chosen sensor is noted here. Consequence only
+                            // The unit of the current sensor is noted here before the new sensor
+                            // is taken over. Consequence only
                             // converts pressures when it differs from Einheitenmerker, which is
                             // why this assignment matters for the conversion.
-                            case PFCT.Set: { Drucksensor = device.Sensoren.NumberOfIndex(args.IntVal); Einheitenmerker = device.Sensoren.UnitOfNumber(Drucksensor, "mbar"); break; }
+                            case PFCT.Set: { Einheitenmerker = device.Sensoren.UnitOfNumber(Drucksensor, "mbar"); Drucksensor = device.Sensoren.NumberOfIndex(args.IntVal); break; }
                             case PFCT.Consequence: 
                                 {
                                     string quelle = Einheitenmerker;
@@ -1170,8 +1169,8 @@ namespace NORDELIX.DORREVAN.PNM
                             case PFCT.Detail: { args.TextVal = FloatAsDetail(args.ID); break; }
                             case PFCT.Digits: { args.IntVal = device.Sensoren.DigitsOfNumber(Drucksensor, -1); break; }
                             // MOP and test pressure are shown in the pressure sensor's unit, with
-                            // bar as the fallback.
-                            case PFCT.Unit: { args.TextVal = device.Sensoren.UnitOfNumber(Drucksensor, "bar"); break; }
+                            // mbar as the fallback.
+                            case PFCT.Unit: { args.TextVal = device.Sensoren.UnitOfNumber(Drucksensor, "mbar"); break; }
                             case PFCT.Editable: { args.StateVal = true; break; }
                             case PFCT.Get: { args.FloatVal = MOP; break; }
                             case PFCT.Set: { MOP = args.FloatVal; break; }
@@ -1188,7 +1187,7 @@ namespace NORDELIX.DORREVAN.PNM
                             case PFCT.Title: { args.TextVal = Localization.Text(IDS.Pruefdruck); break; }
                             case PFCT.Detail: { args.TextVal = FloatAsDetail(args.ID); break; }
                             case PFCT.Digits: { args.IntVal = device.Sensoren.DigitsOfNumber(Drucksensor, -1); break; }
-                            case PFCT.Unit: { args.TextVal = device.Sensoren.UnitOfNumber(Drucksensor, "bar"); break; }
+                            case PFCT.Unit: { args.TextVal = device.Sensoren.UnitOfNumber(Drucksensor, "mbar"); break; }
                             case PFCT.Editable: { args.StateVal = true; break; }
                             case PFCT.Get: { args.FloatVal = Pruefdruck; break; }
                             case PFCT.Set: { Pruefdruck = args.FloatVal; break; }
