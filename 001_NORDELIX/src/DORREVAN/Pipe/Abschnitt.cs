@@ -352,9 +352,9 @@ namespace NORDELIX.DORREVAN.Pipe
             pipe.Art = 0;
             pipe.Schachttyp = 1;
 
-            pipe.Optionen = Data.Optionen;
-            // The used flag is only ORed in, so bit 128 already set in the stored options stays
-            // set even when the section is unused.
+            pipe.Optionen = (ushort)(Data.Optionen & ~128);
+            // Bit 128 is cleared from the stored options and set again only when the section is
+            // used.
             if (Benutzt) { pipe.Optionen |= 128; }
             for (int i = 0; i < 4; i++)
             {
