@@ -313,6 +313,7 @@ namespace NORDELIX.DORREVAN
             }
 
             Current = W400;
+            Current.ConvertFrom_W400V1(spec);
         }
 
         void ConvertFromRLBK2(DL.Specialization.RLBK2 spec)
