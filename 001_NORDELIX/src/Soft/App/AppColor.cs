@@ -126,7 +126,7 @@ public static class AppColor
         ButtonBackground = Color.Black;
         ListItemTitle = Color.White;
         ListItemText = Color.White;
-        ListSelectedItemText = Color.Orange;
+        ListSelectedItemText = Color.Blue;
         ListItemTitleFuE = Color.Red;
         ListItemDisabledText = Color.Gray;
         CategoryBackground = Color.Beige;
