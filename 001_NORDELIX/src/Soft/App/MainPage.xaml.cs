@@ -81,7 +81,7 @@ namespace NORDELIX.Soft.App
         // the layout of the newxt entry
         FlexLayout layout = new FlexLayout()
         {
-          Direction = FlexDirection.Row,
+          Direction = FlexDirection.Column,
           Padding = 0.0
         };
 
@@ -1331,7 +1331,10 @@ namespace NORDELIX.Soft.App
       CloseModalPageAndReturnToMainPage(true);                
       if (!e.Result.Success)
       {
-        DisplayAlert(System.IO.Path.GetFileName(e.Path), e.Result.AsString(), Localization.Text(IDS.Ok));
+        MainThread.BeginInvokeOnMainThread(() =>
+        {
+          DisplayAlert(System.IO.Path.GetFileName(e.Path), e.Result.AsString(), Localization.Text(IDS.Ok));
+        });
       }
     }
 
@@ -1824,9 +1827,11 @@ namespace NORDELIX.Soft.App
         }
         else
         {
-          // This alert is raised from the worker task, not dispatched to the main thread like the
-          // parameterisation start above.
-          DisplayAlert(System.IO.Path.GetFileName(file.FullName), result.AsString(), Localization.Text(IDS.Ok));
+          // This alert is dispatched to the main thread like the parameterisation start above.
+          MainThread.BeginInvokeOnMainThread(() =>
+          {
+            DisplayAlert(System.IO.Path.GetFileName(file.FullName), result.AsString(), Localization.Text(IDS.Ok));
+          });
         }
       });
     }
