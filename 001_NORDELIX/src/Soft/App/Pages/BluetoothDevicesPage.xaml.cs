@@ -394,7 +394,7 @@ namespace NORDELIX.Soft.App.Pages
 			{
 				// Printer mode lists only Classic devices whose name does not start with the scale
 				// prefix, the reverse of the scale filter further down.
-				add = (deviceinfo.Type == BluetoothType.Classic && !deviceinfo.Name.StartsWith("NORDELIX_BT"));
+				add = (deviceinfo.Type == BluetoothType.Classic && !(deviceinfo.Name ?? "").StartsWith("NORDELIX_BT"));
 			}
 			else if (_pagemode == BluetoothDestType.Settings)
 			{
@@ -645,7 +645,7 @@ namespace NORDELIX.Soft.App.Pages
             DeleteMode = false;
             foreach (BluetoothDeviceInfo info in CPM.Comm.Bluetooth.CustomInfos)
             {
-                if (mctrl.Settings.BtType == BluetoothType.Dual || mctrl.Settings.BtType == info.Type)
+                if (searchtype == BluetoothType.Dual || searchtype == info.Type)
                 {
                     BluetoothDeviceInfo doubleinfo = new BluetoothDeviceInfo { Parameter = info.Parameter };
                     EventDeviceFound(doubleinfo);
