@@ -262,7 +262,7 @@ namespace NORDELIX.Soft.App.Pages
             {
 
                 // The flag is set first so that any search step still waiting to run skips its
-                // device and falls through to closing.
+                // device and the search ends without closing the page a second time.
                 searchStopped = true;
 
                 mctrl.LoggerManager.Cancel();
@@ -542,9 +542,9 @@ namespace NORDELIX.Soft.App.Pages
 
         {
 
-            // parameter is dereferenced without a check. The None branch in StartSearchAndConnect
-            // can pass null here when no module is selected.
-            switch (parameter.ConType)
+            // The None branch in StartSearchAndConnect can pass null here when no module is
+            // selected. That case falls to default.
+            switch (parameter?.ConType)
 
             {
 
@@ -773,7 +773,7 @@ namespace NORDELIX.Soft.App.Pages
 
             // SearchStep values are walked in declaration order, so each call moves one step past
             // the one just handled. Init leads to Datalogger, then iModem, and any later value
-            // ends the search and closes the page.
+            // ends the search and, unless it was stopped, closes the page.
             searchStep = searchStep + 1;
 
             switch (searchStep)
@@ -795,6 +795,15 @@ namespace NORDELIX.Soft.App.Pages
                 default:
 
                     SetProgressBarIsVisible(false);
+
+                    // After Stop the page was already closed with Abort.
+                    if (searchStopped)
+
+                    {
+
+                        break;
+
+                    }
 
                     if (MainThread.IsMainThread)
 
