@@ -38,7 +38,7 @@ namespace NORDELIX.Soft.App.Pages
 		void RecipientChanged(object sender, TextChangedEventArgs e)
 		{
 			string addr = editRecipient.Text;
-			string pattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+			string pattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
 			BtnContinue.IsVisible = Regex.Match(addr, pattern).Success;
 		}
 
