@@ -519,7 +519,7 @@ namespace NORDELIX.Soft.App.Pages
                 // * btncnt + 1 then puts every button in one column.
                 double weight = pageGraph.Height <= 0 ? size * btncnt + 1 : pageGraph.Height;
                 columns = 1;
-                rows = (int)Math.Floor(weight / size);
+                rows = Math.Max(1, (int)Math.Floor(weight / size));
                 while (rows * columns < btncnt) columns += 1;
                 // Rows are limited to the button count, so a tall page does not get empty 50-unit
                 // rows, and there is always at least one row.
@@ -1570,7 +1570,7 @@ namespace NORDELIX.Soft.App.Pages
                     }
                 }
 
-                if(chcnt < graphicspp)
+                if(chcnt > 0 && chcnt < graphicspp)
                 {
                     pdf.EndPage();
                 }
