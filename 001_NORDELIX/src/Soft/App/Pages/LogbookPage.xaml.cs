@@ -1030,11 +1030,14 @@ namespace NORDELIX.Soft.App.Pages
                         lines.Add(assistant.EntryAsText(statuslog[i].Entry));
                     }//for
                 }//if
-                // Any existing file at the path is overwritten. Failures are swallowed, and the
-                // state returns to idle either way.
+                // Any existing file at the path is overwritten. Failures are shown in an alert, and
+                // the state returns to idle either way.
                 System.IO.File.WriteAllLines(path, lines.ToArray());
             }
-            catch { }
+            catch (Exception ex)
+            {
+                DisplayAlert(Localization.Text(IDS.Speichern), ex.Message, Localization.Text(IDS.Ok));
+            }
             WorkState = WorkState.Idle;
         }//SaveAsText
 
