@@ -476,7 +476,7 @@ namespace NORDELIX.Soft.App.Pages
             }
             else
             {
-                gridPlates.Children.Add(grid, 0, grid.ColumnDefinitions.Count, 1, 2);
+                gridPlates.Children.Add(grid, 0, gridPlates.ColumnDefinitions.Count, 1, 2);
             }
 
             grid.WidthRequest = width;
