@@ -115,7 +115,7 @@ namespace NORDELIX.Com
             events.NotifyState(BluetoothState.Start);
             // The permission request is not awaited; bonded devices are listed and the search goes
             // on whether or not the prompt is granted.
-            Task.Run(async () =>
+            MainThread.BeginInvokeOnMainThread(async () =>
             {
                 await CheckBluetoothPermissions(true, BluetoothType.Classic);
             });
@@ -187,7 +187,7 @@ namespace NORDELIX.Com
                         NotifyDeviceFound(device, currentsearchtype);
                     }
                 }
-                Task.Run(async () =>
+                MainThread.BeginInvokeOnMainThread(async () =>
                 {
                     await CheckBluetoothPermissions(true, BluetoothType.LE);
                 });
