@@ -1243,9 +1243,8 @@ namespace NORDELIX.DORREVAN.LWA
                         case DL.TestPhaseKind.Hauptpruefung:
                             data.Zeitmarken[1].Enabled = true;
                             data.Zeitmarken[1].Time = phase.Time;
-                            // The end is estimated from the main-test start plus both durations,
-                            // not plus Pruefzeit alone.
-                            data.Zeitmarken[2].Time = phase.Time + wrt + hpt;
+                            // The end is estimated from the main-test start plus Pruefzeit.
+                            data.Zeitmarken[2].Time = phase.Time + hpt;
                             break;
                         case DL.TestPhaseKind.Druckablass:
                             data.Zeitmarken[2].Enabled = true;
@@ -2435,10 +2434,10 @@ namespace NORDELIX.DORREVAN.LWA
                         case PFCT.Options: args.Options = device.Sensoren.Titles; break;
                         case PFCT.Get: args.IntVal = device.Sensoren.IndexOfNumber(Pruefsensor); break;
                         case PFCT.Set:
-                            // The new unit is remembered on Set. When the unit then differs from
-                            // the previous one, Consequence converts pressure and limit.
-                            Pruefsensor = device.Sensoren.NumberOfIndex(args.IntVal);
+                            // The unit before the change is remembered on Set. When the new unit
+                            // differs from it, Consequence converts pressure and limit.
                             Einheitenmerker = device.Sensoren.UnitOfNumber(Pruefsensor, "mbar");
+                            Pruefsensor = device.Sensoren.NumberOfIndex(args.IntVal);
                             break;
                         case PFCT.Consequence:
                             // yuv holds the unit before the change. If both units are equal, no

@@ -1156,11 +1156,11 @@ namespace NORDELIX.DORREVAN.LWA
 
                     if (hu > 0)
                     {
-                      // hs is a chord-like width for the segment formula at height hu. With r =
-                      // 0.5 and hu = 0.1, hs = 2·√(0.16 + 0.25) ≈ 1.281.
+                      // hs is the chord width for the segment formula at height hu. With r =
+                      // 0.5 and hu = 0.1, hs = 2·√(0.25 − 0.16) = 0.6.
                       hs = r - hu;
                       hs = Math.Pow(hs, 2);
-                      hs = hs + Math.Pow((double)r, 2);
+                      hs = Math.Pow((double)r, 2) - hs;
                       hs = Math.Sqrt(hs);
                       hs = hs * 2;
                       if (hs.CompareTo(0.0) == 0)
@@ -1259,7 +1259,7 @@ namespace NORDELIX.DORREVAN.LWA
                         {
                           hs = rx - hx;
                           hs = hs * hs;
-                          hs = 2 * Math.Sqrt((rx * rx) + hs);
+                          hs = 2 * Math.Sqrt((rx * rx) - hs);
 
                           if (hs == 0)
                             a = 0;
