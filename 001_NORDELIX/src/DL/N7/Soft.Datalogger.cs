@@ -141,12 +141,14 @@ namespace NORDELIX.DL.N7
                 if (start < curr)
                 {
                     v.StartTime = curr.NBytes;
+                    start = new S104() { NBytes = v.StartTime };
                 }
 
                 S104 from = new S104() { NBytes = v.DataFrom };
                 if (from < start)
                 {
                     v.DataFrom = start.NBytes;
+                    from = new S104() { NBytes = v.DataFrom };
                 }
 
                 S104 until = new S104() { NBytes = v.DataUntil };

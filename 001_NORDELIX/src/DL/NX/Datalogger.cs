@@ -217,7 +217,10 @@ namespace NORDELIX.DL.NX
                 // DataFrom is compared against the new start.
                 S104 df = new S104() { NBytes = vars.DataFrom };
                 if (df < st)
+                {
                     vars.DataFrom = st.NBytes;
+                    df = new S104() { NBytes = vars.DataFrom };
+                }
                 S104 du = new S104() { NBytes = vars.DataUntil };
                 if (du < df)
                     vars.DataUntil = df.NBytes;
@@ -315,10 +318,10 @@ namespace NORDELIX.DL.NX
                     return SCR.DevMemory;
                 }
                 int md = DevClass == DeviceClass.N6 ? SCR.MemFlag : Header.MemFlag;
-                // MemFlag encodes memory size. Values 0..6 give 64*(md+1), so md 3 gives 256.
-                // Value 7 is a fixed special size. For N6 with HwVers 6, SCR reports its size
-                // directly instead.
-                return md == 7 ? 507904 : 64 * (md + 1);
+                // MemFlag encodes memory size in bytes. Values 0..6 give 64 KiB*(md+1), so md 3
+                // gives 262144. Value 7 is a fixed special size. For N6 with HwVers 6, SCR reports
+                // its size directly instead.
+                return md == 7 ? 507904 : 64 * 1024 * (md + 1);
             }
             set
             {
@@ -350,11 +353,11 @@ namespace NORDELIX.DL.NX
                 }
                 else
                 {
-                    // The loop tests only i = 0..6, which covers 64..448. Value 7 is handled
+                    // The loop tests only i = 0..6, which covers 64..448 KiB. Value 7 is handled
                     // above. Any size that is not listed leaves md at 0.
                     for (int i = 0; i < 7; i++)
                     {
-                        if ((i + 1) * 64 == value)
+                        if ((i + 1) * 64 * 1024 == value)
                         {
                             md = i;
                         }

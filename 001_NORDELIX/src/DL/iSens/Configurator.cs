@@ -283,8 +283,8 @@ namespace NORDELIX.DL.iSens
                     Configuration.SetUInt16(22 + 4 * i, pval);
                     clear &= pval == 0;
                 }
-                // If any point is non-zero, slots that are 0/0 are marked as unused with
-                // 0xFFFF/0xFFFF. An all-zero table is left as zeros.
+                // If any point is non-zero, the 0/0 slots after the last used pair are marked as
+                // unused with 0xFFFF/0xFFFF. An all-zero table is left as zeros.
                 if (!clear)
                 {
                     for (int i = 6; i >= 0; --i)
@@ -296,6 +296,8 @@ namespace NORDELIX.DL.iSens
                             Configuration.SetUInt16(20 + 4 * i, 0x0000FFFF);
                             Configuration.SetUInt16(22 + 4 * i, 0x0000FFFF);
                         }
+                        else
+                            break;
                     }
                 }
             }
