@@ -1294,8 +1294,10 @@ namespace NORDELIX.Soft.App.Pages
                 }
 
                 // The task's lambda captures result and errormsg and changes them, so they hold
-                // the final outcome here. ClosePage marshals the close to the main thread.
-                ClosePage(result,errormsg);
+                // the final outcome here. ClosePage marshals the close to the main thread. After
+                // Stop the page was already closed with Abort.
+                if (!searchStopped)
+                    ClosePage(result,errormsg);
 
             });
 
