@@ -2440,14 +2440,14 @@ namespace NORDELIX.DORREVAN.LWA
                             Pruefsensor = device.Sensoren.NumberOfIndex(args.IntVal);
                             break;
                         case PFCT.Consequence:
-                            // yuv holds the unit before the change. If both units are equal, no
+                            // quelle holds the unit before the change. If both units are equal, no
                             // conversion is done.
-                            var yuv = Einheitenmerker; var cia = device.Sensoren.UnitOfNumber(Pruefsensor, "mbar");
-                            if (String.Compare(yuv, cia, true) != 0)
+                            var quelle = Einheitenmerker; var ziel = device.Sensoren.UnitOfNumber(Pruefsensor, "mbar");
+                            if (String.Compare(quelle, ziel, true) != 0)
                             {
-                                Einheitenmerker = cia;
-                                Pruefdruck = Core.Druckumrechnung(Pruefdruck, yuv, cia); UpdateEntry(2018);
-                                ZulDruckdifferenz = Core.Druckumrechnung(ZulDruckdifferenz, yuv, cia); UpdateEntry(2022);
+                                Einheitenmerker = ziel;
+                                Pruefdruck = Core.Druckumrechnung(Pruefdruck, quelle, ziel); UpdateEntry(2018);
+                                ZulDruckdifferenz = Core.Druckumrechnung(ZulDruckdifferenz, quelle, ziel); UpdateEntry(2022);
                             }
                             if (data.Variante == Base.Variation.Auswertung && AktualisiereGemesseneWerte())
                             {
