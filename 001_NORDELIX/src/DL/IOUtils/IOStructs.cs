@@ -36,7 +36,7 @@ namespace NORDELIX.DL.IOUtils
         public bool Success
         {
             readonly get { return ErrorCode == ErrorCode.OK; }
-            set { ErrorCode = value ? ErrorCode.OK : (ErrorCode == ErrorCode.OK ? ErrorCode.Error : ErrorCode); }
+            set { if (value) ErrorCode = ErrorCode.OK; else if (ErrorCode == ErrorCode.OK) ErrorCode = ErrorCode.Error; }
         }
 
         public static Result SuccessResult
