@@ -195,6 +195,24 @@ public class ConfigRulesTests : IDisposable
     }
 
     [Fact]
+    public void NxImpulseChannelIsSavedAsACounterAndAFlowValue()
+    {
+        var ch = new NxChannel(DeviceClass.N6);
+        ch.Data.SetUInt16(0, 0xC000 | 0x1000 | 0x0800 | 0x0010 | 0x0020);   // impulse, counter and flow stored
+        ch.Data.SetUInt32(2, 2500);
+        ch.Data.SetUInt32(6, 100);
+        var dev = new NORDELIX.DL.NX.Datalogger(new Control());
+        dev.Configuration.SetChannel(0, ch.Data);
+        var infos = dev.CreateChannelInfos();
+        var counter = dev.FillTemplate(infos[0], null);
+        Assert.Equal(NORDELIX.DL.NORDELIX3.DeviceChannelType.Zaehler, counter.Typ);
+        Assert.Equal(2500u, counter.Impulszaehler);
+        var flow = dev.FillTemplate(infos[1], null);
+        Assert.Equal(NORDELIX.DL.NORDELIX3.DeviceChannelType.Durchfluss, flow.Typ);
+        Assert.Equal(4, flow.OffsetImGeraet);                              // after the 4-byte counter
+    }
+
+    [Fact]
     public void N7FlowAndLevelChannelsEncodeTheirImpulseAndLimits()
     {
         // Flow, 1 digit, per minute: the numerator carries 10^1 and 1024 * 60.

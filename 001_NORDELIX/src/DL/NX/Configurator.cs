@@ -1006,7 +1006,7 @@ namespace NORDELIX.DL.NX
 
                 ConfigChannel MyChannel = (ConfigChannel)Channels[chindex];
                 data.Spezial1 = Module.Configuration.Interval2;
-                data = MyChannel.Data.FillTemplate(data, MyChannel.Text.Unit2, offset);
+                data = MyChannel.Data.FillTemplate(data, MyChannel.Text.Unit2, offset, MyChannel.SensorType);
 
                 switch (MyChannel.SensorType)
                 {

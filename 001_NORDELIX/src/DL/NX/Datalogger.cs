@@ -3074,8 +3074,10 @@ namespace NORDELIX.DL.NX
             if (ch != null && ch.Used)
             {
                 data.Spezial1 = Module.Configuration.Interval2;
-                data = ch.FillTemplate(data, info.Unit2, offset);
-                switch (info.SensorType)
+                // An impulse channel's counter and flow values differ only in their value type.
+                SensorType st = info.MeasValType == MeasValType.Flow ? SensorType.Flow : info.MeasValType == MeasValType.Counter ? SensorType.Counter : ch.SensorType;
+                data = ch.FillTemplate(data, info.Unit2, offset, st);
+                switch (st)
                 {
                     case SensorType.Flow: data.Kopplung = info.Index; break;
                     // The coupling points a flow value at its own index and a counter value two

@@ -1326,7 +1326,7 @@ namespace NORDELIX.DL.NX
             }
         }
 
-        public ChannelParameterData FillTemplate(ChannelParameterData prm, string unit2, int offset)
+        public ChannelParameterData FillTemplate(ChannelParameterData prm, string unit2, int offset, SensorType sensortype)
         {
             if (prm == null)
                 prm = new ChannelParameterData();
@@ -1359,7 +1359,7 @@ namespace NORDELIX.DL.NX
 
             // Only here does the unit string pick the base. DigitsV is then ORed in as speed
             // flags, with 3 meaning both flags.
-            if (SensorType == SensorType.Counter || SensorType == SensorType.Flow)
+            if (sensortype == SensorType.Counter || sensortype == SensorType.Flow)
             {
                 prm.Impulszaehler = ImpulseNumerator;
                 prm.Impulsnenner = ImpulseDenominator;
@@ -1413,7 +1413,7 @@ namespace NORDELIX.DL.NX
             MeasRange abis;
             MeasLimit lv;
             MeasLimit uv;
-            switch (SensorType)
+            switch (sensortype)
             {
                 case SensorType.Flow:
                     prm.Typ = DeviceChannelType.Durchfluss;
