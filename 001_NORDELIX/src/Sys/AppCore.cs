@@ -558,8 +558,6 @@ namespace NORDELIX.Sys
       if (startIndex >= 0 && startIndex < Size)
       {
         length = Math.Min(length, Size - startIndex);
-        // An odd length is cut down by one byte.
-        if ((length % 2) == 1) length--;
         int textlen = length << 1;
         if (text.StartsWith("0x"))
           text = text.Substring(2);
