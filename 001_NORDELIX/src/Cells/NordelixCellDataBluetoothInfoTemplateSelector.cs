@@ -23,8 +23,8 @@ namespace NORDELIX.Cells
                 {
                     BackgroundColor = Color.Transparent,
                 };
-                // The button binds only its image; no command is bound to it.
                 image.SetBinding(Button.ImageSourceProperty, "Symbol");
+                image.SetBinding(Button.CommandProperty, "ButtonCommand");
                 var labelTitle = new Label()
                 {
                     FontAttributes = FontAttributes.Bold,
