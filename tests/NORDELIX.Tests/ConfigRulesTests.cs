@@ -249,6 +249,24 @@ public class ConfigRulesTests : IDisposable
     }
 
     [Fact]
+    public void ANewLongTextKeepsThePasswordAndChannelTextsAfterIt()
+    {
+        var n7 = new NORDELIX.DL.N7.DeviceConfiguration();
+        var t7 = new NORDELIX.DL.N7.DeviceConfigurationText { ShortText = "S", LongText = "L", Password = "pw" };
+        t7.Channel[0].Name = "Temp";
+        n7.Text = t7;
+        n7.LongText = "Long";
+        Assert.Equal(("Long", "pw", "Temp"), (n7.Text.LongText, n7.Text.Password, n7.Text.Channel[0].Name));
+
+        var nx = new NORDELIX.DL.NX.DeviceConfiguration();
+        var tx = new NORDELIX.DL.NX.DeviceConfigurationText { ShortText = "S", LongText = "L", Password = "pw" };
+        tx.Channel[0].Name = "Temp";
+        nx.Text = tx;
+        nx.LongText = "Long";
+        Assert.Equal(("Long", "pw", "Temp"), (nx.Text.LongText, nx.Text.Password, nx.Text.Channel[0].Name));
+    }
+
+    [Fact]
     public void ModemTimeFramesKeepMinutesAndSitInTheirDaySlots()
     {
         var tf = new NORDELIX.DL.iModem.TimeFrame();

@@ -397,14 +397,13 @@ namespace NORDELIX.DL.N7
                     bytes[newptr] = 0;
                     newptr++;
 
-                    // oldptr ends on the old second terminator, so the copied tail starts with a
-                    // zero that ends the new long text. This is why the new text still gets its
-                    // own terminator below.
+                    // oldptr ends just past the old second terminator, so the copied tail starts
+                    // with the password and the new text gets its own terminator below.
                     int oldptr = 2326 + newptr;
                     for (int i = 2326 + newptr; i < 4094; i++)
                     {
-                        if (Data[i] == 0) break;
                         oldptr++;
+                        if (Data[i] == 0) break;
                     }
                     if (value.Length > 0)
                     {

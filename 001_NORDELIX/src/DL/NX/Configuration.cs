@@ -633,8 +633,8 @@ namespace NORDELIX.DL.NX
 					// value starts right after it.
 					for (int i = 218 + blen; i < 508; i++)
 					{
-						if (Data[i] == 0) break;
 						i1++;
+						if (Data[i] == 0) break;
 					}
 					
 					if (value.Length > 0)
