@@ -202,6 +202,17 @@ public class DlRulesTests
         Assert.Equal(14.0, MeasRecords.Interpolate(new S104(140), 1, recs[0], recs[1]).GetVal(0), 9);
     }
 
+    [Fact]
+    public void Nordelix2HeadLinesHaveACaptionAndATextSlotEach()
+    {
+        // Ten headlines of two 51-byte slots (length byte, up to 50 chars): caption, then text.
+        var prm = new DL.NORDELIX2.GeneralProgParams();
+        prm.Data[102] = 1; prm.Data[103] = (byte)'C';
+        prm.Data[153] = 1; prm.Data[154] = (byte)'T';
+        var hl = prm.GetHeadLine(1);
+        Assert.Equal(("C", "T"), (hl.Caption, hl.Text));
+    }
+
     public static TheoryData<byte[], DL.IOUtils.ErrorCode, DeviceClass> Files => new()
     {
         // Main 7 is no file family: no device class, refused as a wrong type.

@@ -341,13 +341,12 @@ namespace NORDELIX.DL.NORDELIX2
                 // Each headline slot is one length byte plus up to 50 characters, so slot n starts
                 // at n*51. The length is clamped to 50, so a corrupt length byte cannot run into
                 // the next slot.
-                int Pos = index * 51; // 51 = _MaxHeadLineLength+1
+                int Pos = index * 2 * 51; // 51 = _MaxHeadLineLength+1
                 byte Count = Math.Min(Data[Pos], _MaxHeadLineLength);
                 hl.Caption = this.GetAnsiText(Pos + 1, Count);
                 // Caption and text are adjacent slots: index 0 reads slots 0 and 1, and index 9
-                // reads slots 9 and 10. The text of index n therefore shares its slot with the
-                // caption of index n+1.
-                Pos = index * 51 + 51; // 51 = _MaxHeadLineLength+1
+                // reads slots 18 and 19, so the 20 slots end at 1020, before the titles at 0x400.
+                Pos = index * 2 * 51 + 51; // 51 = _MaxHeadLineLength+1
                 Count = Math.Min(Data[Pos], _MaxHeadLineLength);
                 hl.Text = this.GetAnsiText(Pos + 1, Count);
             }
