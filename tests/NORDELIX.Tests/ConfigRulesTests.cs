@@ -287,4 +287,24 @@ public class ConfigRulesTests : IDisposable
         Assert.Equal(tf.Data, cfg.GetTimeFrame(DayOfWeek.Sunday, 2).Data);
         Assert.Equal(new byte[4], cfg.GetTimeFrame(DayOfWeek.Saturday, 1).Data);
     }
+
+    [Fact]
+    public void ConfigurationFieldsKeepTheirOwnBytes()
+    {
+        var lora = new NORDELIX.DL.LoRaWan.DeviceConfiguration();
+        lora.Radio_sync = "12345678";
+        lora.Texts = new[] { "a", "b", "c", new string('x', 240) };
+        Assert.Equal("12345678", lora.Radio_sync);                         // not in the text area
+
+        var cal = new DeviceCalibration();
+        cal.SetAdu(0, 8, 1234);                                            // source 0, point 4 actual
+        cal.SetAdu(1, 0, 4321);
+        Assert.Equal(1234, cal.GetAdu(0, 8));
+
+        var iec = new NORDELIX.DL.Specialization.IEC(DeviceClass.N7, new DeviceStruct(512)) { DHCP = true };
+        iec.XPortIP = "192.168.1.20";
+        Assert.Equal(0x00050000u, iec.DevData.GetUInt32(32));              // DHCP marker stays
+        iec.DHCP = false;
+        Assert.Equal("192.168.1.20", iec.XPortIP);
+    }
 }

@@ -471,9 +471,10 @@ namespace NORDELIX.DL.LoRaWan
 
         public string Radio_sync
         {
-            // ANSI text of 10 bytes at offset 448, placed after the text area that ends at 510.
-            get => GetAnsiText(448, 10);
-            set => SetAnsiText(448, 10, value);
+            // ANSI text of 10 bytes at offset 248, after the radio fields and before the text
+            // area that starts at 258.
+            get => GetAnsiText(248, 10);
+            set => SetAnsiText(248, 10, value);
         }
 
         /// <summary>
