@@ -916,7 +916,7 @@ namespace NORDELIX.DL
         {
             try
             {
-                return GetUInt16(source * 16 + index * 2);
+                return GetUInt16(source * 32 + index * 2);
             }
             catch
             {
@@ -929,7 +929,7 @@ namespace NORDELIX.DL
         {
             try
             {
-                SetUInt16(source * 16 + index * 2, value);
+                SetUInt16(source * 32 + index * 2, value);
             }
             catch
             {
@@ -939,17 +939,17 @@ namespace NORDELIX.DL
         public DeviceChannelCalibration GetChannelCalibration(int source)
         {
             var result = new DeviceChannelCalibration();
-            // The 32-byte window starts at a 16-byte stride per source. Sources outside 0..7 leave
-            // the result all zero.
+            // Each source has its own 32-byte block, so 8 sources fill the 256 bytes. Sources
+            // outside 0..7 leave the result all zero.
             if ((source >= 0) && (source < 8))
-                Array.Copy(Data, source * 16, result.Data, 0, 32);
+                Array.Copy(Data, source * 32, result.Data, 0, 32);
             return result;
         }
 
         public void SetChannelCalibration(int source, DeviceChannelCalibration lin)
         {
             if ((source >= 0) && (source < 8))
-                Array.Copy(lin.Data, 0, Data, source * 16, 32);
+                Array.Copy(lin.Data, 0, Data, source * 32, 32);
         }
     }
 
@@ -1077,9 +1077,9 @@ namespace NORDELIX.DL
                     for (int i = 0; i < Math.Min(8, Items.Count); i++)
                     {
                         // Point i of a source reads ADU indices 2i (actual) and 2i+1 (target), at
-                        // byte offset source*16 + index*2. For example, source 2 with i = 3 reads
-                        // offsets 44 and 46. That is the same pair that GetActual(3) and
-                        // GetTarget(3) read from a 32-byte block copied from offset 32.
+                        // byte offset source*32 + index*2. For example, source 2 with i = 3 reads
+                        // offsets 76 and 78. That is the same pair that GetActual(3) and
+                        // GetTarget(3) read from a 32-byte block copied from offset 64.
                         ushort aa = lin.GetAdu(sourceindex, 2 * i);
                         ushort at = lin.GetAdu(sourceindex, 2 * i + 1);
                         Items[i].Set(aa, at, measrange, res);
