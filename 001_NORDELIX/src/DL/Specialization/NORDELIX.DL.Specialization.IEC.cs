@@ -366,11 +366,12 @@ namespace NORDELIX.DL.Specialization
             set
             {
                 Text2IP(value, 32);
-                // While DHCP is on, the IP bytes hold the marker, so xipaddr is left alone to keep
-                // the static address for later.
-                if (!dhcp)
+                xipaddr = DevData.GetUInt32(32);
+                // While DHCP is on, the IP bytes keep the marker and the address is kept in
+                // xipaddr, which switching DHCP off writes back.
+                if (dhcp)
                 {
-                    xipaddr = DevData.GetUInt32(32);
+                    DevData.SetUInt32(32, _dhcpip);
                 }
             }
         }
