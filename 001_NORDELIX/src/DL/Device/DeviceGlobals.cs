@@ -75,8 +75,8 @@ namespace NORDELIX.DL.Device
         /// </summary>
         public int Version
         {
-            // Bytes 248 to 255 hold version, class and date, inside the 128-byte header slot, so a
-            // device header written from offset 0 must stay under 248 bytes.
+            // Bytes 248 to 255 hold version, class and date, at the end of the variables slot
+            // 128..255, which the device variables written from offset 128 do not reach.
             get { return Data[248]; }
             // Values are clamped to one byte before they are stored.
             set { Data[248] = (byte)Sys.Core.RangeByte(value); }
