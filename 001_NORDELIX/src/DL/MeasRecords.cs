@@ -25,8 +25,9 @@ namespace NORDELIX.DL
         
         public void SortRecords()
         {
-            // Null entries are moved to the end, so the index searches never touch them as long as
-            // they sit past the real records.
+            // Null entries are dropped, so the index searches, which read the last entry as the
+            // latest record, only meet real records.
+            RemoveAll(item => item == null);
             Sort((item1, item2) =>
             {
                 if (item1 == null && item2 == null) 
