@@ -371,6 +371,8 @@ namespace NORDELIX.DL.NORDELIX3
                                 // Channel numbers above the device channel count belong to
                                 // calculated channels.
                                 bld.ChannelID.Origin = ill.Kanalnummer > store.Logger.Device.ChannelCount ? Evaluation.Origin.Calculated : Evaluation.Origin.Device;
+
+                                store.Storages.Evaluation.InsertAnnotation(bld);
                             }
 
                             break;
