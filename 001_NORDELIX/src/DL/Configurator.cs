@@ -428,7 +428,7 @@ namespace NORDELIX.DL
 
         /// <summary>
         /// Writes format 2, the layout that LoadAndApplyChannelConfiguration reads back. The result
-        /// is always true, even when the file could not be opened or the write threw an exception.
+        /// is false when the file could not be opened or the write threw an exception.
         /// </summary>
         public Boolean SaveChannelConfiguration(String path, Channel channel)
         {
@@ -452,10 +452,15 @@ namespace NORDELIX.DL
                     fileOffset = saveFile.WriteString(channel.Text.SerialNumber, fileOffset);
                     saveFile.WriteWord(fileOffset);
                 }
+                else
+                {
+                    return false;
+                }
                 saveFile.Close();
             }
             catch
             {
+                return false;
             }
             return true;
         }
