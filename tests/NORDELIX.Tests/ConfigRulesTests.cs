@@ -173,6 +173,11 @@ public class ConfigRulesTests : IDisposable
         temp.Update();
         Assert.Equal(51, temp.Data.GetUInt16(10));                         // (-200 + 500) / 1500 * 255
         Assert.Equal(0xFFFF, temp.Data.GetUInt16(12));                     // limit off
+
+        // Saving the channel reports whether the file was written; a folder cannot be opened as one.
+        var cfg = new Configurator(new DL.Device.Datalogger(new Control()));
+        Assert.True(cfg.SaveChannelConfiguration(Path.Combine(folder, "temp.cfg"), temp));
+        Assert.False(cfg.SaveChannelConfiguration(folder, temp));
     }
 
     [Theory]

@@ -188,6 +188,9 @@ public class DlRulesTests
         var recs = new MeasRecords();
         foreach (var ticks in new long[] { 100, 160, 220, 400 })
             recs.Add(new MeasRecord(1, new S104(ticks), MeasRecState.Valid, MeasValState.Valid, ticks / 10.0));
+        // A null entry is put aside by the sort, not searched as the last record.
+        recs.Add(null);
+        recs.SortRecords();
 
         Assert.Equal(1, recs.IndexOf(new S104(140)));       // 20 from 160, 40 from 100
         Assert.Equal(0, recs.IndexOf(new S104(130)));       // tie goes to the earlier
@@ -211,6 +214,21 @@ public class DlRulesTests
         prm.Data[153] = 1; prm.Data[154] = (byte)'T';
         var hl = prm.GetHeadLine(1);
         Assert.Equal(("C", "T"), (hl.Caption, hl.Text));
+    }
+
+    [Fact]
+    public void NordelixFileKeepsItsAnnotations()
+    {
+        // An annotation saved with the data comes back when the file is opened.
+        var saved = new Logger { DevClass = DeviceClass.iSens };
+        saved.Storages.Evaluation.SaveAnnotations(new() { new() { Time = new S104(5000), Text = { [0] = "valve opened" } } });
+        var stream = new MemoryStream();
+        Assert.Equal(DL.IOUtils.ErrorCode.OK, saved.SaveToFile(new DL.IOUtils.File("a.nordelix", stream)).ErrorCode);
+
+        var loaded = new Logger();
+        var file = new DL.IOUtils.File("a.nordelix", new MemoryStream(stream.ToArray()));
+        Assert.Equal(DL.IOUtils.ErrorCode.OK, loaded.LoadFromFile(file, new DL.IOUtils.LoadOptions()).ErrorCode);
+        Assert.Equal("valve opened", Assert.Single(loaded.PrepareEvaluation().Annotations).Text[0]);
     }
 
     public static TheoryData<byte[], DL.IOUtils.ErrorCode, DeviceClass> Files => new()
